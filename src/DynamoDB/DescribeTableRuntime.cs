@@ -1,0 +1,50 @@
+using System;
+using BelveNex.Plugins.Amazon.Binders.DynamoDB;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Plugins.Schema;
+using BelveNex.Plugins.Amazon.Activities.DynamoDB;
+using BelveNex.Plugins.Types;
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
+{
+    [ActivityRuntime(Executes = typeof(DescribeTableActivity))]
+    public class DescribeTableRuntime : DynamoDBRunTime
+    {
+        /// <summary>
+        /// Connects the client, runs the describe call on the step's thread helper and stores the
+        /// returned dataset under the binder's result name.
+        /// </summary>
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            DescribeTableBinder binder = (DescribeTableBinder)args.Binder;
+            var reportName = binder.RName;
+            var client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
+            Progress = 30;
+            Log(Resources.Plugins.Amazon.R.ActivityRunningDynamoDBDescribeTable, reportName);
+            DataSet resultDataset = null;
+            try
+            {
+                // The call runs inside ThreadExecution with this step, so the lambda writes the
+                // result into the captured local.
+                ThreadExecution.Execute(() =>
+                {
+                	          resultDataset = client.DescribeTable(reportName);
+                }, this);
+            }
+            catch (AmAbortException)
+            {
+                throw;
+            }
+            catch (Exception ex) 
+            {
+                ErrorArgs errorArgs = new ErrorArgs();
+                // GetSESError always throws, so a failed call never reaches CreateDataset below
+                // with a null dataset.
+                GetSESError(ex, errorArgs);
+            }
+            CreateDataset(binder.ResultDataset, resultDataset);
+            Progress = 90;
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using BelveNex.Plugins.Amazon.Binders.DynamoDB;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Runtime;
+using System;
+using BelveNex.Resources.Plugins.Amazon;
+using BelveNex.Plugins.Amazon.Actions;
+using BelveNex.Plugins.Amazon.Activities.DynamoDB;
+using BelveNex.Plugins.Amazon.Constructs.DynamoDB;
+
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
+{
+    /// <summary>
+    /// Runtime for the get item activity; it reads one item by its key into a dataset.
+    /// </summary>
+    [ActivityRuntime(Executes = typeof(GetItemActivity))]
+    public class GetItemRuntime : DynamoDBRunTime
+    {
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            GetItemBinder binder = (GetItemBinder)args.Binder;
+            string table = binder.RTable;
+            Log(R.ActivityRunningDynamoDBGetItem, binder.RTable);
+            DynamoDBClient sqsClient = new DynamoDBClient();
+            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            Progress = 30;
+
+            // The key is described by name and type code: "S" for String, otherwise "N".
+            ItemConstruct data = new ItemConstruct();
+            data.TableName = binder.RTable;
+            data.HashAttributeName = binder.RHash;
+            if (binder.HashType == KeyAttributeType.String)
+                data.HashAttributeType = "S";
+            else
+                data.HashAttributeType = "N";
+
+            // The range key is optional, so an empty name may reach the client.
+            data.RangeAttributeName = binder.Range;
+            if (binder.RangeType == KeyAttributeType.String)
+                data.RangeAttributeType = "S";
+            else
+                data.RangeAttributeType = "N";
+
+            // Stays null on failure, so no dataset is written.
+            Types.DataSet resultDataset = null;
+            try
+            {
+                ThreadExecution.Execute(delegate
+                {
+                    resultDataset = sqsClient.GetItem(data);
+                }, this);
+            }
+            catch (AmAbortException)
+            {
+                // An abort is rethrown; other failures go through GetSESError.
+                throw;
+            }
+            catch (Exception exc)
+            {
+                ErrorArgs error = new ErrorArgs();
+
+                GetSESError(exc, error);
+            }
+
+            if (resultDataset != null)
+                CreateDataset(binder.ResultDataset, resultDataset);
+
+            Progress = 90;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using BelveNex.Plugins.Amazon.Activities.DynamoDB;
+using BelveNex.Plugins.Amazon.Binders.DynamoDB;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Resources.Plugins.Amazon;
+using System;
+
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
+{
+    /// <summary>
+    /// Runtime for the update table activity; it changes the table's read and write capacity.
+    /// </summary>
+    [ActivityRuntime(Executes = typeof(UpdateTableActivity))]
+    public class UpdateTableRuntime : DynamoDBRunTime
+    {
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            UpdateTableBinder binder = (UpdateTableBinder)args.Binder;
+            // The resolved name is used only for the log line.
+            string name = binder.RName;
+            DynamoDBClient sqsClient = new DynamoDBClient();
+            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            Progress = 30;
+            Log(R.ActivityRunningDynamoDBUpdateTable, name);
+
+            try
+            {
+                ThreadExecution.Execute(delegate
+                {
+                    // The delegate reads binder values while it runs.
+                    sqsClient.UpdateTable(binder.Name, binder.Read, binder.Write);
+                }, this);
+            }
+            catch (AmAbortException)
+            {
+                // An abort is rethrown; other failures go through GetSESError.
+                throw;
+            }
+            catch (Exception exc)
+            {
+                ErrorArgs error = new ErrorArgs();
+
+                GetSESError(exc, error);
+            }
+
+            Progress = 90;
+        }
+    }
+}

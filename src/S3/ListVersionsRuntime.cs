@@ -1,0 +1,129 @@
+#region USING REGIONS
+
+using BelveNex.Plugins.Amazon.Activities.S3;
+using BelveNex.Plugins.Amazon.Binders.S3;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Amazon.Constructs;
+using BelveNex.Plugins.Amazon.Constructs.S3;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Plugins.Types;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using AmazonResources = BelveNex.Resources.Plugins.Amazon.R;
+
+#endregion USING REGIONS
+
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
+{
+    /// <summary>
+    /// This is a Data Activity:
+    /// 1) Activity - Defines the properties the activity will have (ie SayHello.Name is an activity property)
+    /// 2) Binder - This is the XAML screen that is shown during the configuration of the activity
+    /// 3) Construct - Represents all of the properties the activity has
+    /// 3) Runtime - This is the code that will get executed at runtime
+    /// </summary>
+    [ActivityRuntime(Executes = typeof(ListVersionsActivity))]
+    public class ListVersionsRuntime : S3RunTime
+    {
+        #region Methods..
+
+        /// <summary>
+        /// Executed when runtime starts this activity.
+        /// </summary>
+        /// <param name="args">Arguments used to configure this activity</param>
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            // Lists one page of object versions. Two markers, one for the key and one for the
+            // version, are needed to resume from the next page.
+            ListVersionsBinder binder = (ListVersionsBinder)args.Binder;
+
+            S3ConfigConstruct s3Client = GetS3Client(binder);
+            Progress = 30;
+
+            Client.S3Client s3Config = new Client.S3Client();
+
+
+            s3Config.Headers = new NameValueCollection();
+            foreach (Header header in binder.ItemAttribute)
+            {
+                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+            }
+
+            s3Config.ConnectToAmazon(s3Client);
+            string bucketName = binder.RBucketName;
+            string resultDatasetName = binder.RDataset;
+            string prefix = binder.Prefix;
+            string delimiter = binder.Delimiter;
+            string marker = binder.Marker;
+            string versionId = binder.VersionID;
+            string resultVariable1 = binder.ResulatVariableNextMarker;
+            string resultVariable2 = binder.ResulatVariableVersionID;
+
+            // MaxKeys stays 0 when no value is entered.
+            int maxKey = 0;
+            if (!string.IsNullOrEmpty(binder.MaxKey))
+            {
+                maxKey = binder.RMaxKey;
+            }
+
+            Log(AmazonResources.ActivityRunningS3ListObjects, bucketName, resultDatasetName);
+            S3ListRequestConstruct request = new S3ListRequestConstruct();
+            request.BucketName = bucketName;
+            request.Prefix = prefix;
+            request.KeyMarker = marker;
+            request.MaxKeys = maxKey;
+            request.Delimiter = delimiter;
+            // The version marker is sent together with the key marker. When resuming, both must
+            // come from the same earlier page.
+            request.VersionIdMarker = versionId;
+
+            string nextMarkerValue = string.Empty;
+            string nextVersionMarkerValue = string.Empty;
+            List<S3ObjectItemConstruct> s3Objects = null;
+            try
+            {
+                // Both markers are filled through ref parameters and stay empty when the listing
+                // is complete.
+                ThreadExecution.Execute(() => { s3Objects = s3Config.ListVersions(request, ref nextMarkerValue, ref nextVersionMarkerValue); }, this);
+            }
+            catch (AmAbortException)
+            {
+                throw;
+            }
+            catch (System.Exception ex)
+            {
+                // The error is reported with an empty ErrorArgs, so no bucket name goes with it.
+                ErrorArgs args1 = new ErrorArgs();
+                GetS3Error(ex, args1);
+            }
+
+            // Create result dataset
+            if (!string.IsNullOrEmpty(resultDatasetName))
+            {
+                // The dataset is always created when it is named, and it is empty if the call
+                // failed.
+                DataSet datasetResult = new DataSet("KeyName", "LastModified", "ETag", "Size", "Owner", "StorageClass", "IsDeleteMarker", "IsLatest", "VersionID");
+                if (s3Objects != null && s3Objects.Count > 0)
+                {
+                    foreach (S3ObjectItemConstruct s3ObjectItem in s3Objects)
+                        datasetResult.Rows.Add(datasetResult.CreateRow(s3ObjectItem.KeyName, s3ObjectItem.LastModified, s3ObjectItem.ETag, s3ObjectItem.Size, s3ObjectItem.Owner, s3ObjectItem.StorageClass, s3ObjectItem.IsDeleteMarker, s3ObjectItem.IsLatest, s3ObjectItem.VersionId));
+                }
+                CreateDataset(resultDatasetName, datasetResult);
+            }
+
+
+            // Create result variable - next marker value
+            if (!string.IsNullOrEmpty(nextMarkerValue) && !string.IsNullOrEmpty(resultVariable1))
+            {
+                UpdateVariable(resultVariable1, nextMarkerValue);
+            }
+            if (!string.IsNullOrEmpty(resultVariable2) && !string.IsNullOrEmpty(nextVersionMarkerValue))
+            {
+                UpdateVariable(resultVariable2, nextVersionMarkerValue);
+            }
+            Progress = 90;
+        }
+
+        #endregion Methods..
+    }
+}

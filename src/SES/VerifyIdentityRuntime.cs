@@ -1,0 +1,59 @@
+using BelveNex.Plugins.Amazon.Activities.SES;
+using BelveNex.Plugins.Amazon.Actions;
+using BelveNex.Plugins.Amazon.Binders.SES;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Amazon.Constructs.SES;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Plugins.Types;
+using BelveNex.Resources.Plugins.Amazon;
+using Amazon.SimpleEmail;
+using System;
+
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
+{
+    [ActivityRuntime(Executes = typeof(VerifyIdentityActivity))]
+    public class VerifyIdentityRuntime : SESRunTime
+    {
+        #region Protected / Public Methods
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            VerifyIdentityBinder binder = (VerifyIdentityBinder)args.Binder;
+
+            SESClient sqsClient = new SESClient();
+            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            Progress = 30;
+            
+            Log(R.ActivityRunningSESVerifyIdentity, binder.RIdentity, binder.IdentityType);
+
+            string token = string.Empty;
+            try
+            {
+                ThreadExecution.Execute(
+                () =>
+                {
+                    // The token is only stored for e-mail identities; other identity types leave
+                    // the variable untouched.
+                    token = sqsClient.VerifyIdentity(binder.Identity, binder.IdentityType);
+                }, this);
+            }
+            catch (AmAbortException)
+            {
+                // Abort passes through so cancellation is not turned into an SES failure.
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorArgs arg = new ErrorArgs();
+                // GetSESError always throws, so code after this catch runs only on success.
+                GetSESError(ex, arg);
+            }
+            // Only e-mail identities write the token to the result variable.
+            if (binder.IdentityType == IdentityType.Email)
+            {
+                UpdateVariable(binder.ResultVariable, token);
+            }
+            Progress = ProgressValue.RESULTCREATED;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+
+using BelveNex.Plugins;
+using BelveNex.Plugins.Amazon.Actions;
+using BelveNex.Plugins.Amazon.Activities.SimpleDB;
+using BelveNex.Plugins.Amazon.Binders.SimpleDB;
+using BelveNex.Plugins.Amazon.Client;
+using BelveNex.Plugins.Amazon.Constructs.SimpleDB;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Plugins.Types;
+using BelveNex.Resources.Plugins;
+using BelveNex.Resources.Plugins.Amazon;
+
+using AttributeConstruct = BelveNex.Plugins.Amazon.Constructs.Attribute;
+
+namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
+{
+    /// <summary>
+    /// Runs a query and writes one row per item, with its name and attributes, into the dataset.
+    /// </summary>
+    [ActivityRuntime(Executes = typeof(QueryActivity))]
+    public class QueryRuntime : SimpleDBRunTime
+    {
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            QueryBinder b = (QueryBinder)((RuntimeEventArgs)args).Binder;
+            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            Progress = 30;
+            SimpleDBClient sdbClient = new SimpleDBClient();
+            sdbClient.ConnectToAmazon(conn);
+            String query = b.RQuery;
+            String retunNextToken = String.Empty;
+            String nextToken = b.NextToken;
+            String resultVariable = b.ResultVariable;
+            Log(R.ActivityRunningSimpleDBQuery, query);
+            bool consistentRead = b.IsRead;
+            List<SimpleDBItemConstruct> awsAttrs = new List<SimpleDBItemConstruct>();
+            try
+            {
+                ThreadExecution.Execute(
+                    delegate
+                        {
+                            awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref retunNextToken);
+                            // The token is stored inside the delegate, right after the call, so it
+                            // is saved only when the query succeeds.
+                            if (!String.IsNullOrEmpty(retunNextToken) && !String.IsNullOrEmpty(resultVariable))
+                            {
+                                    UpdateVariable(resultVariable, retunNextToken);
+                            }
+                        },
+                    this);
+            }
+            catch (AmAbortException)
+            {
+                throw;
+            }
+           
+            catch (Exception ex)
+            {
+                ErrorArgs er = new ErrorArgs();
+                er.Query = query;
+                GetSDBError(ex, er);
+            }
+            // No dataset is created when nothing matches, so a dataset from an earlier run keeps
+            // its rows.
+            if (awsAttrs != null && awsAttrs.Count > 0)
+            {
+                String dataset = b.RDataset;
+                DataSet ds = new DataSet("ItemName", "Attributes");
+                foreach (SimpleDBItemConstruct sdItem in awsAttrs)
+                    ds.Rows.Add(ds.CreateRow(sdItem.ItemName, sdItem.Attributes));
+
+                CreateDataset(dataset, ds);
+            }
+            Progress = 90;
+        }
+    }
+}
