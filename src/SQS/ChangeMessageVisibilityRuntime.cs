@@ -5,7 +5,6 @@ using BelveNex.Plugins;
 using BelveNex.Plugins.Amazon;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders;
-using BelveNex.Plugins.Amazon.Binders.Sessions;
 using BelveNex.Plugins.Amazon.Constructs.SQS;
 using BelveNex.Resources.Plugins.Amazon;
 using BelveNex.Plugins.Amazon.Activities.SQS;
@@ -51,6 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             {
                 ErrorArgs errorArg = new ErrorArgs();
                 errorArg.QueueURL = queueURL;
+                errorArg.Receipt = receipt;
                 GetSQSError(ex, errorArg);
             }
             Progress = 90;

@@ -6,7 +6,6 @@ using BelveNex.Plugins;
 using BelveNex.Plugins.Amazon;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders;
-using BelveNex.Plugins.Amazon.Binders.Sessions;
 using BelveNex.Plugins.Amazon.Constructs.SQS;
 using BelveNex.Resources.Plugins.Amazon;
 using BelveNex.Plugins.Amazon.Activities.SQS;

@@ -1,0 +1,38 @@
+using System;
+using System.Net;
+using Amazon;
+using Amazon.Runtime;
+using BelveNex.Plugins.Amazon.Constructs;
+
+namespace BelveNex.Plugins.Amazon.Client
+{
+    /// <summary>
+    /// Turns a session's connection settings into the SDK's credentials and client settings.
+    /// </summary>
+    internal static class AmazonConnection
+    {
+        public static AWSCredentials Credentials(ConfigConstruct config) =>
+            new BasicAWSCredentials(config.AccessKeyID ?? string.Empty, config.SecretAccessKeyID ?? string.Empty);
+
+        public static T Configure<T>(T sdkConfig, ConfigConstruct config) where T : ClientConfig
+        {
+            if (!string.IsNullOrEmpty(config.ServiceURL))
+            {
+                sdkConfig.ServiceURL = config.ServiceURL;
+            }
+            else
+            {
+                sdkConfig.RegionEndpoint = RegionEndpoint.USEast1;
+            }
+            if (int.TryParse(config.MaxErrorRetry, out int retries)) sdkConfig.MaxErrorRetry = retries;
+            if (!string.IsNullOrEmpty(config.ProxyHost))
+            {
+                sdkConfig.ProxyHost = config.ProxyHost;
+                if (int.TryParse(config.ProxyPort, out int port)) sdkConfig.ProxyPort = port;
+                if (!string.IsNullOrEmpty(config.ProxyUsername)) sdkConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+            }
+            if (Enum.TryParse(config.SignatureMethod, true, out SigningAlgorithm algorithm)) sdkConfig.SignatureMethod = algorithm;
+            return sdkConfig;
+        }
+    }
+}
