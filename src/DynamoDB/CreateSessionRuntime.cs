@@ -1,6 +1,5 @@
 using System;
 using BelveNex.Plugins.Runtime;
-using BelveNex.Plugins.Schema;
 using BelveNex.Plugins.Amazon.Binders;
 using BelveNex.Plugins.Amazon.Constructs.DynamoDB;
 using BelveNex.Plugins.Amazon.Activities.DynamoDB;

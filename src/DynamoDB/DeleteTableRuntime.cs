@@ -1,6 +1,5 @@
 using System;
 using BelveNex.Plugins.Runtime;
-using BelveNex.Plugins.Schema;
 using BelveNex.Plugins.Amazon.Binders.SQS;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Amazon.Activities.DynamoDB;
@@ -26,7 +25,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(() =>
                 {
-                	          client.DeleteTable(binder.Name);
+                	          client.DeleteTable(reportName);
                 }, this);
             }
             catch (AmAbortException)

@@ -2,7 +2,6 @@ using System;
 using BelveNex.Plugins.Amazon.Binders.DynamoDB;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Runtime;
-using BelveNex.Plugins.Schema;
 using BelveNex.Plugins.Amazon.Activities.DynamoDB;
 using BelveNex.Plugins.Types;
 namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB

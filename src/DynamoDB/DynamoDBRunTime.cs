@@ -1,16 +1,10 @@
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders;
-using BelveNex.Plugins.Amazon.Binders.EC2;
-using BelveNex.Plugins.Amazon.Constructs.EC2;
-using BelveNex.Plugins.Amazon.Resources;
 using BelveNex.Plugins.Runtime;
 using System;
 using System.Diagnostics.Contracts;
 using BelveNex.Plugins.Amazon.Constructs.DynamoDB;
-using BelveNex.Plugins.Amazon.Constructs.SES;
-using BelveNex.Plugins.Schema;
-using Amazon.DynamoDB;
-using BelveNex.Plugins.Constructs;
+using Amazon.DynamoDBv2;
 using BelveNex.Plugins.Types;
 
 namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB

@@ -1,7 +1,6 @@
 using System;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Plugins.Amazon.Activities.DynamoDB;
-using BelveNex.Plugins.Schema;
 namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
 {
     [ActivityRuntime(Executes = typeof(EndSessionActivity))]

@@ -24,7 +24,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
-            // The key is described by name and type code: "S" for String, otherwise "N".
+            // The key is given by its values and type codes: "S" for String, otherwise "N".
             ItemConstruct data = new ItemConstruct();
             data.TableName = binder.RTable;
             data.HashAttributeName = binder.RHash;
@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             else
                 data.HashAttributeType = "N";
 
-            // The range key is optional, so an empty name may reach the client.
+            // The range key is optional, so an empty value may reach the client.
             data.RangeAttributeName = binder.Range;
             if (binder.RangeType == KeyAttributeType.String)
                 data.RangeAttributeType = "S";

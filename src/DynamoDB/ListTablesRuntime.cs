@@ -1,10 +1,8 @@
 using System;
 using BelveNex.Plugins.Runtime;
-using BelveNex.Plugins.Schema;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders.SQS;
 using BelveNex.Plugins.Amazon.Binders;
-using BelveNex.Plugins.Constructs;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Amazon.Constructs.SQS;
 using BelveNex.Plugins.Amazon.Activities.DynamoDB;

@@ -24,7 +24,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
-            // Only key names, key types and the operator are set here; the client works out the
+            // Only key values, key types and the operator are set here; the client works out the
             // rest of the query.
             ItemConstruct data = new ItemConstruct();
             data.TableName = binder.RTable;

@@ -16,7 +16,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             UpdateTableBinder binder = (UpdateTableBinder)args.Binder;
-            // The resolved name is used only for the log line.
+            // The resolved name is logged and sent.
             string name = binder.RName;
             DynamoDBClient sqsClient = new DynamoDBClient();
             sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
@@ -28,7 +28,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
                 ThreadExecution.Execute(delegate
                 {
                     // The delegate reads binder values while it runs.
-                    sqsClient.UpdateTable(binder.Name, binder.Read, binder.Write);
+                    sqsClient.UpdateTable(name, binder.Read, binder.Write);
                 }, this);
             }
             catch (AmAbortException)
