@@ -139,7 +139,7 @@ namespace BelveNex.Plugins.Amazon.Tests
             var result = Run(Describe("no-such-table"));
             Assert.Equal(1, result.ExitCode);
             Assert.Contains("ResourceNotFoundException\n", result.Output);
-            Assert.Contains("[DynamoDBFailed] The DynamoDB request failed:", result.Output);
+            Assert.Contains("[DynamoDBFailed] The DynamoDB request failed: Requested resource not found", result.Output);
         }
     }
 }
