@@ -1,7 +1,6 @@
 using BelveNex.Plugins.Amazon.Activities.SES;
 using BelveNex.Plugins.Amazon.Binders;
 using BelveNex.Plugins.Amazon.Constructs.SES;
-using BelveNex.Plugins.AmlDom;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Resources.Plugins.Amazon;
 using System;

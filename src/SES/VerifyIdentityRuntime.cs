@@ -31,8 +31,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    // The token is only stored for e-mail identities; other identity types leave
-                    // the variable untouched.
+                    // Only a domain's verification returns a token; it is stored for domains, and
+                    // e-mail identities leave the variable untouched.
                     token = sqsClient.VerifyIdentity(binder.Identity, binder.IdentityType);
                 }, this);
             }
@@ -47,8 +47,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 // GetSESError always throws, so code after this catch runs only on success.
                 GetSESError(ex, arg);
             }
-            // Only e-mail identities write the token to the result variable.
-            if (binder.IdentityType == IdentityType.Email)
+            // Only domain identities write the token to the result variable.
+            if (binder.IdentityType == IdentityType.Domain)
             {
                 UpdateVariable(binder.ResultVariable, token);
             }

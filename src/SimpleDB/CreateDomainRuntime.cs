@@ -3,7 +3,6 @@ using System;
 using BelveNex.Plugins;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Activities.SimpleDB;
-using BelveNex.Plugins.Amazon.Binders.Sessions;
 using BelveNex.Plugins.Amazon.Binders.SimpleDB;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Amazon.Constructs.SimpleDB;

@@ -1,7 +1,6 @@
 using System;
 
 using BelveNex.Plugins.Runtime;
-using BelveNex.Plugins.Amazon.Binders.Provider;
 using BelveNex.Plugins.Amazon.Binders;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Constructs.SimpleDB;

@@ -3,7 +3,6 @@ using System;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Constructs.SimpleDB;
 using BelveNex.Plugins.Amazon.Binders;
-using BelveNex.Plugins.Amazon.Binders.Sessions;
 
 using BelveNex.Plugins.Runtime;
 using BelveNex.Resources.Plugins;

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using Amazon;
 using Amazon.Runtime;
+using Amazon.Runtime.QueryStub;
 using BelveNex.Plugins.Amazon.Constructs;
 
 namespace BelveNex.Plugins.Amazon.Client
@@ -33,6 +34,20 @@ namespace BelveNex.Plugins.Amazon.Client
             }
             if (Enum.TryParse(config.SignatureMethod, true, out SigningAlgorithm algorithm)) sdkConfig.SignatureMethod = algorithm;
             return sdkConfig;
+        }
+
+        /// <summary>The same settings for the SDK stand-in's Query API clients (RDS, SES, SimpleDB).</summary>
+        public static T ConfigureQuery<T>(T queryConfig, ConfigConstruct config) where T : QueryServiceConfig
+        {
+            queryConfig.ServiceURL = config.ServiceURL;
+            if (int.TryParse(config.MaxErrorRetry, out int retries)) queryConfig.MaxErrorRetry = retries;
+            if (!string.IsNullOrEmpty(config.ProxyHost))
+            {
+                queryConfig.ProxyHost = config.ProxyHost;
+                if (int.TryParse(config.ProxyPort, out int port)) queryConfig.ProxyPort = port;
+                if (!string.IsNullOrEmpty(config.ProxyUsername)) queryConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+            }
+            return queryConfig;
         }
     }
 }

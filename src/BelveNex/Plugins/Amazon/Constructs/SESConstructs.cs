@@ -1,0 +1,4 @@
+namespace BelveNex.Plugins.Amazon.Constructs.SES
+{
+    public class SESConfigConstruct : ConfigConstruct { }
+}
