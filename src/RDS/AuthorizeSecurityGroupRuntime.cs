@@ -62,7 +62,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 			catch (Exception ex)
 			{
 				ErrorArgs error = new ErrorArgs();
-				error.SecurityGroupName = groupName;
+				error.DBSecurityGroup = groupName;
 				GetRDSError(ex, error);
 			}
 			

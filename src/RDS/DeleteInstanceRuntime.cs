@@ -59,6 +59,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
             {
                 ErrorArgs errArg = new ErrorArgs();
                 errArg.DBInstanceID = instanceID;
+                errArg.DBSnapShotID = finalSnapshotID;
                 // GetRDSError always throws, so the dataset is only built after a successful
                 // delete.
                 this.GetRDSError(ex, errArg);

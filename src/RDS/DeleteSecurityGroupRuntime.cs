@@ -44,7 +44,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 			catch (Exception ex)
 			{
 				ErrorArgs error = new ErrorArgs();
-				error.SecurityGroupName = groupName;
+				error.DBSecurityGroup = groupName;
 				// When GetRDSError returns, the step continues and sets the final progress value.
 				GetRDSError(ex, error);
 			}

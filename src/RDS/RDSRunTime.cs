@@ -116,8 +116,6 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 
                     if (rdsEx.ErrorCode.Equals(AmazonError.DBSnapshotAlreadyExists.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Snapshot errors report arg.DBSnapShotID, which the callers shown never
-                        // set.
                         throw new ActivityException(AmazonError.DBSnapshotAlreadyExists, R.ErrorRDSDBSnapshotAlreadyExists_f, arg.DBSnapShotID);
                     }
 
