@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Xml.Linq;
 using Amazon.RDS;
 using BelveNex.Plugins.Amazon.Actions;
@@ -25,11 +24,7 @@ namespace BelveNex.Plugins.Amazon.Client
 
         public void ConnectToAmazon(RDSConfigConstruct config)
         {
-            var rdsConfig = new AmazonRDSConfig { ServiceURL = config.ServiceURL, ProxyHost = config.ProxyHost };
-            if (int.TryParse(config.MaxErrorRetry, out int retries)) rdsConfig.MaxErrorRetry = retries;
-            if (int.TryParse(config.ProxyPort, out int port)) rdsConfig.ProxyPort = port;
-            if (!string.IsNullOrEmpty(config.ProxyUsername)) rdsConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
-            client = new AmazonRDSClient(config.AccessKeyID, config.SecretAccessKeyID, rdsConfig);
+            client = new AmazonRDSClient(config.AccessKeyID, config.SecretAccessKeyID, AmazonConnection.ConfigureQuery(new AmazonRDSConfig(), config));
         }
 
         public List<RDSSecurityGroupConstruct> AuthorizeDBSecurityGroup(string groupName, string cidrip, string ec2Group, string ec2OwnerID) =>
