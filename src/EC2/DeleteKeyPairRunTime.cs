@@ -4,7 +4,6 @@ using BelveNex.Plugins.Amazon.Binders.EC2;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Plugins.Types;
-using BelveNex.Plugins.Use;
 using BelveNex.Resources.Plugins.Amazon;
 using System;
 

@@ -28,8 +28,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             {
                 ThreadExecution.Execute(delegate
                 {
-                    // Release address
-                    ec2client.ReleaseAddress(publicIP);
+                    // Disassociate address
+                    ec2client.DisassociateAddress(publicIP);
 
                 }, this);
             }

@@ -239,9 +239,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 			}
 			catch (Exception ex)
             {
-                // Instance ID is not put into ErrorArgs here, unlike stop, terminate and reboot,
-                // so a not-found message carries no ID.
                 ErrorArgs arg = new ErrorArgs();
+                arg.EC2InstanceId = instanceID;
                 GetEC2Error(ex, arg);
             }
 
