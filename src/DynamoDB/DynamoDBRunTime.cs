@@ -1,9 +1,12 @@
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders;
+using BelveNex.Plugins.Amazon.Binders.EC2;
+using BelveNex.Plugins.Amazon.Constructs.EC2;
 using BelveNex.Plugins.Runtime;
 using System;
 using System.Diagnostics.Contracts;
 using BelveNex.Plugins.Amazon.Constructs.DynamoDB;
+using BelveNex.Plugins.Amazon.Constructs.SES;
 using Amazon.DynamoDBv2;
 using BelveNex.Plugins.Types;
 
