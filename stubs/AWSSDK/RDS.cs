@@ -20,8 +20,6 @@ namespace Amazon.RDS
 
     public class AmazonRDSException : AmazonServiceException
     {
-        public AmazonRDSException(string message) : base(message) { }
-        public AmazonRDSException(string message, Exception innerException) : base(message, innerException) { }
         public AmazonRDSException(string message, Exception innerException, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
             : base(message, innerException, errorType, errorCode, requestId, statusCode) { }
     }

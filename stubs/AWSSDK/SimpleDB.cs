@@ -22,8 +22,6 @@ namespace Amazon.SimpleDB
 
     public class AmazonSimpleDBException : AmazonServiceException
     {
-        public AmazonSimpleDBException(string message) : base(message) { }
-        public AmazonSimpleDBException(string message, Exception innerException) : base(message, innerException) { }
         public AmazonSimpleDBException(string message, Exception innerException, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
             : base(message, innerException, errorType, errorCode, requestId, statusCode) { }
     }

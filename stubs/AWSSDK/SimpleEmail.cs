@@ -22,8 +22,6 @@ namespace Amazon.SimpleEmail
 
     public class AmazonSimpleEmailServiceException : AmazonServiceException
     {
-        public AmazonSimpleEmailServiceException(string message) : base(message) { }
-        public AmazonSimpleEmailServiceException(string message, Exception innerException) : base(message, innerException) { }
         public AmazonSimpleEmailServiceException(string message, Exception innerException, ErrorType errorType, string errorCode, string requestId, HttpStatusCode statusCode)
             : base(message, innerException, errorType, errorCode, requestId, statusCode) { }
     }
