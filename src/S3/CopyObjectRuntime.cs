@@ -13,10 +13,8 @@ using BelveNex.Plugins.Amazon.Binders.S3;
 using System.Security.Policy;
 using System.IO;
 using BelveNex.Plugins.Amazon.Client;
-using BelveNex.Libraries.AWS.Amazon;
 using BelveNex.Libraries.AWS.S3.Filter;
 using System.Collections.Specialized;
-using BelveNex.Utilities.v11.IO;
 using AmazonResources = BelveNex.Resources.Plugins.Amazon.R;
 
 #endregion USING REGIONS
@@ -87,8 +85,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             s3Filter.MatchCase = binder.MatchCase;
             s3Filter.ExcludeMask = binder.ExcludeMask;
             s3Filter.RegularExpression = binder.ExcludeRegularExpression;
-            // Both date conditions set IsOlder and OlderDateTime. If both are enabled, the
-            // newer-than date overwrites the older-than date.
+            // The older-than and newer-than dates each limit the keys; both may be set.
             if (binder.HasIfOlderThan)
             {
                 s3Filter.IsOlder = true;
@@ -96,12 +93,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             if (binder.HasIfNewerThan)
             {
-                s3Filter.IsOlder = true;
-                s3Filter.OlderDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
+                s3Filter.IsNewer = true;
+                s3Filter.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
             }
 
             Log(AmazonResources.ActivityRunningS3GetObject, keyName, bucketName);
-            List<string> listKeyNames = s3Client.GetObjectsFilter(s3Filter);
+            List<string> listKeyNames = s3Config.GetObjectsFilter(s3Filter);
             int totalKeyNameItems = listKeyNames.Count;
             Log(AmazonResources.ActivityRunningS3TotalObjectsToCopy, totalKeyNameItems.ToString());
             S3ObjectItemConstruct s3ObjectItem = null;

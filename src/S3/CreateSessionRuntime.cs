@@ -2,7 +2,6 @@ using BelveNex.Plugins.Amazon.Activities.S3;
 using BelveNex.Plugins.Amazon.Binders.S3;
 using BelveNex.Plugins.Amazon.Client;
 using BelveNex.Plugins.Amazon.Constructs.S3;
-using BelveNex.Plugins.AmlDom;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Resources.Plugins.Amazon;
 using System;

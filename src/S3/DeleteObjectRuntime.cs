@@ -62,8 +62,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             s3Filter.MatchCase = binder.MatchCase;
             s3Filter.ExcludeMask = binder.ExcludeMask;
             s3Filter.RegularExpression = binder.ExcludeRegularExpression;
-            // As in the copy step, the newer-than date replaces the older-than date when both are
-            // set.
+            // As in the copy step, the older-than and newer-than dates each limit the keys.
             if (binder.HasIfOlderThan)
             {
                 s3Filter.IsOlder = true;
@@ -71,14 +70,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             if (binder.HasIfNewerThan)
             {
-                s3Filter.IsOlder = true;
-                s3Filter.OlderDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
+                s3Filter.IsNewer = true;
+                s3Filter.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
             }
             List<string> keyNames = null;
             //Loop through all the keys
             try
             {
-                keyNames = s3Client.GetObjectsFilter(s3Filter);
+                keyNames = s3Config.GetObjectsFilter(s3Filter);
                 int totalKeys = keyNames.Count;
                 // No matching keys is not an error here. The step simply deletes nothing.
                 if (totalKeys > 0)

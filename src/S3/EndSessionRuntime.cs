@@ -1,5 +1,4 @@
 using BelveNex.Plugins.Amazon.Activities.S3;
-using BelveNex.Plugins.AmlDom;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Resources.Plugins.Amazon;
 using System;

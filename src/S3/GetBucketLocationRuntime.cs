@@ -39,7 +39,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string bucketName = binder.RBucketName;
             string result = binder.RResulatVariable;
 
-            this.Log(R.ActivityRunningS3GetBucketVersioning, bucketName, result);
+            this.Log(R.ActivityRunningS3GetBucketLocation, bucketName, result);
 
             string location = string.Empty;
             try

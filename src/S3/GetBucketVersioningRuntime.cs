@@ -1,6 +1,5 @@
 #region USING REGIONS
 
-using BelveNex.Plugins.Amazon.Activities.Common;
 using BelveNex.Plugins.Amazon.Activities.S3;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders.S3;

@@ -9,7 +9,6 @@ using BelveNex.Plugins.Types;
 using System;
 using BelveNex.Plugins.Amazon.Binders.S3;
 using BelveNex.Plugins.Amazon.Client;
-using BelveNex.Utilities.v11.DateTimeInfo;
 using System.Collections.Specialized;
 using AmazonResources = BelveNex.Resources.Plugins.Amazon.R;
 #endregion USING REGIONS

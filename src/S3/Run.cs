@@ -578,8 +578,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			}
 			if (fileOptionsClass.HasIfNewerThan)
 			{
-				filter.IsOlder = true;
-				filter.OlderDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
+				filter.IsNewer = true;
+				filter.NewerDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
 
 			}
 			// The key name acts as a mask; only the matching keys are fetched when writing to

@@ -1,7 +1,6 @@
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Binders.S3;
 using BelveNex.Plugins.Amazon.Constructs.S3;
-using BelveNex.Plugins.AmlDom;
 using BelveNex.Plugins.Runtime;
 using BelveNex.Resources.Plugins.Amazon;
 using BelveNex.Utilities.v11;
@@ -136,7 +135,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                     }
                     else if (s3Ex.ErrorCode.Equals(AmazonError.AS7003.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        throw new ActivityException(AmazonError.AS7003, R.ErrorS3FileAlreadyExist_f);
+                        throw new ActivityException(AmazonError.AS7003, R.ErrorS3FileAlreadyExist_f, arg.FileName);
                     }
                     else if (s3Ex.ErrorCode.Equals(AmazonError.AS7004.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {

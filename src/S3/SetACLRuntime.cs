@@ -4,7 +4,6 @@ using BelveNex.Plugins.Amazon.Activities.S3;
 using BelveNex.Plugins.Amazon.Constructs;
 using BelveNex.Plugins.Amazon.Constructs.S3;
 using BelveNex.Plugins.Runtime;
-using BelveNex.Utilities.v11.IO;
 using System;
 using System.Collections.Generic;
 using BelveNex.Plugins.Amazon.Binders.S3;

@@ -68,7 +68,8 @@ namespace BelveNex.Resources.Plugins.Amazon
         public const string ActivityRunningS3DeleteObject = "Deleting object '{0}' from bucket '{1}'.";
         public const string ActivityRunningS3EndSession = "Ending S3 session '{0}'.";
         public const string ActivityRunningS3GetAcl = "Getting the access control list into dataset '{0}'.";
-        public const string ActivityRunningS3GetBucketVersioning = "Reading bucket '{0}' into variable '{1}'.";
+        public const string ActivityRunningS3GetBucketLocation = "Reading the location of bucket '{0}' into variable '{1}'.";
+        public const string ActivityRunningS3GetBucketVersioning = "Reading the versioning state of bucket '{0}' into variable '{1}'.";
         public const string ActivityRunningS3GetBuckets = "Listing buckets into dataset '{0}'.";
         public const string ActivityRunningS3GetObject = "Looking for objects matching '{0}' in bucket '{1}'.";
         public const string ActivityRunningS3GetObjectFile = "Getting object '{0}' into file '{1}'.";
