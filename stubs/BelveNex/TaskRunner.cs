@@ -20,7 +20,6 @@ namespace BelveNex.Plugins.Runtime
 
         public Dictionary<string, string> Variables { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, DataSet> Datasets { get; } = new Dictionary<string, DataSet>(StringComparer.OrdinalIgnoreCase);
-        public Exception Error { get; private set; }
         public bool Aborting { get; set; }
         internal AmRuntime Plugin { get; private set; }
 
@@ -56,9 +55,9 @@ namespace BelveNex.Plugins.Runtime
                 }
                 catch (Exception ex)
                 {
-                    Error = ex is TargetInvocationException ? ex.InnerException : ex;
-                    string code = (Error as ActivityException)?.Code?.ToString() ?? Error.GetType().Name;
-                    Write($"Step {number} ({step.Name} {(string)step.Attribute("ACTIVITY")}) failed: [{code}] {Error.Message}");
+                    Exception error = ex is TargetInvocationException ? ex.InnerException : ex;
+                    string code = (error as ActivityException)?.Code?.ToString() ?? error.GetType().Name;
+                    Write($"Step {number} ({step.Name} {(string)step.Attribute("ACTIVITY")}) failed: [{code}] {error.Message}");
                     return 1;
                 }
             }

@@ -105,12 +105,7 @@ class Query:
         self.output = self.parse_output()
         self.expect("from")
         self.domain = self.name()
-        self.where = self.parse_or() if self.accept("where") else (lambda n, a: True)
-        self.order = None
-        if self.accept("order"):
-            self.expect("by")
-            self.order = (self.operand(), self.accept("desc"))
-            self.accept("asc")
+        self.where = self.parse_or() if self.accept("where") else (lambda at: True)
         self.limit = 100
         if self.accept("limit"):
             limit = self.take(("word",), "a number")
@@ -145,23 +140,8 @@ class Query:
     def name(self):
         return self.take(("name", "word"), "a name")
 
-    def func(self, word):  # itemName() / count(*)
-        if self.peek(word) and self.i + 1 < len(self.toks) and self.toks[self.i + 1] == ("op", "("):
-            self.i += 2
-            if word == "count":
-                self.expect("*")
-            self.expect(")")
-            return True
-        return False
-
     def parse_output(self):
-        if self.accept("*"):
-            return "*"
-        if self.func("count"):
-            return "count"
-        if self.func("itemname"):
-            return "itemName"
-        return self.listof(self.name)
+        return "*" if self.accept("*") else self.listof(self.name)
 
     def listof(self, read, separator=","):
         items = [read()]
@@ -169,46 +149,33 @@ class Query:
             items.append(read())
         return items
 
-    def operand(self):  # None stands for itemName()
-        return None if self.func("itemname") else self.name()
-
-    # A predicate is a function of (item name, {attribute name: [values]}) -> bool.
+    # A predicate is a function of {attribute name: [values]} -> bool.
     def parse_or(self):
         parts = self.listof(self.parse_and, "or")
-        return lambda n, at: any(p(n, at) for p in parts)
+        return lambda at: any(p(at) for p in parts)
 
     def parse_and(self):
         parts = self.listof(self.parse_not, "and")
-        return lambda n, at: all(p(n, at) for p in parts)
+        return lambda at: all(p(at) for p in parts)
 
     def parse_not(self):
         if self.accept("not"):
             inner = self.parse_not()
-            return lambda n, at: not inner(n, at)
+            return lambda at: not inner(at)
         if self.accept("("):
             inner = self.parse_or()
             self.expect(")")
             return inner
-        attr = self.operand()
-        values = (lambda n, at: [n]) if attr is None else (lambda n, at: at.get(attr, []))
+        attr = self.name()
+        values = lambda at: at.get(attr, [])
         if self.accept("is"):
             negate = self.accept("not")
             self.expect("null")
-            return lambda n, at: bool(values(n, at)) == negate
-        if self.accept("between"):
-            lo = self.value()
-            self.expect("and")
-            hi = self.value()
-            return lambda n, at: any(lo <= v <= hi for v in values(n, at))
-        if self.accept("in"):
-            self.expect("(")
-            wanted = self.listof(self.value)
-            self.expect(")")
-            return lambda n, at: any(v in wanted for v in values(n, at))
+            return lambda at: bool(values(at)) == negate
         negate = self.accept("not")
         if self.accept("like"):
             pat = re.compile("^" + ".*".join(map(re.escape, self.value().split("%"))) + "$", re.S)
-            return lambda n, at: any(bool(pat.match(v)) != negate for v in values(n, at))
+            return lambda at: any(bool(pat.match(v)) != negate for v in values(at))
         if negate:
             raise bad_query("expected 'like' after 'not'")
         op, val = self.take(("op",), "an operator"), self.value()
@@ -216,7 +183,7 @@ class Query:
                 "<=": str.__le__, ">": str.__gt__, ">=": str.__ge__}.get(op)
         if test is None:
             raise bad_query(f"unexpected {op!r}")
-        return lambda n, at: any(test(v, val) for v in values(n, at))
+        return lambda at: any(test(v, val) for v in values(at))
 
 
 def select(self):
@@ -227,22 +194,16 @@ def select(self):
         attrs = {}
         for n, v in pairs(item):
             attrs.setdefault(n, []).append(v)
-        if attrs and q.where(name, attrs):
+        if attrs and q.where(attrs):
             rows.append((name, attrs))
-    if q.output == "count":
-        return ActionResult({"Items": [{"Name": "Domain", "Attributes": [{"Name": "Count", "Value": str(len(rows))}]}]})
-    if q.order:
-        key, desc = q.order
-        rows = sorted((r for r in rows if key is None or key in r[1]),
-                      key=lambda r: r[0] if key is None else r[1][key][0], reverse=desc)
     try:
         start = int(base64.b64decode(self._get_param("NextToken") or "MA==").decode())
     except ValueError:
         raise SdbError("InvalidNextToken", "The specified next token is not valid.")
     items = []
     for name, attrs in rows[start:start + q.limit]:
-        keep = attrs if q.output == "*" else {} if q.output == "itemName" else {n: attrs[n] for n in q.output if n in attrs}
-        if keep or q.output == "itemName":
+        keep = attrs if q.output == "*" else {n: attrs[n] for n in q.output if n in attrs}
+        if keep:
             items.append({"Name": name, "Attributes": [{"Name": n, "Value": v} for n, vs in keep.items() for v in vs]})
     result = {"Items": items}
     if start + q.limit < len(rows):

@@ -1,17 +1,37 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using Amazon;
 using Amazon.Runtime;
 using Amazon.Runtime.QueryStub;
+using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Constructs;
 
 namespace BelveNex.Plugins.Amazon.Client
 {
     /// <summary>
-    /// Turns a session's connection settings into the SDK's credentials and client settings.
+    /// Turns a session's connection settings into the SDK's credentials and client settings, and runs
+    /// the clients' calls.
     /// </summary>
     internal static class AmazonConnection
     {
+        /// <summary>
+        /// Runs a service call; a service error whose code is in codes is rethrown with its code set to
+        /// the name of the AmazonError member that stands for it.
+        /// </summary>
+        public static T Call<T>(Func<T> call, Dictionary<string, AmazonError> codes)
+        {
+            try
+            {
+                return call();
+            }
+            catch (AmazonServiceException ex) when (ex.ErrorCode != null && codes.ContainsKey(ex.ErrorCode))
+            {
+                ex.ErrorCode = codes[ex.ErrorCode].ToString();
+                throw;
+            }
+        }
+
         public static AWSCredentials Credentials(ConfigConstruct config) =>
             new BasicAWSCredentials(config.AccessKeyID ?? string.Empty, config.SecretAccessKeyID ?? string.Empty);
 

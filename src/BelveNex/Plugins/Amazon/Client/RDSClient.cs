@@ -155,16 +155,6 @@ namespace BelveNex.Plugins.Amazon.Client
             string.Join(", ", parent.Elements(list).Descendants(name).Select(v => v.Value));
 
         private XElement Call(string action, params (string Name, string Value)[] parameters)
-        {
-            try
-            {
-                return client.Invoke(action, parameters.Where(p => !string.IsNullOrEmpty(p.Value)).ToDictionary(p => p.Name, p => p.Value));
-            }
-            catch (AmazonRDSException ex) when (ex.ErrorCode != null && ErrorCodes.ContainsKey(ex.ErrorCode))
-            {
-                ex.ErrorCode = ErrorCodes[ex.ErrorCode].ToString();
-                throw;
-            }
-        }
+            => AmazonConnection.Call(() => client.Invoke(action, parameters.Where(p => !string.IsNullOrEmpty(p.Value)).ToDictionary(p => p.Name, p => p.Value)), ErrorCodes);
     }
 }

@@ -335,17 +335,6 @@ namespace BelveNex.Plugins.Amazon.Client
             : user.Contains("@") ? $"emailAddress=\"{user}\""
             : $"id=\"{user}\"";
 
-        private static T Call<T>(Func<T> call)
-        {
-            try
-            {
-                return call();
-            }
-            catch (AmazonS3Exception ex) when (ex.ErrorCode != null && ErrorCodes.ContainsKey(ex.ErrorCode))
-            {
-                ex.ErrorCode = ErrorCodes[ex.ErrorCode].ToString();
-                throw;
-            }
-        }
+        private static T Call<T>(Func<T> call) => AmazonConnection.Call(call, ErrorCodes);
     }
 }

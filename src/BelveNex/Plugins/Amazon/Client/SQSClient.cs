@@ -96,17 +96,6 @@ namespace BelveNex.Plugins.Amazon.Client
         private static string Join(Dictionary<string, string> attributes) =>
             attributes == null ? string.Empty : string.Join("; ", attributes.Select(a => a.Key + "=" + a.Value));
 
-        private static T Call<T>(Func<T> call)
-        {
-            try
-            {
-                return call();
-            }
-            catch (AmazonSQSException ex) when (ex.ErrorCode != null && ErrorCodes.ContainsKey(ex.ErrorCode))
-            {
-                ex.ErrorCode = ErrorCodes[ex.ErrorCode].ToString();
-                throw;
-            }
-        }
+        private static T Call<T>(Func<T> call) => AmazonConnection.Call(call, ErrorCodes);
     }
 }

@@ -127,17 +127,7 @@ namespace BelveNex.Plugins.Amazon.Client
             return parameters;
         }
 
-        private XElement Call(string action, Dictionary<string, string> parameters)
-        {
-            try
-            {
-                return client.Invoke(action, parameters);
-            }
-            catch (AmazonSimpleDBException ex) when (ex.ErrorCode != null && ErrorCodes.ContainsKey(ex.ErrorCode))
-            {
-                ex.ErrorCode = ErrorCodes[ex.ErrorCode].ToString();
-                throw;
-            }
-        }
+        private XElement Call(string action, Dictionary<string, string> parameters) =>
+            AmazonConnection.Call(() => client.Invoke(action, parameters), ErrorCodes);
     }
 }
