@@ -1,6 +1,9 @@
 # The AWS emulator stand-in: moto's server plus the actions moto 5.2.1 lacks, added on
 # moto's own backends: SimpleDB DeleteAttributes, DomainMetadata and Select, and RDS
-# RevokeDBSecurityGroupIngress. Usage: python3 stubs/aws/server.py PORT
+# RevokeDBSecurityGroupIngress; and the checks it skips: SimpleDB ListDomains paging and
+# PutAttributes conditions, RDS CreateDBSecurityGroup refusing a name in use, and
+# AuthorizeDBSecurityGroupIngress taking EC2 groups and refusing a rule the group holds.
+# Usage: python3 stubs/aws/server.py PORT
 # moto dispatches a Query-API request's Action by name (DomainMetadata -> domain_metadata)
 # to a method of the service's response class, so adding methods there is enough.
 import base64, re, sys, time, warnings
@@ -34,10 +37,8 @@ def pairs(item):
 
 # ---- SimpleDB DeleteAttributes / DomainMetadata ----
 
-def delete_attributes(self):
-    domain = self.sdb_backend._get_domain(self._get_param("DomainName"))
-    name = self._get_param("ItemName")
-    item = domain.items.get(name)
+def failed_condition(self, item):
+    """The error reply when the request's Expected condition does not hold for item, else None."""
     expected = dict(self._get_param("Expected") or {})
     for key in ("Name", "Value", "Exists"):  # also the SimpleDB form Expected.1.Name
         expected.setdefault(key, self.querystring.get(f"Expected.1.{key}", [None])[0])
@@ -48,6 +49,15 @@ def delete_attributes(self):
         status, headers, body = self.serialized(ActionResult(e))
         headers["status"] = e.status
         return body, headers
+
+
+def delete_attributes(self):
+    domain = self.sdb_backend._get_domain(self._get_param("DomainName"))
+    name = self._get_param("ItemName")
+    item = domain.items.get(name)
+    failed = failed_condition(self, item)
+    if failed:
+        return failed
     if item is None:
         return EmptyResult()
     doomed = self._get_param("Attributes") or []
@@ -57,6 +67,35 @@ def delete_attributes(self):
     if not item.attributes:
         domain.items.pop(name, None)
     return EmptyResult()
+
+
+moto_put_attributes = SimpleDBResponse.put_attributes
+
+
+def put_attributes(self):
+    domain = self.sdb_backend._get_domain(self._get_param("DomainName"))
+    return failed_condition(self, domain.items.get(self._get_param("ItemName"))) or moto_put_attributes(self)
+
+
+def list_domains(self):
+    names = list(self.sdb_backend.list_domains())
+    start = next_token_start(self)
+    count = int(self._get_param("MaxNumberOfDomains") or 100)
+    result = {"DomainNames": names[start:start + count]}
+    if start + count < len(names):
+        result["NextToken"] = next_token(start + count)
+    return ActionResult(result)
+
+
+def next_token_start(self):
+    try:
+        return int(base64.b64decode(self._get_param("NextToken") or "MA==").decode())
+    except ValueError:
+        raise SdbError("InvalidNextToken", "The specified next token is not valid.")
+
+
+def next_token(start):
+    return base64.b64encode(str(start).encode()).decode()
 
 
 def check_condition(item, expected):
@@ -196,10 +235,7 @@ def select(self):
             attrs.setdefault(n, []).append(v)
         if attrs and q.where(attrs):
             rows.append((name, attrs))
-    try:
-        start = int(base64.b64decode(self._get_param("NextToken") or "MA==").decode())
-    except ValueError:
-        raise SdbError("InvalidNextToken", "The specified next token is not valid.")
+    start = next_token_start(self)
     items = []
     for name, attrs in rows[start:start + q.limit]:
         keep = attrs if q.output == "*" else {n: attrs[n] for n in q.output if n in attrs}
@@ -207,45 +243,63 @@ def select(self):
             items.append({"Name": name, "Attributes": [{"Name": n, "Value": v} for n, vs in keep.items() for v in vs]})
     result = {"Items": items}
     if start + q.limit < len(rows):
-        result["NextToken"] = base64.b64encode(str(start + q.limit).encode()).decode()
+        result["NextToken"] = next_token(start + q.limit)
     return ActionResult(result)
 
 
-# ---- RDS: AuthorizeDBSecurityGroupIngress for EC2 groups too, and its reverse ----
+# ---- RDS: CreateDBSecurityGroup once a name, AuthorizeDBSecurityGroupIngress for EC2 groups too and once a rule, and its reverse ----
 
+moto_create_group = RDSResponse.create_db_security_group
 moto_authorize = RDSResponse.authorize_db_security_group_ingress
+
+
+def create_db_security_group(self):
+    name = self.params.get("DBSecurityGroupName")
+    if name in self.backend.security_groups:
+        raise RDSClientError("DBSecurityGroupAlreadyExists", f"A DB security group named {name} already exists.")
+    return moto_create_group(self)
 
 
 def authorize_db_security_group_ingress(self):
     p = self.params
+    group = self.backend.describe_security_groups(p.get("DBSecurityGroupName"))[0]
+    if find_rule(self, group):
+        raise RDSClientError("AuthorizationAlreadyExists", "The specified CIDRIP or EC2 security group is already authorized for the specified DB security group.")
     if p.get("CIDRIP") or not (p.get("EC2SecurityGroupName") or p.get("EC2SecurityGroupId")):
         return moto_authorize(self)
-    group = self.backend.describe_security_groups(p.get("DBSecurityGroupName"))[0]
     group.authorize_security_group(SimpleNamespace(
         name=p.get("EC2SecurityGroupName") or "", id=p.get("EC2SecurityGroupId") or "",
         owner_id=p.get("EC2SecurityGroupOwnerId") or self.current_account))
     return ActionResult({"DBSecurityGroup": group})
 
 
-def revoke_db_security_group_ingress(self):
+def find_rule(self, group):
+    """The group's rule that the request names: its CIDR, or the first EC2 group that fits; None when it has none."""
     p = self.params
-    group = self.backend.describe_security_groups(p.get("DBSecurityGroupName"))[0]
     cidr, sg_name, sg_id, owner = (p.get(k) for k in ("CIDRIP", "EC2SecurityGroupName", "EC2SecurityGroupId", "EC2SecurityGroupOwnerId"))
     if cidr and cidr in group._ip_ranges:
-        group._ip_ranges.remove(cidr)
-    else:
-        found = [sg for sg in group._ec2_security_groups if not cidr and (sg_name or sg_id)
-                 and (not sg_name or sg.name == sg_name) and (not sg_id or sg.id == sg_id)
-                 and (not owner or sg.owner_id == owner)]
-        if not found:
-            raise RDSClientError("AuthorizationNotFound", "Specified CIDRIP or EC2 security group is not authorized for the specified DB security group.")
-        group._ec2_security_groups.remove(found[0])
+        return cidr
+    found = [sg for sg in group._ec2_security_groups if not cidr and (sg_name or sg_id)
+             and (not sg_name or sg.name == sg_name) and (not sg_id or sg.id == sg_id)
+             and (not owner or sg.owner_id == owner)]
+    return found[0] if found else None
+
+
+def revoke_db_security_group_ingress(self):
+    group = self.backend.describe_security_groups(self.params.get("DBSecurityGroupName"))[0]
+    rule = find_rule(self, group)
+    if rule is None:
+        raise RDSClientError("AuthorizationNotFound", "Specified CIDRIP or EC2 security group is not authorized for the specified DB security group.")
+    (group._ip_ranges if isinstance(rule, str) else group._ec2_security_groups).remove(rule)
     return ActionResult({"DBSecurityGroup": group})
 
 
 SimpleDBResponse.delete_attributes = delete_attributes
+SimpleDBResponse.put_attributes = put_attributes
+SimpleDBResponse.list_domains = list_domains
 SimpleDBResponse.domain_metadata = domain_metadata
 SimpleDBResponse.select = select
+RDSResponse.create_db_security_group = create_db_security_group
 RDSResponse.authorize_db_security_group_ingress = authorize_db_security_group_ingress
 RDSResponse.revoke_db_security_group_ingress = revoke_db_security_group_ingress
 

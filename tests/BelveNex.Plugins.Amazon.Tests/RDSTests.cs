@@ -202,5 +202,18 @@ namespace BelveNex.Plugins.Amazon.Tests
             Fails(Run(Group("bare-group") + Cidr("revoke_security_group", "bare-group")),
                 "DBSecurityGroupIngressNotFound", "The access rule was not found in DB security group 'bare-group'.");
         }
+
+        [Fact]
+        public void ASecurityGroupNameInUseGivesItsOwnMessage()
+        {
+            Fails(Run(Group("twin-group") + Group("twin-group")), "DBSecurityGroupAlreadyExists", "The DB security group 'twin-group' already exists.");
+        }
+
+        [Fact]
+        public void ARuleTheGroupHoldsGivesItsOwnMessage()
+        {
+            Fails(Run(Group("held-group") + Cidr("authorize_security_group", "held-group") + Cidr("authorize_security_group", "held-group")),
+                "DBSecurityGroupIngressAlreadyExists", "The access rule already exists in DB security group 'held-group'.");
+        }
     }
 }

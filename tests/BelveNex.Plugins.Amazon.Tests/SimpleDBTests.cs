@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -119,6 +120,34 @@ namespace BelveNex.Plugins.Amazon.Tests
             var result = Run(Step("create_domain", "deleted-domain") + Step("delete_domain", "deleted-domain") + Get("deleted-domain"));
             Assert.Equal(1, result.ExitCode);
             Assert.Contains("[E8008] The domain 'deleted-domain' does not exist.", result.Output);
+        }
+
+        [Fact]
+        public void ListDomainsPagesByItsNextToken()
+        {
+            Run(Step("create_domain", "page-one") + Step("create_domain", "page-two") + Step("create_domain", "page-three")).Succeeded();
+            var all = Run("<AMSIMPLEDB ACTIVITY='list_domains' SESSION='s' DATASET='domains'/>").Succeeded();
+            var paged = new List<string>();
+            string token = "";
+            do
+            {
+                var page = Run($"<AMSIMPLEDB ACTIVITY='list_domains' SESSION='s' MAXNO='2' NEXTTOKEN='{token}' DATASET='domains' RESULTVARIABLE='next'/>").Succeeded();
+                Assert.InRange(Rows(page, "domains").Length, 1, 2);
+                paged.AddRange(Rows(page, "domains"));
+                page.Runner.Variables.TryGetValue("next", out token);
+            } while (token != null);
+            Assert.Equal(Rows(all, "domains"), paged);
+            Assert.Contains("page-three", paged);
+        }
+
+        [Fact]
+        public void AConditionalPutThatFailsStoresNothing()
+        {
+            var result = Run(People("guarded-domain")
+                + Step("put_attributes", "guarded-domain", "ITEMNAME='ann' ATTRIBUTENAME='city' ATTRIBUTEVALUE='Rome' ISEXIST='true'", "<ATTRIBUTE NAME='age' VALUE='99'/>"));
+            Assert.Equal(1, result.ExitCode);
+            Assert.Contains("[E8003] The SimpleDB request failed: Conditional check failed.", result.Output);
+            Assert.Equal(new[] { "age=31", "city=Oslo" }, Rows(Run(Get("guarded-domain")).Succeeded(), "ann").OrderBy(r => r));
         }
     }
 }
