@@ -35,13 +35,13 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             }
             catch (AmAbortException)
             {
-                // An abort is rethrown; other failures go to GetEC2Error with no extra details.
+                // An abort is rethrown unchanged.
                 throw;
             }
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
-
+                error.PublicIP = publicIP;
                 GetEC2Error(exc, error);
             }
 

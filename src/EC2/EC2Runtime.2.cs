@@ -157,6 +157,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 			catch (Exception ex)
             {
                 ErrorArgs arg = new ErrorArgs();
+                arg.KeyPairName = keyPairName;
+                arg.SecurityGroupName = securityGroup;
                 GetEC2Error(ex, arg);
             }
 

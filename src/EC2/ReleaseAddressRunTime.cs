@@ -41,9 +41,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             }
             catch (Exception exc)
             {
-                // No address is put into the error here, so the report does not name it.
                 ErrorArgs error = new ErrorArgs();
-
+                error.PublicIP = publicIP;
                 GetEC2Error(exc, error);
             }
 

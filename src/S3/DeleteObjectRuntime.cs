@@ -96,9 +96,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             catch (Exception ex)
             {
-                // Only the bucket name is passed to the error report, not the key that failed.
                 ErrorArgs args1 = new ErrorArgs();
                 args1.BucketName = bucketName;
+                args1.S3KeyName = keyName;
                 GetS3Error(ex, args1);
             }
             Progress = 90;

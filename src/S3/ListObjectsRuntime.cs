@@ -87,7 +87,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             catch (System.Exception ex)
             {
                 ErrorArgs args1 = new ErrorArgs();
-                // The error is reported with an empty ErrorArgs, so no bucket name goes with it.
+                args1.BucketName = bucketName;
                 GetS3Error(ex, args1);
             }
 

@@ -92,8 +92,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             catch (System.Exception ex)
             {
-                // The error is reported with an empty ErrorArgs, so no bucket name goes with it.
                 ErrorArgs args1 = new ErrorArgs();
+                args1.BucketName = bucketName;
                 GetS3Error(ex, args1);
             }
 

@@ -305,6 +305,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 					catch (Exception ex)
 					{
 						ErrorArgs error = new ErrorArgs();
+						error.BucketName = bucketName;
 						GetS3Error(ex, error);
 					}
 				}
@@ -338,6 +339,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				catch (Exception ex)
 				{
 					ErrorArgs error = new ErrorArgs();
+					error.BucketName = bucketName;
 					GetS3Error(ex, error);
 				}
 			}

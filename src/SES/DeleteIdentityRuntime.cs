@@ -32,7 +32,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    sqsClient.DeleteIdentity(binder.Identity);
+                    sqsClient.DeleteIdentity(binder.RIdentity);
                 }, this);
             }
             catch (AmAbortException)

@@ -49,7 +49,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ErrorArgs arg = new ErrorArgs();
                 GetSESError(ex, arg);
             }
-            CreateDataset(binder.ResultDataset, resultDataset);
+            CreateDataset(binder.RResultDataset, resultDataset);
             Progress = ProgressValue.RESULTCREATED;
         }
         #endregion

@@ -51,7 +51,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ErrorArgs arg = new ErrorArgs();
                 GetSESError(ex, arg);
             }
-            CreateDataset(binder.ResultDataset, resultDataset);
+            CreateDataset(binder.RResultDataset, resultDataset);
 
             // The same check as above keeps CreateDataset from receiving a null dataset that was
             // never fetched.

@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 {
                     // Only a domain's verification returns a token; it is stored for domains, and
                     // e-mail identities leave the variable untouched.
-                    token = sqsClient.VerifyIdentity(binder.Identity, binder.IdentityType);
+                    token = sqsClient.VerifyIdentity(binder.RIdentity, binder.IdentityType);
                 }, this);
             }
             catch (AmAbortException)

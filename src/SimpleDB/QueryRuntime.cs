@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 using BelveNex.Plugins;
 using BelveNex.Plugins.Amazon.Actions;
@@ -60,6 +61,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             {
                 ErrorArgs er = new ErrorArgs();
                 er.Query = query;
+                er.DomainName = Regex.Match(query, @"\bfrom\s+`?([^`\s]+)", RegexOptions.IgnoreCase).Groups[1].Value;
                 GetSDBError(ex, er);
             }
             // No dataset is created when nothing matches, so a dataset from an earlier run keeps

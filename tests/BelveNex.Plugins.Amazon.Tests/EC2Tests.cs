@@ -335,5 +335,13 @@ namespace BelveNex.Plugins.Amazon.Tests
             var result = Run(Allocate + Step("release_address", "PUBLICIP='%ip%'") + Addresses).Succeeded();
             Assert.DoesNotContain(result.Runner.Variables["ip"], Column(result, "addresses", "PublicIP"));
         }
+
+        [Fact]
+        public void AnUnknownAddressIsNamed()
+        {
+            var result = Run(Step("release_address", "PUBLICIP='198.51.100.7'"));
+            Assert.Equal(1, result.ExitCode);
+            Assert.Contains("[AmazonEC2InvalidAddressNotFound] The address '198.51.100.7' was not found.", result.Output);
+        }
     }
 }

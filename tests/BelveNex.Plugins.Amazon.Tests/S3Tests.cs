@@ -225,6 +225,7 @@ namespace BelveNex.Plugins.Amazon.Tests
         {
             var result = Run("<AMS3 ACTIVITY='delete_bucket' SESSION='s' BUCKETNAME='missing-bucket'/>");
             Assert.Contains("[PW155] The bucket 'missing-bucket' does not exist.", result.Output);
+            Assert.Contains("[PW155] The bucket 'missing-bucket' does not exist.", Run(Keys("missing-bucket")).Output);
         }
 
         [Fact]

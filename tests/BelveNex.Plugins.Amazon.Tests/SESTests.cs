@@ -91,5 +91,15 @@ namespace BelveNex.Plugins.Amazon.Tests
             Assert.Contains("[PW121]", result.Output);
             Assert.Contains("not verified stranger@example.com", result.Output);
         }
+
+        [Fact]
+        public void AnIdentityGivenByAVariableIsVerifiedAndDeleted()
+        {
+            string variable = "<AMVARIABLE NAME='who' VALUE='variable@example.com'/>";
+            var verified = Run(variable + Verify("%who%") + List).Succeeded();
+            Assert.Contains("variable@example.com", Identities(verified));
+            var deleted = Run(variable + "<AMSES ACTIVITY='delete_identity' SESSION='s' IDENTITY='%who%'/>" + List).Succeeded();
+            Assert.DoesNotContain("variable@example.com", Identities(deleted));
+        }
     }
 }

@@ -149,5 +149,13 @@ namespace BelveNex.Plugins.Amazon.Tests
             Assert.Contains("[E8003] The SimpleDB request failed: Conditional check failed.", result.Output);
             Assert.Equal(new[] { "age=31", "city=Oslo" }, Rows(Run(Get("guarded-domain")).Succeeded(), "ann").OrderBy(r => r));
         }
+
+        [Fact]
+        public void AnUnknownDomainIsNamedInTheQuerysMessage()
+        {
+            var result = Run(Query("select * from `no-such-domain`"));
+            Assert.Equal(1, result.ExitCode);
+            Assert.Contains("[E8008] The domain 'no-such-domain' does not exist.", result.Output);
+        }
     }
 }
