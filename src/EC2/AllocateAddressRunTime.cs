@@ -50,7 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
             // The variable is only set when there is both an address and a variable name;
             // otherwise it keeps its old value.
-            if ((publicIp != String.Empty) && (resultVariable != String.Empty))
+            if ((publicIp != String.Empty) && !String.IsNullOrEmpty(resultVariable))
             {
                 UpdateVariable(resultVariable, publicIp);
             }

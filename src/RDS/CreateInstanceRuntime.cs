@@ -43,8 +43,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
             string engine = binder.Engine;
             string dataset = binder.Dataset;
             int backupPeriod = 0;
-            // An empty engine defaults to MySQL; a null engine is passed through unchanged.
-            if (engine == string.Empty)
+            // An empty or missing engine defaults to MySQL.
+            if (string.IsNullOrEmpty(engine))
                 engine = "MySQL";
 
             RDSDBInstanceConstruct instanceConstruct = new RDSDBInstanceConstruct();

@@ -67,7 +67,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             this.Progress = 60;
             // An empty location or an empty variable name skips the update, leaving the variable
             // as it was.
-            if (location != string.Empty && result != string.Empty)
+            if (location != string.Empty && !string.IsNullOrEmpty(result))
             {
                 this.UpdateVariable(result, location);
             }

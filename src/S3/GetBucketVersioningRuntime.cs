@@ -68,9 +68,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 GetS3Error(ex, args1);
             }
             Progress = 60;
-            // Uses reference inequality against string.Empty, so a null value or a null variable
-            // name passes this check.
-            if (bucketLocation != string.Empty && resultVariable != string.Empty)
+            if (!string.IsNullOrEmpty(bucketLocation) && !string.IsNullOrEmpty(resultVariable))
             {
                 UpdateVariable(resultVariable, bucketLocation);
             }

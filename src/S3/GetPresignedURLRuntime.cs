@@ -81,7 +81,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
 
             //Set the value back to variable
-            if (url != string.Empty && resultVariable != string.Empty)
+            if (url != string.Empty && !string.IsNullOrEmpty(resultVariable))
             {
                 UpdateVariable(resultVariable, url);
             }

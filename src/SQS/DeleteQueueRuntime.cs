@@ -47,7 +47,6 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             catch (Exception ex)
             {
                 ErrorArgs e = new ErrorArgs();
-                // Only QueueURL is filled in, but GetSQSError's queue messages read QueueName.
                 e.QueueURL = queueURL;
                 GetSQSError(ex, e);
             }

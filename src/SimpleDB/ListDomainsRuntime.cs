@@ -61,7 +61,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
 
             // The token variable is left unchanged on the last page or when no result variable is
             // set.
-            if (retunNextToken != String.Empty && result != String.Empty)
+            if (retunNextToken != String.Empty && !String.IsNullOrEmpty(result))
             {
                 UpdateVariable(result, retunNextToken);
             }

@@ -308,6 +308,13 @@ namespace BelveNex.Plugins.Amazon.Tests
         }
 
         [Fact]
+        public void AllocateAddressWithoutAVariableRuns()
+        {
+            var result = Run(Step("allocate_address") + Addresses).Succeeded();
+            Assert.NotEmpty(result.Runner.Datasets["addresses"].Rows);
+        }
+
+        [Fact]
         public void AssociateAddressLinksItToTheInstance()
         {
             var result = Run(Associate + Addresses).Succeeded();

@@ -53,6 +53,15 @@ namespace BelveNex.Plugins.Amazon.Tests
         }
 
         [Fact]
+        public void ListIdentitiesStoresTheDatasetItLogs()
+        {
+            var result = Run("<AMVARIABLE NAME='ds' VALUE='named'/>" + Verify("named@example.com")
+                + "<AMSES ACTIVITY='list_identities' SESSION='s' RESULTDATASET='%ds%'/>").Succeeded();
+            Assert.Contains("Listing identities into dataset 'named'.", result.Output);
+            Assert.Contains(new object[] { "named@example.com" }, result.Runner.Datasets["named"].Rows);
+        }
+
+        [Fact]
         public void VerifiedDomainStoresItsToken()
         {
             var result = Run(Verify("token.example", "Domain")).Succeeded();

@@ -112,14 +112,19 @@ namespace BelveNex.Plugins.Amazon.Tests
             Assert.Equal("DelaySeconds=7", result.Runner.Variables["attributes"]);
         }
 
-        [Fact]
-        public void AddAndRemovePermissionChangeThePolicy()
-        {
-            string add = "<AMSQS ACTIVITY='add_permission' SESSION='s' QUEUEURL='%url%' LABEL='share' ACTIONNAME='SendMessage' ACCOUNTID='123456789012'/>";
-            var added = Run(CreateQueue("permission-queue") + add + Attributes("Policy")).Succeeded();
-            Assert.Contains("share", added.Runner.Variables["attributes"]);
+        private const string AddPermission = "<AMSQS ACTIVITY='add_permission' SESSION='s' QUEUEURL='%url%' LABEL='share' ACTIONNAME='SendMessage' ACCOUNTID='123456789012'/>";
 
-            var removed = Run(CreateQueue("permission-queue") + "<AMSQS ACTIVITY='remove_permission' SESSION='s' QUEUEURL='%url%' LABEL='share'/>"
+        [Fact]
+        public void AddPermissionPutsTheLabelInThePolicy()
+        {
+            var added = Run(CreateQueue("permission-queue") + AddPermission + Attributes("Policy")).Succeeded();
+            Assert.Contains("share", added.Runner.Variables["attributes"]);
+        }
+
+        [Fact]
+        public void RemovePermissionTakesTheLabelOut()
+        {
+            var removed = Run(CreateQueue("unshared-queue") + AddPermission + "<AMSQS ACTIVITY='remove_permission' SESSION='s' QUEUEURL='%url%' LABEL='share'/>"
                 + Attributes("Policy")).Succeeded();
             Assert.DoesNotContain("share", removed.Runner.Variables.TryGetValue("attributes", out string policy) ? policy : "");
         }

@@ -49,10 +49,10 @@ namespace BelveNex.Plugins.Amazon.Tests
         }
 
         [Fact]
-        public void CreatedDomainIsListed()
+        public void CreateDomainMakesAnEmptyDomain()
         {
-            var result = Run(Step("create_domain", "listed-domain") + List).Succeeded();
-            Assert.Contains("listed-domain", Rows(result, "domains"));
+            var result = Run(Step("create_domain", "empty-domain") + Step("get_domain_meta_data", "empty-domain", "DATASET='meta'")).Succeeded();
+            Assert.Equal(new object[] { "0", "0", "0", "0", "0", "0" }, result.Runner.Datasets["meta"].Rows.Single().Take(6));
         }
 
         [Fact]
