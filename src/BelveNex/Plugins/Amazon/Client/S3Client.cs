@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -13,6 +12,7 @@ using Amazon.Util;
 using BelveNex.Libraries.AWS.S3.Filter;
 using BelveNex.Plugins.Amazon.Actions;
 using BelveNex.Plugins.Amazon.Constructs.S3;
+using BelveNex.Resources.Plugins.Amazon;
 
 namespace BelveNex.Plugins.Amazon.Client
 {
@@ -40,60 +40,94 @@ namespace BelveNex.Plugins.Amazon.Client
         public NameValueCollection Headers { get; set; }
         public NameValueCollection Metadata { get; set; }
 
-        /// <summary>With a service URL, addresses buckets by path and signs for the URL's region, else us-east-1.</summary>
+        /// <summary>
+        /// With a service URL, addresses buckets by path and signs for the URL's region, else us-east-1.
+        /// </summary>
         public void ConnectToAmazon(S3ConfigConstruct config)
         {
             AmazonS3Config s3Config = AmazonConnection.Configure(new AmazonS3Config(), config);
             if (!string.IsNullOrEmpty(config.ServiceURL))
             {
                 s3Config.ForcePathStyle = true;
-                s3Config.AuthenticationRegion = AWSSDKUtils.DetermineRegion(config.ServiceURL) ?? "us-east-1";
+                string region = AWSSDKUtils.DetermineRegion(config.ServiceURL);
+                s3Config.AuthenticationRegion = region != null ? region : "us-east-1";
             }
             s3Config.UseHttp = config.CommunicationProtocol == "HTTP";
             client = new AmazonS3Client(AmazonConnection.Credentials(config), s3Config);
             client.BeforeRequestEvent += (sender, e) =>
             {
-                if (Headers != null && e is WebServiceRequestEventArgs request)
+                WebServiceRequestEventArgs request = e as WebServiceRequestEventArgs;
+                if (Headers != null && request != null)
                 {
-                    foreach (string name in Headers) request.Headers[name] = Headers[name];
+                    foreach (string name in Headers)
+                    {
+                        request.Headers[name] = Headers[name];
+                    }
                 }
             };
         }
 
-        public List<BucketConstruct> GetBuckets() =>
-            (Call(() => client.ListBuckets(new ListBucketsRequest())).Buckets ?? new List<S3Bucket>())
-                .Select(b => new BucketConstruct { BucketName = b.BucketName, CreationDate = b.CreationDate }).ToList();
+        public List<BucketConstruct> GetBuckets()
+        {
+            List<S3Bucket> buckets = Call(() => client.ListBuckets(new ListBucketsRequest())).Buckets;
+            var result = new List<BucketConstruct>();
+            if (buckets != null)
+            {
+                foreach (S3Bucket bucket in buckets)
+                {
+                    result.Add(new BucketConstruct { BucketName = bucket.BucketName, CreationDate = bucket.CreationDate });
+                }
+            }
+            return result;
+        }
 
-        /// <summary>Creates a bucket in the region an S3Regions name stands for.</summary>
+        /// <summary>
+        /// Creates a bucket in the region an S3Regions name stands for.
+        /// </summary>
         public void CreateBucket(string bucketName, string region)
         {
             string regionId = Hyphenate(region);
             var request = new PutBucketRequest { BucketName = bucketName, UseClientRegion = false };
-            if (regionId != "us-east-1") request.BucketRegionName = regionId;
+            if (regionId != "us-east-1")
+            {
+                request.BucketRegionName = regionId;
+            }
             Call(() => client.PutBucket(request));
         }
 
-        public void DeleteBucket(string bucketName) => Call(() => client.DeleteBucket(new DeleteBucketRequest { BucketName = bucketName }));
+        public void DeleteBucket(string bucketName)
+        {
+            Call(() => client.DeleteBucket(new DeleteBucketRequest { BucketName = bucketName }));
+        }
 
         public S3ObjectItemConstruct PutObject(S3ObjectRequestConstruct item)
         {
             bool isFile = !string.IsNullOrEmpty(item.FilePath);
             if (isFile && !File.Exists(item.FilePath))
             {
-                throw new AmazonS3Exception($"The file '{item.FilePath}' does not exist.") { ErrorCode = AmazonError.AS7004.ToString() };
+                throw new AmazonS3Exception(string.Format(R.ErrorS3FileNotExist_f, item.FilePath)) { ErrorCode = AmazonError.AS7004.ToString() };
             }
             var request = new PutObjectRequest
             {
                 BucketName = item.BucketName,
                 Key = item.Key,
-                ContentType = Value(item.ContentType),
+                ContentType = GetValueOrNull(item.ContentType),
                 CannedACL = S3CannedACL.FindValue(Hyphenate(item.CannedACL)),
                 StorageClass = S3StorageClass.FindValue(item.AWSStorageClass),
                 Timeout = TimeSpan.FromMilliseconds(item.Timeout)
             };
-            if (isFile) request.FilePath = item.FilePath;
-            else request.ContentBody = item.ContentBody ?? string.Empty;
-            if (item.AWSServerSideEncryption != "None") request.ServerSideEncryptionMethod = ServerSideEncryptionMethod.FindValue(item.AWSServerSideEncryption);
+            if (isFile)
+            {
+                request.FilePath = item.FilePath;
+            }
+            else
+            {
+                request.ContentBody = item.ContentBody != null ? item.ContentBody : string.Empty;
+            }
+            if (item.AWSServerSideEncryption != "None")
+            {
+                request.ServerSideEncryptionMethod = ServerSideEncryptionMethod.FindValue(item.AWSServerSideEncryption);
+            }
             if (item.GenerateMD5Digest)
             {
                 using (MD5 md5 = MD5.Create())
@@ -102,7 +136,10 @@ namespace BelveNex.Plugins.Amazon.Client
                     request.MD5Digest = Convert.ToBase64String(md5.ComputeHash(content));
                 }
             }
-            else request.MD5Digest = Value(item.MD5Digest);
+            else
+            {
+                request.MD5Digest = GetValueOrNull(item.MD5Digest);
+            }
             AddMetadata(request.Metadata);
             PutObjectResponse response = Call(() => client.PutObject(request));
             return new S3ObjectItemConstruct
@@ -113,13 +150,15 @@ namespace BelveNex.Plugins.Amazon.Client
                 StorageClass = item.AWSStorageClass,
                 ContentType = item.ContentType,
                 VersionId = response.VersionId,
-                AmazonId2 = Id2(response),
-                Headers = Join(Headers),
-                Metadata = Join(Metadata)
+                AmazonId2 = GetAmazonId2(response),
+                Headers = JoinNameValues(Headers),
+                Metadata = JoinNameValues(Metadata)
             };
         }
 
-        /// <summary>Lists every page of the filter's bucket and returns the keys the filter selects.</summary>
+        /// <summary>
+        /// Lists every page of the filter's bucket and returns the keys the filter selects.
+        /// </summary>
         public List<string> GetObjectsFilter(S3Filter filter)
         {
             var keys = new List<string>();
@@ -128,9 +167,23 @@ namespace BelveNex.Plugins.Amazon.Client
             do
             {
                 response = Call(() => client.ListObjects(request));
-                List<S3Object> objects = response.S3Objects ?? new List<S3Object>();
-                keys.AddRange(objects.Where(o => filter.IsMatch(o.Key, o.LastModified ?? DateTime.MinValue)).Select(o => o.Key));
-                request.Marker = response.NextMarker ?? objects.LastOrDefault()?.Key;
+                List<S3Object> objects = response.S3Objects != null ? response.S3Objects : new List<S3Object>();
+                foreach (S3Object o in objects)
+                {
+                    if (filter.IsMatch(o.Key, o.LastModified != null ? o.LastModified.Value : DateTime.MinValue))
+                    {
+                        keys.Add(o.Key);
+                    }
+                }
+                if (response.NextMarker != null)
+                {
+                    request.Marker = response.NextMarker;
+                }
+                else
+                {
+                    S3Object last = objects.Count > 0 ? objects[objects.Count - 1] : null;
+                    request.Marker = last != null ? last.Key : null;
+                }
             }
             while (response.IsTruncated == true);
             return keys;
@@ -141,7 +194,7 @@ namespace BelveNex.Plugins.Amazon.Client
             using (GetObjectResponse response = GetObject(bucketName, key, versionId))
             {
                 response.WriteResponseStreamToFile(filePath);
-                return Item(response, key);
+                return CreateObjectItem(response, key);
             }
         }
 
@@ -151,7 +204,7 @@ namespace BelveNex.Plugins.Amazon.Client
             using (var reader = new StreamReader(response.ResponseStream))
             {
                 result = reader.ReadToEnd();
-                return Item(response, key);
+                return CreateObjectItem(response, key);
             }
         }
 
@@ -161,7 +214,7 @@ namespace BelveNex.Plugins.Amazon.Client
             {
                 SourceBucket = item.SourceBucket,
                 SourceKey = item.SourceKey,
-                SourceVersionId = Value(item.SourceVersionId),
+                SourceVersionId = GetValueOrNull(item.SourceVersionId),
                 DestinationBucket = item.DestinationBucket,
                 DestinationKey = item.DestinationKey,
                 MetadataDirective = (S3MetadataDirective)Enum.Parse(typeof(S3MetadataDirective), item.Directive),
@@ -177,27 +230,41 @@ namespace BelveNex.Plugins.Amazon.Client
                 ETag = response.ETag,
                 SourceVersionId = response.SourceVersionId,
                 VersionId = response.VersionId,
-                AmazonId2 = Id2(response),
-                Headers = Join(Headers),
-                Metadata = Join(Metadata)
+                AmazonId2 = GetAmazonId2(response),
+                Headers = JoinNameValues(Headers),
+                Metadata = JoinNameValues(Metadata)
             };
         }
 
-        /// <summary>Deletes a key (or one version); mfaCodes is "serial code" for MFA delete.</summary>
-        public void DeleteObject(string bucketName, string key, string versionId, string mfaCodes) =>
-            Call(() => client.DeleteObject(new DeleteObjectRequest { BucketName = bucketName, Key = key, VersionId = Value(versionId), MfaCodes = Mfa(mfaCodes) }));
+        /// <summary>
+        /// Deletes a key (or one version); mfaCodes is "serial code" for MFA delete.
+        /// </summary>
+        public void DeleteObject(string bucketName, string key, string versionId, string mfaCodes)
+        {
+            Call(() => client.DeleteObject(new DeleteObjectRequest { BucketName = bucketName, Key = key, VersionId = GetValueOrNull(versionId), MfaCodes = CreateMfaCodes(mfaCodes) }));
+        }
 
-        /// <summary>The grants of the bucket, or of the key (and version) when a key is given.</summary>
+        /// <summary>
+        /// The grants of the bucket, or of the key (and version) when a key is given.
+        /// </summary>
         public List<S3ACLConstruct> GetACL(string bucketName, string key, string versionId)
         {
             List<S3Grant> grants = string.IsNullOrEmpty(key)
                 ? Call(() => client.GetBucketAcl(new GetBucketAclRequest { BucketName = bucketName })).Grants
-                : Call(() => client.GetObjectAcl(new GetObjectAclRequest { BucketName = bucketName, Key = key, VersionId = Value(versionId) })).Grants;
-            return (grants ?? new List<S3Grant>()).Select(g => new S3ACLConstruct
+                : Call(() => client.GetObjectAcl(new GetObjectAclRequest { BucketName = bucketName, Key = key, VersionId = GetValueOrNull(versionId) })).Grants;
+            var acl = new List<S3ACLConstruct>();
+            if (grants != null)
             {
-                User = g.Grantee.CanonicalUser ?? g.Grantee.URI ?? g.Grantee.EmailAddress,
-                Permission = g.Permission?.Value
-            }).ToList();
+                foreach (S3Grant g in grants)
+                {
+                    acl.Add(new S3ACLConstruct
+                    {
+                        User = g.Grantee.CanonicalUser != null ? g.Grantee.CanonicalUser : g.Grantee.URI != null ? g.Grantee.URI : g.Grantee.EmailAddress,
+                        Permission = g.Permission != null ? g.Permission.Value : null
+                    });
+                }
+            }
+            return acl;
         }
 
         /// <summary>
@@ -208,36 +275,68 @@ namespace BelveNex.Plugins.Amazon.Client
         {
             S3CannedACL canned = string.IsNullOrEmpty(item.CannedACL) ? null : S3CannedACL.FindValue(Hyphenate(item.CannedACL));
             Func<Func<S3ACLConstruct, bool>, string> grantees = given =>
-                canned != null ? null : Value(string.Join(", ", item.ACL.Where(given).Select(a => Grantee(a.User))));
+            {
+                if (canned != null)
+                {
+                    return null;
+                }
+                var users = new List<string>();
+                foreach (S3ACLConstruct a in item.ACL)
+                {
+                    if (given(a))
+                    {
+                        users.Add(FormatGrantee(a.User));
+                    }
+                }
+                return GetValueOrNull(string.Join(", ", users));
+            };
             string fullControl = grantees(a => a.FullControl), read = grantees(a => a.Read), write = grantees(a => a.Write);
             string readACP = grantees(a => a.Read_ACP), writeACP = grantees(a => a.Write_ACP);
             if (string.IsNullOrEmpty(item.Key))
                 Call(() => client.PutBucketAcl(new PutBucketAclRequest { BucketName = item.BucketName, ACL = canned, GrantFullControl = fullControl, GrantRead = read, GrantWrite = write, GrantReadACP = readACP, GrantWriteACP = writeACP }));
             else
-                Call(() => client.PutObjectAcl(new PutObjectAclRequest { BucketName = item.BucketName, Key = item.Key, VersionId = Value(item.VersionId), ACL = canned, GrantFullControl = fullControl, GrantRead = read, GrantWrite = write, GrantReadACP = readACP, GrantWriteACP = writeACP }));
+                Call(() => client.PutObjectAcl(new PutObjectAclRequest { BucketName = item.BucketName, Key = item.Key, VersionId = GetValueOrNull(item.VersionId), ACL = canned, GrantFullControl = fullControl, GrantRead = read, GrantWrite = write, GrantReadACP = readACP, GrantWriteACP = writeACP }));
         }
 
-        /// <summary>The bucket's region; S3 gives none for us-east-1.</summary>
+        /// <summary>
+        /// The bucket's region; S3 gives none for us-east-1.
+        /// </summary>
         public string GetBucketLocation(string bucketName)
         {
-            string location = Call(() => client.GetBucketLocation(new GetBucketLocationRequest { BucketName = bucketName })).Location?.Value;
+            S3Region region = Call(() => client.GetBucketLocation(new GetBucketLocationRequest { BucketName = bucketName })).Location;
+            string location = region != null ? region.Value : null;
             return string.IsNullOrEmpty(location) ? "us-east-1" : location;
         }
 
-        public string GetBucketVersioning(string bucketName) =>
-            Call(() => client.GetBucketVersioning(new GetBucketVersioningRequest { BucketName = bucketName })).VersioningConfig?.Status?.Value ?? string.Empty;
+        public string GetBucketVersioning(string bucketName)
+        {
+            S3BucketVersioningConfig config = Call(() => client.GetBucketVersioning(new GetBucketVersioningRequest { BucketName = bucketName })).VersioningConfig;
+            if (config != null && config.Status != null && config.Status.Value != null)
+            {
+                return config.Status.Value;
+            }
+            return string.Empty;
+        }
 
-        /// <summary>Sets Enabled or Suspended; enableMfaDelete is "", "enabled" or "disabled".</summary>
+        /// <summary>
+        /// Sets Enabled or Suspended; enableMfaDelete is "", "enabled" or "disabled".
+        /// </summary>
         public void SetBucketVersioning(string bucketName, string status, string mfaCodes, string enableMfaDelete)
         {
             var config = new S3BucketVersioningConfig { Status = VersionStatus.FindValue(status) };
-            if (enableMfaDelete != string.Empty) config.EnableMfaDelete = enableMfaDelete == "enabled";
-            Call(() => client.PutBucketVersioning(new PutBucketVersioningRequest { BucketName = bucketName, VersioningConfig = config, MfaCodes = Mfa(mfaCodes) }));
+            if (enableMfaDelete != string.Empty)
+            {
+                config.EnableMfaDelete = enableMfaDelete == "enabled";
+            }
+            Call(() => client.PutBucketVersioning(new PutBucketVersioningRequest { BucketName = bucketName, VersioningConfig = config, MfaCodes = CreateMfaCodes(mfaCodes) }));
         }
 
-        /// <summary>A signed URL for the key; expires is a date, or empty for one hour from now.</summary>
-        public string GetPreSignedUrl(string bucketName, string key, string protocol, string httpVerb, string expires) =>
-            client.GetPreSignedURL(new GetPreSignedUrlRequest
+        /// <summary>
+        /// A signed URL for the key; expires is a date, or empty for one hour from now.
+        /// </summary>
+        public string GetPreSignedUrl(string bucketName, string key, string protocol, string httpVerb, string expires)
+        {
+            return client.GetPreSignedURL(new GetPreSignedUrlRequest
             {
                 BucketName = bucketName,
                 Key = key,
@@ -245,96 +344,195 @@ namespace BelveNex.Plugins.Amazon.Client
                 Verb = (HttpVerb)Enum.Parse(typeof(HttpVerb), httpVerb),
                 Expires = expires == string.Empty ? DateTime.Now.AddHours(1) : Convert.ToDateTime(expires)
             });
-
-        /// <summary>One page of keys; nextMarker is where the next page starts, or empty after the last.</summary>
-        public List<S3ObjectItemConstruct> ListObjects(S3ListRequestConstruct item, ref string nextMarker)
-        {
-            var request = new ListObjectsRequest { BucketName = item.BucketName, Prefix = Value(item.Prefix), Marker = Value(item.KeyMarker), Delimiter = Value(item.Delimiter) };
-            if (item.MaxKeys > 0) request.MaxKeys = item.MaxKeys;
-            ListObjectsResponse response = Call(() => client.ListObjects(request));
-            List<S3Object> objects = response.S3Objects ?? new List<S3Object>();
-            nextMarker = response.IsTruncated == true ? response.NextMarker ?? objects.LastOrDefault()?.Key ?? string.Empty : string.Empty;
-            return objects.Select(o => Item(o)).ToList();
         }
 
-        /// <summary>One page of versions; the markers are where the next page starts, or empty after the last.</summary>
+        /// <summary>
+        /// One page of keys; nextMarker is where the next page starts, or empty after the last.
+        /// </summary>
+        public List<S3ObjectItemConstruct> ListObjects(S3ListRequestConstruct item, ref string nextMarker)
+        {
+            var request = new ListObjectsRequest { BucketName = item.BucketName, Prefix = GetValueOrNull(item.Prefix), Marker = GetValueOrNull(item.KeyMarker), Delimiter = GetValueOrNull(item.Delimiter) };
+            if (item.MaxKeys > 0)
+            {
+                request.MaxKeys = item.MaxKeys;
+            }
+            ListObjectsResponse response = Call(() => client.ListObjects(request));
+            List<S3Object> objects = response.S3Objects != null ? response.S3Objects : new List<S3Object>();
+            if (response.IsTruncated == true)
+            {
+                if (response.NextMarker != null)
+                {
+                    nextMarker = response.NextMarker;
+                }
+                else
+                {
+                    S3Object last = objects.Count > 0 ? objects[objects.Count - 1] : null;
+                    nextMarker = last != null && last.Key != null ? last.Key : string.Empty;
+                }
+            }
+            else
+            {
+                nextMarker = string.Empty;
+            }
+            var items = new List<S3ObjectItemConstruct>();
+            foreach (S3Object o in objects)
+            {
+                items.Add(CreateObjectItem(o));
+            }
+            return items;
+        }
+
+        /// <summary>
+        /// One page of versions; the markers are where the next page starts, or empty after the last.
+        /// </summary>
         public List<S3ObjectItemConstruct> ListVersions(S3ListRequestConstruct item, ref string nextKeyMarker, ref string nextVersionMarker)
         {
-            var request = new ListVersionsRequest { BucketName = item.BucketName, Prefix = Value(item.Prefix), KeyMarker = Value(item.KeyMarker), VersionIdMarker = Value(item.VersionIdMarker), Delimiter = Value(item.Delimiter) };
-            if (item.MaxKeys > 0) request.MaxKeys = item.MaxKeys;
+            var request = new ListVersionsRequest { BucketName = item.BucketName, Prefix = GetValueOrNull(item.Prefix), KeyMarker = GetValueOrNull(item.KeyMarker), VersionIdMarker = GetValueOrNull(item.VersionIdMarker), Delimiter = GetValueOrNull(item.Delimiter) };
+            if (item.MaxKeys > 0)
+            {
+                request.MaxKeys = item.MaxKeys;
+            }
             ListVersionsResponse response = Call(() => client.ListVersions(request));
             if (response.IsTruncated == true)
             {
                 nextKeyMarker = response.NextKeyMarker;
                 nextVersionMarker = response.NextVersionIdMarker;
             }
-            return (response.Versions ?? new List<S3ObjectVersion>()).Select(v =>
+            var versions = new List<S3ObjectItemConstruct>();
+            if (response.Versions != null)
             {
-                S3ObjectItemConstruct version = Item(v);
-                version.IsDeleteMarker = v.IsDeleteMarker;
-                version.IsLatest = v.IsLatest;
-                version.VersionId = v.VersionId;
-                return version;
-            }).ToList();
+                foreach (S3ObjectVersion v in response.Versions)
+                {
+                    S3ObjectItemConstruct version = CreateObjectItem(v);
+                    version.IsDeleteMarker = v.IsDeleteMarker;
+                    version.IsLatest = v.IsLatest;
+                    version.VersionId = v.VersionId;
+                    versions.Add(version);
+                }
+            }
+            return versions;
         }
 
-        private GetObjectResponse GetObject(string bucketName, string key, string versionId) =>
-            Call(() => client.GetObject(new GetObjectRequest { BucketName = bucketName, Key = key, VersionId = Value(versionId) }));
-
-        private static S3ObjectItemConstruct Item(S3Object o) => new S3ObjectItemConstruct
+        private GetObjectResponse GetObject(string bucketName, string key, string versionId)
         {
-            KeyName = o.Key,
-            LastModified = o.LastModified,
-            ETag = o.ETag,
-            Size = o.Size,
-            Owner = o.Owner?.DisplayName,
-            StorageClass = o.StorageClass?.Value
-        };
+            return Call(() => client.GetObject(new GetObjectRequest { BucketName = bucketName, Key = key, VersionId = GetValueOrNull(versionId) }));
+        }
 
-        private static S3ObjectItemConstruct Item(GetObjectResponse response, string key) => new S3ObjectItemConstruct
+        private static S3ObjectItemConstruct CreateObjectItem(S3Object o)
         {
-            KeyName = key,
-            LastModified = response.LastModified,
-            ETag = response.ETag,
-            Size = response.ContentLength,
-            ContentType = response.Headers.ContentType,
-            StorageClass = response.StorageClass?.Value,
-            VersionId = response.VersionId,
-            AmazonId2 = Id2(response),
-            Headers = string.Join("; ", response.Headers.Keys.Select(k => k + "=" + response.Headers[k])),
-            Metadata = string.Join("; ", response.Metadata.Keys.Select(k => k + "=" + response.Metadata[k]))
-        };
+            return new S3ObjectItemConstruct
+            {
+                KeyName = o.Key,
+                LastModified = o.LastModified,
+                ETag = o.ETag,
+                Size = o.Size,
+                Owner = o.Owner != null ? o.Owner.DisplayName : null,
+                StorageClass = o.StorageClass != null ? o.StorageClass.Value : null
+            };
+        }
+
+        private static S3ObjectItemConstruct CreateObjectItem(GetObjectResponse response, string key)
+        {
+            var headers = new List<string>();
+            foreach (string name in response.Headers.Keys)
+            {
+                headers.Add(name + "=" + response.Headers[name]);
+            }
+            var metadata = new List<string>();
+            foreach (string name in response.Metadata.Keys)
+            {
+                metadata.Add(name + "=" + response.Metadata[name]);
+            }
+            return new S3ObjectItemConstruct
+            {
+                KeyName = key,
+                LastModified = response.LastModified,
+                ETag = response.ETag,
+                Size = response.ContentLength,
+                ContentType = response.Headers.ContentType,
+                StorageClass = response.StorageClass != null ? response.StorageClass.Value : null,
+                VersionId = response.VersionId,
+                AmazonId2 = GetAmazonId2(response),
+                Headers = string.Join("; ", headers),
+                Metadata = string.Join("; ", metadata)
+            };
+        }
 
         private void AddMetadata(MetadataCollection metadata)
         {
-            if (Metadata == null) return;
-            foreach (string name in Metadata) metadata.Add(name, Metadata[name]);
+            if (Metadata == null)
+            {
+                return;
+            }
+            foreach (string name in Metadata)
+            {
+                metadata.Add(name, Metadata[name]);
+            }
         }
 
-        private static string Join(NameValueCollection values) =>
-            values == null ? string.Empty : string.Join("; ", values.AllKeys.Select(k => k + "=" + values[k]));
-
-        private static string Id2(AmazonWebServiceResponse response) =>
-            response.ResponseMetadata?.Metadata != null && response.ResponseMetadata.Metadata.TryGetValue("x-amz-id-2", out string id) ? id : null;
-
-        /// <summary>An enum name as S3 spells it: PublicRead is public-read, USEast1 is us-east-1.</summary>
-        private static string Hyphenate(string name) =>
-            Regex.Replace(name, "(?<=[a-z])(?=[A-Z0-9])|(?<=[A-Z])(?=[A-Z][a-z])", "-").ToLowerInvariant();
-
-        private static string Value(string text) => string.IsNullOrEmpty(text) ? null : text;
-
-        private static MfaCodes Mfa(string codes)
+        private static string JoinNameValues(NameValueCollection values)
         {
-            if (string.IsNullOrEmpty(codes)) return null;
+            if (values == null)
+            {
+                return string.Empty;
+            }
+            var pairs = new List<string>();
+            foreach (string name in values.AllKeys)
+            {
+                pairs.Add(name + "=" + values[name]);
+            }
+            return string.Join("; ", pairs);
+        }
+
+        private static string GetAmazonId2(AmazonWebServiceResponse response)
+        {
+            string id;
+            if (response.ResponseMetadata != null && response.ResponseMetadata.Metadata != null && response.ResponseMetadata.Metadata.TryGetValue("x-amz-id-2", out id))
+            {
+                return id;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// An enum name as S3 spells it: PublicRead is public-read, USEast1 is us-east-1.
+        /// </summary>
+        private static string Hyphenate(string name)
+        {
+            return Regex.Replace(name, "(?<=[a-z])(?=[A-Z0-9])|(?<=[A-Z])(?=[A-Z][a-z])", "-").ToLowerInvariant();
+        }
+
+        private static string GetValueOrNull(string text)
+        {
+            return string.IsNullOrEmpty(text) ? null : text;
+        }
+
+        private static MfaCodes CreateMfaCodes(string codes)
+        {
+            if (string.IsNullOrEmpty(codes))
+            {
+                return null;
+            }
             string[] parts = codes.Split(new[] { ' ' }, 2);
             return new MfaCodes { SerialNumber = parts[0], AuthenticationValue = parts.Length > 1 ? parts[1] : string.Empty };
         }
 
-        private static string Grantee(string user) =>
-            user.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? $"uri=\"{user}\""
-            : user.Contains("@") ? $"emailAddress=\"{user}\""
-            : $"id=\"{user}\"";
+        private static string FormatGrantee(string user)
+        {
+            if (user.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+            {
+                return string.Format("uri=\"{0}\"", user);
+            }
+            if (user.Contains("@"))
+            {
+                return string.Format("emailAddress=\"{0}\"", user);
+            }
+            return string.Format("id=\"{0}\"", user);
+        }
 
-        private static T Call<T>(Func<T> call) => AmazonConnection.Call(call, ErrorCodes);
+        private static T Call<T>(Func<T> call)
+        {
+            return AmazonConnection.Call(call, ErrorCodes);
+        }
     }
 }

@@ -3,14 +3,18 @@ using System.Collections.Generic;
 
 namespace BelveNex.Plugins.Amazon.Constructs
 {
-    /// <summary>A request header a step sends.</summary>
+    /// <summary>
+    /// A request header a step sends.
+    /// </summary>
     public class Header
     {
         public string Name { get; set; }
         public string Value { get; set; }
     }
 
-    /// <summary>An item of user metadata a step stores with an object.</summary>
+    /// <summary>
+    /// An item of user metadata a step stores with an object.
+    /// </summary>
     public class MetaData
     {
         public string Name { get; set; }
@@ -20,7 +24,9 @@ namespace BelveNex.Plugins.Amazon.Constructs
 
 namespace BelveNex.Plugins.Amazon.Constructs.S3
 {
-    /// <summary>The shared connection settings plus the protocol (HTTP or HTTPS) when no service URL is given.</summary>
+    /// <summary>
+    /// The shared connection settings plus the protocol (HTTP or HTTPS) when no service URL is given.
+    /// </summary>
     public class S3ConfigConstruct : ConfigConstruct
     {
         public string CommunicationProtocol { get; set; }
@@ -32,7 +38,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public DateTime? CreationDate { get; set; }
     }
 
-    /// <summary>An object or object version as a call returned it; Headers and Metadata read "name=value; ...".</summary>
+    /// <summary>
+    /// An object or object version as a call returned it; Headers and Metadata read "name=value; ...".
+    /// </summary>
     public class S3ObjectItemConstruct
     {
         public string KeyName { get; set; }
@@ -51,7 +59,10 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public bool? IsLatest { get; set; }
     }
 
-    /// <summary>A put: a local file (FilePath) or text (ContentBody); ACL, storage class and encryption by name; Timeout in milliseconds.</summary>
+    /// <summary>
+    /// A put: a local file (FilePath) or text (ContentBody); ACL, storage class and encryption by
+    /// name; Timeout in milliseconds.
+    /// </summary>
     public class S3ObjectRequestConstruct
     {
         public string BucketName { get; set; }
@@ -67,7 +78,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public int Timeout { get; set; }
     }
 
-    /// <summary>One page of a listing; MaxKeys 0 leaves the service's page size.</summary>
+    /// <summary>
+    /// One page of a listing; MaxKeys 0 leaves the service's page size.
+    /// </summary>
     public class S3ListRequestConstruct
     {
         public string BucketName { get; set; }
@@ -78,7 +91,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public int MaxKeys { get; set; }
     }
 
-    /// <summary>A copy; Directive is COPY or REPLACE, Timeout in milliseconds.</summary>
+    /// <summary>
+    /// A copy; Directive is COPY or REPLACE, Timeout in milliseconds.
+    /// </summary>
     public class S3CopyObjectRequestConstruct
     {
         public string SourceBucket { get; set; }
@@ -91,7 +106,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public int Timeout { get; set; }
     }
 
-    /// <summary>A grant: the user (canonical id, e-mail address or group URI) and the permissions given.</summary>
+    /// <summary>
+    /// A grant: the user (canonical id, e-mail address or group URI) and the permissions given.
+    /// </summary>
     public class S3ACLConstruct
     {
         public string User { get; set; }
@@ -103,7 +120,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.S3
         public bool Write_ACP { get; set; }
     }
 
-    /// <summary>The ACL of a bucket, or of a key when Key is set: the canned ACL when given, else the grants.</summary>
+    /// <summary>
+    /// The ACL of a bucket, or of a key when Key is set: the canned ACL when given, else the grants.
+    /// </summary>
     public class S3SetACLRequestConstruct
     {
         public string BucketName { get; set; }

@@ -29,7 +29,9 @@ namespace BelveNex.Libraries.AWS.S3.Filter
                 && !(IsNewer && lastModified <= NewerDateTime);
         }
 
-        private static bool Like(string key, string mask, RegexOptions options) =>
-            Regex.IsMatch(key, "^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", options | RegexOptions.Singleline);
+        private static bool Like(string key, string mask, RegexOptions options)
+        {
+            return Regex.IsMatch(key, "^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", options | RegexOptions.Singleline);
+        }
     }
 }
