@@ -1,6 +1,8 @@
 namespace BelveNex.Plugins.Amazon.Binders.EC2
 {
-    /// <summary>The protocol of a CIDR security-group rule, by its wire name.</summary>
+    /// <summary>
+    /// The protocol of a CIDR security-group rule, by its wire name.
+    /// </summary>
     public enum EC2IPProtocolType
     {
         tcp,
@@ -8,32 +10,40 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
         icmp
     }
 
-    /// <summary>A list step, writing its result to the named dataset.</summary>
+    /// <summary>
+    /// A list step, writing its result to the named dataset.
+    /// </summary>
     public class EC2ListBinder : SessionBinder
     {
         public string Dataset { get; set; }
-        public string RDataset => Expand(Dataset);
+        public string RDataset { get { return Expand(Dataset); } }
     }
 
-    /// <summary>A step on one instance.</summary>
+    /// <summary>
+    /// A step on one instance.
+    /// </summary>
     public class EC2InstanceBinder : SessionBinder
     {
         public string InstanceID { get; set; }
-        public string RInstanceID => Expand(InstanceID);
+        public string RInstanceID { get { return Expand(InstanceID); } }
     }
 
-    /// <summary>A step on one volume.</summary>
+    /// <summary>
+    /// A step on one volume.
+    /// </summary>
     public class EC2VolumeBinder : SessionBinder
     {
         public string VolumeID { get; set; }
-        public string RVolumeID => Expand(VolumeID);
+        public string RVolumeID { get { return Expand(VolumeID); } }
     }
 
-    /// <summary>A step on one Elastic IP address.</summary>
+    /// <summary>
+    /// A step on one Elastic IP address.
+    /// </summary>
     public class EC2AddressBinder : SessionBinder
     {
         public string PublicIP { get; set; }
-        public string RPublicIP => Expand(PublicIP);
+        public string RPublicIP { get { return Expand(PublicIP); } }
     }
 
     public class ListImagesBinder : EC2ListBinder
@@ -47,21 +57,21 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     {
         public string Dataset { get; set; }
         public string ImageIDParameter { get; set; }
-        public string RImageIDParameter => Expand(ImageIDParameter);
+        public string RImageIDParameter { get { return Expand(ImageIDParameter); } }
         public string InstanceTypeParameter { get; set; }
-        public string RInstanceTypeParameter => Expand(InstanceTypeParameter);
+        public string RInstanceTypeParameter { get { return Expand(InstanceTypeParameter); } }
         public string SecurityGroup { get; set; }
-        public string RSecurityGroup => Expand(SecurityGroup);
+        public string RSecurityGroup { get { return Expand(SecurityGroup); } }
         public string KeyPairName { get; set; }
-        public string RKeyPairName => Expand(KeyPairName);
+        public string RKeyPairName { get { return Expand(KeyPairName); } }
         public string AvailabilityZone { get; set; } = "No Preference";
-        public string RAvailabilityZone => Expand(AvailabilityZone);
+        public string RAvailabilityZone { get { return Expand(AvailabilityZone); } }
         public string KernalID { get; set; }
         public string RAMDiskID { get; set; }
         public string UserData { get; set; }
         public bool IsEnable { get; set; }
         public string NumberInstance { get; set; } = "1";
-        public int RNumberInstance => ExpandInt(NumberInstance);
+        public int RNumberInstance { get { return ExpandInt(NumberInstance); } }
     }
 
     public class StartInstanceBinder : EC2InstanceBinder
@@ -90,9 +100,9 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     public class CreateKeyBinder : SessionBinder
     {
         public string KeypairName { get; set; }
-        public string RKeypairName => Expand(KeypairName);
+        public string RKeypairName { get { return Expand(KeypairName); } }
         public string FilePath { get; set; }
-        public string RFilePath => Expand(FilePath);
+        public string RFilePath { get { return Expand(FilePath); } }
         public bool IsOverwrite { get; set; }
     }
 
@@ -101,36 +111,38 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     public class DeleteKeyPairBinder : SessionBinder
     {
         public string KeypairName { get; set; }
-        public string RKeypairName => Expand(KeypairName);
+        public string RKeypairName { get { return Expand(KeypairName); } }
     }
 
     public class CreateSecurityGroupBinder : SessionBinder
     {
         public string GroupName { get; set; }
-        public string RGroupName => Expand(GroupName);
+        public string RGroupName { get { return Expand(GroupName); } }
         public string GroupDescription { get; set; }
-        public string RGroupDescription => Expand(GroupDescription);
+        public string RGroupDescription { get { return Expand(GroupDescription); } }
     }
 
-    /// <summary>An inbound rule: a CIDR range with protocol and ports, or a source group and its owner.</summary>
+    /// <summary>
+    /// An inbound rule: a CIDR range with protocol and ports, or a source group and its owner.
+    /// </summary>
     public class EC2SecurityGroupRuleBinder : SessionBinder
     {
         public string SecurityGroup { get; set; }
-        public string RSecurityGroup => Expand(SecurityGroup);
+        public string RSecurityGroup { get { return Expand(SecurityGroup); } }
         public string UserID { get; set; }
-        public string RUserID => Expand(UserID);
+        public string RUserID { get { return Expand(UserID); } }
         public bool CIDRIPPermission { get; set; }
         public string CIDRIP { get; set; }
-        public string RCIDRIP => Expand(CIDRIP);
+        public string RCIDRIP { get { return Expand(CIDRIP); } }
         public string FromPort { get; set; }
-        public int RFromPort => ExpandInt(FromPort);
+        public int RFromPort { get { return ExpandInt(FromPort); } }
         public string ToPort { get; set; }
-        public int RToPort => ExpandInt(ToPort);
+        public int RToPort { get { return ExpandInt(ToPort); } }
         public EC2IPProtocolType IPProtocolType { get; set; }
         public string SourceSecurityGroup { get; set; }
-        public string RSourceSecurityGroup => Expand(SourceSecurityGroup);
+        public string RSourceSecurityGroup { get { return Expand(SourceSecurityGroup); } }
         public string SourceOwnerID { get; set; }
-        public string RSourceOwnerID => Expand(SourceOwnerID);
+        public string RSourceOwnerID { get { return Expand(SourceOwnerID); } }
     }
 
     public class AuthorizeSecurityGroupBinder : EC2SecurityGroupRuleBinder { }
@@ -145,13 +157,13 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     public class DeleteSecurityGroupBinder : SessionBinder
     {
         public string GroupName { get; set; }
-        public string RGroupName => Expand(GroupName);
+        public string RGroupName { get { return Expand(GroupName); } }
     }
 
     public class CreateVolumeBinder : SessionBinder
     {
         public string VolumeSize { get; set; }
-        public int RVolumeSize => ExpandInt(VolumeSize);
+        public int RVolumeSize { get { return ExpandInt(VolumeSize); } }
         public string AvailabilityZone { get; set; }
         public string SnapShotID { get; set; }
         public string Dataset { get; set; }
@@ -160,9 +172,9 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     public class AttachVolumeBinder : EC2VolumeBinder
     {
         public string InstanceID { get; set; }
-        public string RInstanceID => Expand(InstanceID);
+        public string RInstanceID { get { return Expand(InstanceID); } }
         public string Device { get; set; }
-        public string RDevice => Expand(Device);
+        public string RDevice { get { return Expand(Device); } }
     }
 
     public class DetachVolumeBinder : EC2VolumeBinder
@@ -195,19 +207,19 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
     public class DeleteSnapShotBinder : SessionBinder
     {
         public string SnapShotID { get; set; }
-        public string RSnapShotID => Expand(SnapShotID);
+        public string RSnapShotID { get { return Expand(SnapShotID); } }
     }
 
     public class AllocateAddressBinder : SessionBinder
     {
         public string ResultVariable { get; set; }
-        public string RResultVariable => Expand(ResultVariable);
+        public string RResultVariable { get { return Expand(ResultVariable); } }
     }
 
     public class AssociateAddressBinder : EC2AddressBinder
     {
         public string InstanceID { get; set; }
-        public string RInstanceID => Expand(InstanceID);
+        public string RInstanceID { get { return Expand(InstanceID); } }
     }
 
     public class DiassociateAddressBinder : EC2AddressBinder { }

@@ -2,7 +2,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.EC2
 {
     public class EC2ConfigConstruct : ConfigConstruct { }
 
-    /// <summary>A machine image as the service describes it.</summary>
+    /// <summary>
+    /// A machine image as the service describes it.
+    /// </summary>
     public class EC2ImageConstruct
     {
         public string Architecture { get; set; }
@@ -23,7 +25,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.EC2
         public string Visibility { get; set; }
     }
 
-    /// <summary>What a launch asks for; MaxCount instances are launched.</summary>
+    /// <summary>
+    /// What a launch asks for; MaxCount instances are launched.
+    /// </summary>
     public class EC2RunInstancesRequestConstruct
     {
         public string ImageId { get; set; }
@@ -38,7 +42,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.EC2
         public bool Monitoring { get; set; }
     }
 
-    /// <summary>An instance with its reservation's owner, requester and ID.</summary>
+    /// <summary>
+    /// An instance with its reservation's owner, requester and ID.
+    /// </summary>
     public class EC2RunningInstanceConstruct
     {
         public string AmiLaunchIndex { get; set; }
@@ -88,7 +94,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.EC2
         public string OwnerId { get; set; }
     }
 
-    /// <summary>An inbound rule: CidrIp with IpProtocol and ports, or a source group and its owner.</summary>
+    /// <summary>
+    /// An inbound rule: CidrIp with IpProtocol and ports, or a source group and its owner.
+    /// </summary>
     public class EC2AuthorizeSecurityGroupConstruct
     {
         public string GroupName { get; set; }
