@@ -1,38 +1,44 @@
 namespace BelveNex.Plugins.Amazon.Binders.RDS
 {
-    /// <summary>A step on one DB instance.</summary>
+    /// <summary>
+    /// A step on one DB instance.
+    /// </summary>
     public class InstanceBinder : SessionBinder
     {
         public string InstanceIdentifier { get; set; }
-        public string RInstanceIdentifier => Expand(InstanceIdentifier);
+        public string RInstanceIdentifier { get { return Expand(InstanceIdentifier); } }
         public string Dataset { get; set; }
     }
 
-    /// <summary>The instance settings that create and modify steps share.</summary>
+    /// <summary>
+    /// The instance settings that create and modify steps share.
+    /// </summary>
     public class InstanceSettingsBinder : InstanceBinder
     {
         public string InstanceType { get; set; }
         public string MasterPassword { get; set; }
         public string Size { get; set; }
-        public int RSize => ExpandInt(Size);
+        public int RSize { get { return ExpandInt(Size); } }
         public string SecurityGroup { get; set; }
         public string ParameterGroup { get; set; }
         public string BackupPeriod { get; set; }
-        public int RBackupPeriod => ExpandInt(BackupPeriod);
+        public int RBackupPeriod { get { return ExpandInt(BackupPeriod); } }
         public string BackupWindow { get; set; }
         public string MaintananceWindow { get; set; }
     }
 
     public class CreateInstanceBinder : InstanceSettingsBinder
     {
-        public string RInstanceType => Expand(InstanceType);
-        /// <summary>"No preference" lets the service pick the zone.</summary>
+        public string RInstanceType { get { return Expand(InstanceType); } }
+        /// <summary>
+        /// "No preference" lets the service pick the zone.
+        /// </summary>
         public string AvailabilityZone { get; set; } = "No preference";
-        public string RAvailabilityZone => Expand(AvailabilityZone);
+        public string RAvailabilityZone { get { return Expand(AvailabilityZone); } }
         public string MasterUserName { get; set; }
-        public string RMasterUserName => Expand(MasterUserName);
+        public string RMasterUserName { get { return Expand(MasterUserName); } }
         public string Port { get; set; }
-        public int RPort => ExpandInt(Port);
+        public int RPort { get { return ExpandInt(Port); } }
         public string Engine { get; set; }
         public string DatabaseName { get; set; }
     }
@@ -50,14 +56,16 @@ namespace BelveNex.Plugins.Amazon.Binders.RDS
         public string FinalSnapshot { get; set; }
     }
 
-    /// <summary>A listing step: the dataset to fill and the page to read.</summary>
+    /// <summary>
+    /// A listing step: the dataset to fill and the page to read.
+    /// </summary>
     public class ListBinder : SessionBinder
     {
         public string Dataset { get; set; }
-        public string RDataset => Expand(Dataset);
+        public string RDataset { get { return Expand(Dataset); } }
         public string Marker { get; set; }
         public string Records { get; set; }
-        public int RRecords => ExpandInt(Records);
+        public int RRecords { get { return ExpandInt(Records); } }
     }
 
     public class ListInstancesBinder : ListBinder
@@ -82,34 +90,38 @@ namespace BelveNex.Plugins.Amazon.Binders.RDS
     {
         public string Dataset { get; set; }
         public string SnapshotIdentifier { get; set; }
-        public string RSnapshotIdentifier => Expand(SnapshotIdentifier);
+        public string RSnapshotIdentifier { get { return Expand(SnapshotIdentifier); } }
     }
 
-    /// <summary>A step on one DB security group.</summary>
+    /// <summary>
+    /// A step on one DB security group.
+    /// </summary>
     public class GroupBinder : SessionBinder
     {
         public string GroupName { get; set; }
-        public string RGroupName => Expand(GroupName);
+        public string RGroupName { get { return Expand(GroupName); } }
     }
 
     public class CreateSecurityGroupBinder : GroupBinder
     {
         public string Dataset { get; set; }
         public string GroupDescription { get; set; }
-        public string RGroupDescription => Expand(GroupDescription);
+        public string RGroupDescription { get { return Expand(GroupDescription); } }
     }
 
-    /// <summary>An access rule: a CIDR range when CIDRIP is set, else an EC2 security group and its owner.</summary>
+    /// <summary>
+    /// An access rule: a CIDR range when CIDRIP is set, else an EC2 security group and its owner.
+    /// </summary>
     public class IngressBinder : GroupBinder
     {
         public string Dataset { get; set; }
         public bool CIDRIP { get; set; }
         public string CIDRIPName { get; set; }
-        public string RCIDRIPName => Expand(CIDRIPName);
+        public string RCIDRIPName { get { return Expand(CIDRIPName); } }
         public string EC2SecurityName { get; set; }
-        public string REC2SecurityName => Expand(EC2SecurityName);
+        public string REC2SecurityName { get { return Expand(EC2SecurityName); } }
         public string OwnerID { get; set; }
-        public string ROwnerID => Expand(OwnerID);
+        public string ROwnerID { get { return Expand(OwnerID); } }
     }
 
     public class AuthorizeSecurityGroupBinder : IngressBinder { }

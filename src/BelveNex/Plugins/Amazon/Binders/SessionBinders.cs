@@ -10,9 +10,9 @@ namespace BelveNex.Plugins.Amazon.Binders
         public Provider Mode { get; set; } = Provider.Session;
         public string SessionName { get; set; }
         public string AccessKey { get; set; }
-        public string RAccessKey => Expand(AccessKey);
+        public string RAccessKey { get { return Expand(AccessKey); } }
         public string SecretKey { get; set; }
-        public string RSecretKey => Expand(SecretKey);
+        public string RSecretKey { get { return Expand(SecretKey); } }
         public string ServiceUrl { get; set; }
         public string UserAgent { get; set; }
         public string MaxErrorRetry { get; set; }

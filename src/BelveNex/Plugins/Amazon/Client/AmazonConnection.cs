@@ -25,15 +25,21 @@ namespace BelveNex.Plugins.Amazon.Client
             {
                 return call();
             }
-            catch (AmazonServiceException ex) when (ex.ErrorCode != null && codes.ContainsKey(ex.ErrorCode))
+            catch (AmazonServiceException ex)
             {
-                ex.ErrorCode = codes[ex.ErrorCode].ToString();
+                if (ex.ErrorCode != null && codes.ContainsKey(ex.ErrorCode))
+                {
+                    ex.ErrorCode = codes[ex.ErrorCode].ToString();
+                }
                 throw;
             }
         }
 
-        public static AWSCredentials Credentials(ConfigConstruct config) =>
-            new BasicAWSCredentials(config.AccessKeyID ?? string.Empty, config.SecretAccessKeyID ?? string.Empty);
+        public static AWSCredentials Credentials(ConfigConstruct config)
+        {
+            return new BasicAWSCredentials(config.AccessKeyID != null ? config.AccessKeyID : string.Empty,
+                config.SecretAccessKeyID != null ? config.SecretAccessKeyID : string.Empty);
+        }
 
         public static T Configure<T>(T sdkConfig, ConfigConstruct config) where T : ClientConfig
         {
@@ -45,27 +51,55 @@ namespace BelveNex.Plugins.Amazon.Client
             {
                 sdkConfig.RegionEndpoint = RegionEndpoint.USEast1;
             }
-            if (int.TryParse(config.MaxErrorRetry, out int retries)) sdkConfig.MaxErrorRetry = retries;
+            int retries;
+            if (int.TryParse(config.MaxErrorRetry, out retries))
+            {
+                sdkConfig.MaxErrorRetry = retries;
+            }
             if (!string.IsNullOrEmpty(config.ProxyHost))
             {
                 sdkConfig.ProxyHost = config.ProxyHost;
-                if (int.TryParse(config.ProxyPort, out int port)) sdkConfig.ProxyPort = port;
-                if (!string.IsNullOrEmpty(config.ProxyUsername)) sdkConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+                int port;
+                if (int.TryParse(config.ProxyPort, out port))
+                {
+                    sdkConfig.ProxyPort = port;
+                }
+                if (!string.IsNullOrEmpty(config.ProxyUsername))
+                {
+                    sdkConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+                }
             }
-            if (Enum.TryParse(config.SignatureMethod, true, out SigningAlgorithm algorithm)) sdkConfig.SignatureMethod = algorithm;
+            SigningAlgorithm algorithm;
+            if (Enum.TryParse(config.SignatureMethod, true, out algorithm))
+            {
+                sdkConfig.SignatureMethod = algorithm;
+            }
             return sdkConfig;
         }
 
-        /// <summary>The same settings for the SDK stand-in's Query API clients (RDS, SES, SimpleDB).</summary>
+        /// <summary>
+        /// The same settings for the SDK stand-in's Query API clients (RDS, SES, SimpleDB).
+        /// </summary>
         public static T ConfigureQuery<T>(T queryConfig, ConfigConstruct config) where T : QueryServiceConfig
         {
             queryConfig.ServiceURL = config.ServiceURL;
-            if (int.TryParse(config.MaxErrorRetry, out int retries)) queryConfig.MaxErrorRetry = retries;
+            int retries;
+            if (int.TryParse(config.MaxErrorRetry, out retries))
+            {
+                queryConfig.MaxErrorRetry = retries;
+            }
             if (!string.IsNullOrEmpty(config.ProxyHost))
             {
                 queryConfig.ProxyHost = config.ProxyHost;
-                if (int.TryParse(config.ProxyPort, out int port)) queryConfig.ProxyPort = port;
-                if (!string.IsNullOrEmpty(config.ProxyUsername)) queryConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+                int port;
+                if (int.TryParse(config.ProxyPort, out port))
+                {
+                    queryConfig.ProxyPort = port;
+                }
+                if (!string.IsNullOrEmpty(config.ProxyUsername))
+                {
+                    queryConfig.ProxyCredentials = new NetworkCredential(config.ProxyUsername, config.ProxyPassword);
+                }
             }
             return queryConfig;
         }

@@ -2,23 +2,33 @@ namespace BelveNex.Plugins.Amazon.Constructs.RDS
 {
     public class RDSConfigConstruct : ConfigConstruct { }
 
-    /// <summary>A DB instance: the settings a step sends, or the instance as the service returned it.</summary>
+    /// <summary>
+    /// A DB instance: the settings a step sends, or the instance as the service returned it.
+    /// </summary>
     public class RDSDBInstanceConstruct
     {
-        /// <summary>Zero leaves the service's default.</summary>
+        /// <summary>
+        /// Zero leaves the service's default.
+        /// </summary>
         public int AllocatedStorage { get; set; }
         public string AvailabilityZone { get; set; }
-        /// <summary>Null leaves it unchanged; 0 turns backups off.</summary>
+        /// <summary>
+        /// Null leaves it unchanged; 0 turns backups off.
+        /// </summary>
         public int? BackupRetentionPeriod { get; set; }
         public string DBInstanceClass { get; set; }
         public string DBInstanceIdentifier { get; set; }
         public string DBInstanceStatus { get; set; }
         public string DBName { get; set; }
         public string DBParameterGroup { get; set; }
-        /// <summary>Group names, separated by commas.</summary>
+        /// <summary>
+        /// Group names, separated by commas.
+        /// </summary>
         public string DBSecurityGroup { get; set; }
         public string EndPointAddress { get; set; }
-        /// <summary>Zero leaves the engine's default port.</summary>
+        /// <summary>
+        /// Zero leaves the engine's default port.
+        /// </summary>
         public int EndPointPort { get; set; }
         public string Engine { get; set; }
         public string InstanceCreateTime { get; set; }
@@ -28,7 +38,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.RDS
         public string PreferredMaintenanceWindow { get; set; }
     }
 
-    /// <summary>A DB snapshot as the service returned it.</summary>
+    /// <summary>
+    /// A DB snapshot as the service returned it.
+    /// </summary>
     public class RDSDBSnapshotConstruct
     {
         public int AllocatedStorage { get; set; }
@@ -43,7 +55,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.RDS
         public string Status { get; set; }
     }
 
-    /// <summary>A DB security group as the service returned it; the lists are joined with ", ".</summary>
+    /// <summary>
+    /// A DB security group as the service returned it; the lists are joined with ", ".
+    /// </summary>
     public class RDSSecurityGroupConstruct
     {
         public string DBSecurityGroupDescription { get; set; }
