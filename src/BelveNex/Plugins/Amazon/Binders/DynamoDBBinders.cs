@@ -2,14 +2,18 @@ using System.Collections.Generic;
 
 namespace BelveNex.Plugins.Amazon.Binders.DynamoDB
 {
-    /// <summary>The type of a key attribute: a string, or anything else as a number.</summary>
+    /// <summary>
+    /// The type of a key attribute: a string, or anything else as a number.
+    /// </summary>
     public enum KeyAttributeType
     {
         String,
         Number
     }
 
-    /// <summary>How a query compares the range key with the step's range value.</summary>
+    /// <summary>
+    /// How a query compares the range key with the step's range value.
+    /// </summary>
     public enum KeyOperator
     {
         EQ,
@@ -20,17 +24,19 @@ namespace BelveNex.Plugins.Amazon.Binders.DynamoDB
         BEGINS_WITH
     }
 
-    /// <summary>A step on one table, named by Name.</summary>
+    /// <summary>
+    /// A step on one table, named by Name.
+    /// </summary>
     public class TableNameBinder : SessionBinder
     {
         public string Name { get; set; }
-        public string RName => Expand(Name);
+        public string RName { get { return Expand(Name); } }
     }
 
     public class CreateTableBinder : TableNameBinder
     {
         public string Hash { get; set; }
-        public string RHash => Expand(Hash);
+        public string RHash { get { return Expand(Hash); } }
         public KeyAttributeType HashType { get; set; }
         public string Range { get; set; }
         public KeyAttributeType RangeType { get; set; }
@@ -54,14 +60,16 @@ namespace BelveNex.Plugins.Amazon.Binders.DynamoDB
     public class ListTablesBinder : SessionBinder
     {
         public string ResultDataset { get; set; }
-        public string RResultDataset => Expand(ResultDataset);
+        public string RResultDataset { get { return Expand(ResultDataset); } }
     }
 
-    /// <summary>A step on the items of one table, named by Table.</summary>
+    /// <summary>
+    /// A step on the items of one table, named by Table.
+    /// </summary>
     public class TableBinder : SessionBinder
     {
         public string Table { get; set; }
-        public string RTable => Expand(Table);
+        public string RTable { get { return Expand(Table); } }
     }
 
     public class CreateItemBinder : TableBinder
@@ -74,11 +82,13 @@ namespace BelveNex.Plugins.Amazon.Binders.DynamoDB
         public string ResultDataset { get; set; }
     }
 
-    /// <summary>An item's key: the hash key value and the optional range key value, each with its type.</summary>
+    /// <summary>
+    /// An item's key: the hash key value and the optional range key value, each with its type.
+    /// </summary>
     public class DeleteItemBinder : TableBinder
     {
         public string Hash { get; set; }
-        public string RHash => Expand(Hash);
+        public string RHash { get { return Expand(Hash); } }
         public KeyAttributeType HashType { get; set; }
         public string Range { get; set; }
         public KeyAttributeType RangeType { get; set; }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace BelveNex.Plugins.Amazon.Binders.SQS
 {
-    /// <summary>Queue attributes a get-queue-attributes step can ask for.</summary>
+    /// <summary>
+    /// Queue attributes a get-queue-attributes step can ask for.
+    /// </summary>
     [Flags]
     public enum SQSAttributesOptions
     {
@@ -22,7 +24,9 @@ namespace BelveNex.Plugins.Amazon.Binders.SQS
         ReceiveMessageWaitTimeSeconds = 2048
     }
 
-    /// <summary>System attributes a receive-message step can ask for with each message.</summary>
+    /// <summary>
+    /// System attributes a receive-message step can ask for with each message.
+    /// </summary>
     [Flags]
     public enum MessageAttributes
     {
@@ -34,45 +38,47 @@ namespace BelveNex.Plugins.Amazon.Binders.SQS
         ApproximateFirstReceiveTimestamp = 16
     }
 
-    /// <summary>A step on one queue, named by its URL.</summary>
+    /// <summary>
+    /// A step on one queue, named by its URL.
+    /// </summary>
     public class QueueBinder : SessionBinder
     {
         public string QueueURL { get; set; }
-        public string RQueueURL => Expand(QueueURL);
+        public string RQueueURL { get { return Expand(QueueURL); } }
     }
 
     public class AddPermissionBinder : QueueBinder
     {
         public string Label { get; set; }
-        public string RLabel => Expand(Label);
+        public string RLabel { get { return Expand(Label); } }
         public string ActionName { get; set; }
-        public string RActionName => Expand(ActionName);
+        public string RActionName { get { return Expand(ActionName); } }
         public string AccountID { get; set; }
-        public string RAccountID => Expand(AccountID);
+        public string RAccountID { get { return Expand(AccountID); } }
     }
 
     public class ChangeMessageBinder : QueueBinder
     {
         public string Handle { get; set; }
-        public string RHandle => Expand(Handle);
+        public string RHandle { get { return Expand(Handle); } }
         public string Timeout { get; set; }
-        public int RTimeout => ExpandInt(Timeout);
+        public int RTimeout { get { return ExpandInt(Timeout); } }
     }
 
     public class CreateQueueBinder : SessionBinder
     {
         public string QueueName { get; set; }
-        public string RQueueName => Expand(QueueName);
+        public string RQueueName { get { return Expand(QueueName); } }
         public string TimeOut { get; set; }
-        public int RTimeOut => ExpandInt(TimeOut);
+        public int RTimeOut { get { return ExpandInt(TimeOut); } }
         public string ResultVariable { get; set; }
-        public string RResultVariable => Expand(ResultVariable);
+        public string RResultVariable { get { return Expand(ResultVariable); } }
     }
 
     public class DeleteMessageBinder : QueueBinder
     {
         public string Handle { get; set; }
-        public string RHandle => Expand(Handle);
+        public string RHandle { get { return Expand(Handle); } }
     }
 
     public class DeleteQueueBinder : QueueBinder { }
@@ -81,14 +87,14 @@ namespace BelveNex.Plugins.Amazon.Binders.SQS
     {
         public SQSAttributesOptions SQSAttributesOptions { get; set; }
         public string ResultVariable { get; set; }
-        public string RResultVariable => Expand(ResultVariable);
+        public string RResultVariable { get { return Expand(ResultVariable); } }
     }
 
     public class ListQueueBinder : SessionBinder
     {
         public string Prefix { get; set; }
         public string Dataset { get; set; }
-        public string RDataset => Expand(Dataset);
+        public string RDataset { get { return Expand(Dataset); } }
     }
 
     public class ReceiveMessageBinder : QueueBinder
@@ -96,21 +102,21 @@ namespace BelveNex.Plugins.Amazon.Binders.SQS
         public string Dataset { get; set; }
         public MessageAttributes MessageAttributes { get; set; }
         public string MaxNumber { get; set; }
-        public int RMaxNumber => ExpandInt(MaxNumber);
+        public int RMaxNumber { get { return ExpandInt(MaxNumber); } }
         public string Timeout { get; set; }
-        public int RTimeout => ExpandInt(Timeout);
+        public int RTimeout { get { return ExpandInt(Timeout); } }
     }
 
     public class RemovePermissionBinder : QueueBinder
     {
         public string Label { get; set; }
-        public string RLabel => Expand(Label);
+        public string RLabel { get { return Expand(Label); } }
     }
 
     public class SendMessageBinder : QueueBinder
     {
         public string MessageData { get; set; }
-        public string RMessageData => Expand(MessageData);
+        public string RMessageData { get { return Expand(MessageData); } }
         public string Dataset { get; set; }
     }
 

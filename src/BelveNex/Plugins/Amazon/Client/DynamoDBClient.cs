@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Amazon.DynamoDBv2;
 using Amazon.DynamoDBv2.Model;
 using BelveNex.Plugins.Amazon.Constructs.DynamoDB;
@@ -20,7 +19,9 @@ namespace BelveNex.Plugins.Amazon.Client
             client = new AmazonDynamoDBClient(AmazonConnection.Credentials(config), AmazonConnection.Configure(new AmazonDynamoDBConfig(), config));
         }
 
-        /// <summary>Creates the table; the range key is left out when its name is empty.</summary>
+        /// <summary>
+        /// Creates the table; the range key is left out when its name is empty.
+        /// </summary>
         public void CreateTable(CreateTableConstruct data)
         {
             var keys = new List<KeySchemaElement> { new KeySchemaElement(data.HashAttributeName, KeyType.HASH) };
@@ -33,17 +34,28 @@ namespace BelveNex.Plugins.Amazon.Client
             client.CreateTable(data.Name, keys, types, new ProvisionedThroughput(data.ReadCapacity, data.WriteCapacity));
         }
 
-        public void DeleteTable(string name) => client.DeleteTable(name);
+        public void DeleteTable(string name)
+        {
+            client.DeleteTable(name);
+        }
 
-        public void UpdateTable(string name, int read, int write) => client.UpdateTable(name, new ProvisionedThroughput(read, write));
+        public void UpdateTable(string name, int read, int write)
+        {
+            client.UpdateTable(name, new ProvisionedThroughput(read, write));
+        }
 
-        /// <summary>The table's name, status, key names, capacity and item count, in one row.</summary>
+        /// <summary>
+        /// The table's name, status, key names, capacity and item count, in one row.
+        /// </summary>
         public DataSet DescribeTable(string name)
         {
             TableDescription table = Describe(name);
             var result = new DataSet("TableName", "TableStatus", "HashKey", "RangeKey", "ReadCapacity", "WriteCapacity", "ItemCount", "CreationDateTime");
-            result.Rows.Add(result.CreateRow(table.TableName, table.TableStatus?.Value, Key(table, KeyType.HASH), Key(table, KeyType.RANGE),
-                table.ProvisionedThroughput?.ReadCapacityUnits, table.ProvisionedThroughput?.WriteCapacityUnits, table.ItemCount, table.CreationDateTime));
+            result.Rows.Add(result.CreateRow(table.TableName, table.TableStatus != null ? table.TableStatus.Value : null,
+                GetKeyName(table, KeyType.HASH), GetKeyName(table, KeyType.RANGE),
+                table.ProvisionedThroughput != null ? table.ProvisionedThroughput.ReadCapacityUnits : null,
+                table.ProvisionedThroughput != null ? table.ProvisionedThroughput.WriteCapacityUnits : null,
+                table.ItemCount, table.CreationDateTime));
             return result;
         }
 
@@ -54,24 +66,58 @@ namespace BelveNex.Plugins.Amazon.Client
             do
             {
                 var response = client.ListTables(new ListTablesRequest { ExclusiveStartTableName = last });
-                foreach (string name in response.TableNames ?? new List<string>()) result.Rows.Add(result.CreateRow(name));
+                if (response.TableNames != null)
+                {
+                    foreach (string name in response.TableNames)
+                    {
+                        result.Rows.Add(result.CreateRow(name));
+                    }
+                }
                 last = response.LastEvaluatedTableName;
             }
             while (last != null);
             return result;
         }
 
-        /// <summary>Writes the item; a key attribute takes the table's declared type, any other one "S".</summary>
+        /// <summary>
+        /// Writes the item; a key attribute takes the table's declared type, any other one "S".
+        /// </summary>
         public void CreateItem(ItemConstruct data)
         {
-            var declared = Describe(data.TableName).AttributeDefinitions ?? new List<AttributeDefinition>();
-            client.PutItem(data.TableName, data.ItemAttribute.ToDictionary(a => a.Name,
-                a => Value(declared.FirstOrDefault(d => d.AttributeName == a.Name)?.AttributeType?.Value, a.Value)));
+            var declared = Describe(data.TableName).AttributeDefinitions;
+            if (declared == null)
+            {
+                declared = new List<AttributeDefinition>();
+            }
+            var item = new Dictionary<string, AttributeValue>();
+            foreach (Data.Attribute a in data.ItemAttribute)
+            {
+                string type = null;
+                foreach (AttributeDefinition d in declared)
+                {
+                    if (d.AttributeName == a.Name)
+                    {
+                        if (d.AttributeType != null)
+                        {
+                            type = d.AttributeType.Value;
+                        }
+                        break;
+                    }
+                }
+                item.Add(a.Name, CreateAttributeValue(type, a.Value));
+            }
+            client.PutItem(data.TableName, item);
         }
 
-        public DataSet GetItem(ItemConstruct data) => Items(new List<Dictionary<string, AttributeValue>> { client.GetItem(data.TableName, Key(data)).Item });
+        public DataSet GetItem(ItemConstruct data)
+        {
+            return CreateItemDataSet(new List<Dictionary<string, AttributeValue>> { client.GetItem(data.TableName, CreateKey(data)).Item });
+        }
 
-        public void DeleteItem(ItemConstruct data) => client.DeleteItem(data.TableName, Key(data));
+        public void DeleteItem(ItemConstruct data)
+        {
+            client.DeleteItem(data.TableName, CreateKey(data));
+        }
 
         /// <summary>
         /// The items whose hash key equals the hash value and, when a range value is given and the
@@ -84,23 +130,26 @@ namespace BelveNex.Plugins.Amazon.Client
             {
                 KeyConditions = new Dictionary<string, Condition>
                 {
-                    { Key(table, KeyType.HASH), Condition(ComparisonOperator.EQ, Value(data.HashAttributeType, data.HashAttributeName)) }
+                    { GetKeyName(table, KeyType.HASH), CreateCondition(ComparisonOperator.EQ, CreateAttributeValue(data.HashAttributeType, data.HashAttributeName)) }
                 }
             };
-            string range = Key(table, KeyType.RANGE);
+            string range = GetKeyName(table, KeyType.RANGE);
             if (range != null && !string.IsNullOrEmpty(data.RangeAttributeName))
             {
-                request.KeyConditions[range] = Condition(ComparisonOperator.FindValue(data.Operator.ToString()), Value(data.RangeAttributeType, data.RangeAttributeName));
+                request.KeyConditions[range] = CreateCondition(ComparisonOperator.FindValue(data.Operator.ToString()), CreateAttributeValue(data.RangeAttributeType, data.RangeAttributeName));
             }
             var items = new List<Dictionary<string, AttributeValue>>();
             do
             {
                 var response = client.Query(request);
-                if (response.Items != null) items.AddRange(response.Items);
+                if (response.Items != null)
+                {
+                    items.AddRange(response.Items);
+                }
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (request.ExclusiveStartKey != null);
-            return Items(items);
+            return CreateItemDataSet(items);
         }
 
         public DataSet Scan(string table)
@@ -110,42 +159,93 @@ namespace BelveNex.Plugins.Amazon.Client
             do
             {
                 var response = client.Scan(request);
-                if (response.Items != null) items.AddRange(response.Items);
+                if (response.Items != null)
+                {
+                    items.AddRange(response.Items);
+                }
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (request.ExclusiveStartKey != null);
-            return Items(items);
+            return CreateItemDataSet(items);
         }
 
-        private TableDescription Describe(string name) => client.DescribeTable(name).Table;
+        private TableDescription Describe(string name)
+        {
+            return client.DescribeTable(name).Table;
+        }
 
-        private static string Key(TableDescription table, KeyType type) =>
-            table.KeySchema.FirstOrDefault(k => k.KeyType == type)?.AttributeName;
+        private static string GetKeyName(TableDescription table, KeyType type)
+        {
+            foreach (KeySchemaElement k in table.KeySchema)
+            {
+                if (k.KeyType == type)
+                {
+                    return k.AttributeName;
+                }
+            }
+            return null;
+        }
 
-        /// <summary>The item's key by the table's key names; the range part only where both have one.</summary>
-        private Dictionary<string, AttributeValue> Key(ItemConstruct data)
+        /// <summary>
+        /// The item's key by the table's key names; the range part only where both have one.
+        /// </summary>
+        private Dictionary<string, AttributeValue> CreateKey(ItemConstruct data)
         {
             TableDescription table = Describe(data.TableName);
-            var key = new Dictionary<string, AttributeValue> { { Key(table, KeyType.HASH), Value(data.HashAttributeType, data.HashAttributeName) } };
-            string range = Key(table, KeyType.RANGE);
-            if (range != null && !string.IsNullOrEmpty(data.RangeAttributeName)) key[range] = Value(data.RangeAttributeType, data.RangeAttributeName);
+            var key = new Dictionary<string, AttributeValue> { { GetKeyName(table, KeyType.HASH), CreateAttributeValue(data.HashAttributeType, data.HashAttributeName) } };
+            string range = GetKeyName(table, KeyType.RANGE);
+            if (range != null && !string.IsNullOrEmpty(data.RangeAttributeName))
+            {
+                key[range] = CreateAttributeValue(data.RangeAttributeType, data.RangeAttributeName);
+            }
             return key;
         }
 
-        private static AttributeValue Value(string type, string text) => type == "N" ? new AttributeValue { N = text } : new AttributeValue { S = text };
+        private static AttributeValue CreateAttributeValue(string type, string text)
+        {
+            return type == "N" ? new AttributeValue { N = text } : new AttributeValue { S = text };
+        }
 
-        private static Condition Condition(ComparisonOperator comparison, AttributeValue value) =>
-            new Condition { ComparisonOperator = comparison, AttributeValueList = new List<AttributeValue> { value } };
+        private static Condition CreateCondition(ComparisonOperator comparison, AttributeValue value)
+        {
+            return new Condition { ComparisonOperator = comparison, AttributeValueList = new List<AttributeValue> { value } };
+        }
 
-        /// <summary>One row an item, one column an attribute name met in any item; a missing item gives no row.</summary>
-        private static DataSet Items(List<Dictionary<string, AttributeValue>> items)
+        /// <summary>
+        /// One row an item, one column an attribute name met in any item; a missing item gives no row.
+        /// </summary>
+        private static DataSet CreateItemDataSet(List<Dictionary<string, AttributeValue>> items)
         {
             items.RemoveAll(i => i == null);
-            string[] names = items.SelectMany(i => i.Keys).Distinct().ToArray();
+            List<string> nameList = new List<string>();
+            foreach (var item in items)
+            {
+                foreach (string key in item.Keys)
+                {
+                    if (!nameList.Contains(key))
+                    {
+                        nameList.Add(key);
+                    }
+                }
+            }
+            string[] names = nameList.ToArray();
             var result = new DataSet(names);
             foreach (var item in items)
             {
-                result.Rows.Add(result.CreateRow(names.Select(n => item.TryGetValue(n, out AttributeValue v) ? v.S ?? v.N : null).ToArray<object>()));
+                object[] values = new object[names.Length];
+                for (int n = 0; n < names.Length; n++)
+                {
+                    AttributeValue v;
+                    if (item.TryGetValue(names[n], out v))
+                    {
+                        values[n] = v.S != null ? v.S : v.N;
+                    }
+                    else
+                    {
+                        values[n] = null;
+                    }
+                }
+                result.Rows.Add(result.CreateRow(values));
             }
             return result;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Amazon.SQS;
 using Amazon.SQS.Model;
 using BelveNex.Plugins.Amazon.Actions;
@@ -29,7 +28,8 @@ namespace BelveNex.Plugins.Amazon.Client
             client = new AmazonSQSClient(AmazonConnection.Credentials(config), AmazonConnection.Configure(new AmazonSQSConfig(), config));
         }
 
-        public void AddPermission(string queueURL, string label, string actionName, string awsAccount) =>
+        public void AddPermission(string queueURL, string label, string actionName, string awsAccount)
+        {
             Call(() => client.AddPermission(new AddPermissionRequest
             {
                 QueueUrl = queueURL,
@@ -37,49 +37,89 @@ namespace BelveNex.Plugins.Amazon.Client
                 Actions = new List<string> { actionName },
                 AWSAccountIds = new List<string> { awsAccount }
             }));
+        }
 
-        public void ChangeMessageVisibility(string queueURL, string receipt, int timeout) =>
+        public void ChangeMessageVisibility(string queueURL, string receipt, int timeout)
+        {
             Call(() => client.ChangeMessageVisibility(queueURL, receipt, timeout));
+        }
 
-        public string CreateQueue(string queueName, int timeout) =>
-            Call(() => client.CreateQueue(new CreateQueueRequest
+        public string CreateQueue(string queueName, int timeout)
+        {
+            return Call(() => client.CreateQueue(new CreateQueueRequest
             {
                 QueueName = queueName,
                 Attributes = new Dictionary<string, string> { { QueueAttributeName.VisibilityTimeout, timeout.ToString() } }
             })).QueueUrl;
+        }
 
-        public void DeleteMessage(string queueURL, string receipt) => Call(() => client.DeleteMessage(queueURL, receipt));
+        public void DeleteMessage(string queueURL, string receipt)
+        {
+            Call(() => client.DeleteMessage(queueURL, receipt));
+        }
 
-        public void DeleteQueue(string queueURL) => Call(() => client.DeleteQueue(queueURL));
+        public void DeleteQueue(string queueURL)
+        {
+            Call(() => client.DeleteQueue(queueURL));
+        }
 
-        /// <summary>Reads the named attributes ("A, B" or "All") as one "Name=Value; ..." string.</summary>
+        /// <summary>
+        /// Reads the named attributes ("A, B" or "All") as one "Name=Value; ..." string.
+        /// </summary>
         public string GetQueueAttributes(string queueURL, string attributes)
         {
-            var response = Call(() => client.GetQueueAttributes(queueURL, Names(attributes)));
-            return Join(response.Attributes);
+            var response = Call(() => client.GetQueueAttributes(queueURL, SplitNames(attributes)));
+            return JoinAttributes(response.Attributes);
         }
 
-        public List<string> ListQueues(string prefix) =>
-            Call(() => client.ListQueues(prefix ?? string.Empty)).QueueUrls ?? new List<string>();
+        public List<string> ListQueues(string prefix)
+        {
+            List<string> queueURLs = Call(() => client.ListQueues(prefix != null ? prefix : string.Empty)).QueueUrls;
+            if (queueURLs == null)
+            {
+                queueURLs = new List<string>();
+            }
+            return queueURLs;
+        }
 
-        /// <summary>Receives messages; a zero count or timeout leaves the queue's own default.</summary>
+        /// <summary>
+        /// Receives messages; a zero count or timeout leaves the queue's own default.
+        /// </summary>
         public List<SQSMessagConstruct> ReceiveMessage(string queueURL, int maxNumMessages, int timeout, string attribute)
         {
-            var request = new ReceiveMessageRequest { QueueUrl = queueURL, MessageSystemAttributeNames = Names(attribute) };
-            if (maxNumMessages > 0) request.MaxNumberOfMessages = maxNumMessages;
-            if (timeout > 0) request.VisibilityTimeout = timeout;
-            var messages = Call(() => client.ReceiveMessage(request)).Messages ?? new List<Message>();
-            return messages.Select(m => new SQSMessagConstruct
+            var request = new ReceiveMessageRequest { QueueUrl = queueURL, MessageSystemAttributeNames = SplitNames(attribute) };
+            if (maxNumMessages > 0)
             {
-                Attribute = Join(m.Attributes),
-                Body = m.Body,
-                MD5OfBody = m.MD5OfBody,
-                MessageId = m.MessageId,
-                ReceiptHandle = m.ReceiptHandle
-            }).ToList();
+                request.MaxNumberOfMessages = maxNumMessages;
+            }
+            if (timeout > 0)
+            {
+                request.VisibilityTimeout = timeout;
+            }
+            var messages = Call(() => client.ReceiveMessage(request)).Messages;
+            if (messages == null)
+            {
+                messages = new List<Message>();
+            }
+            List<SQSMessagConstruct> result = new List<SQSMessagConstruct>();
+            foreach (Message m in messages)
+            {
+                result.Add(new SQSMessagConstruct
+                {
+                    Attribute = JoinAttributes(m.Attributes),
+                    Body = m.Body,
+                    MD5OfBody = m.MD5OfBody,
+                    MessageId = m.MessageId,
+                    ReceiptHandle = m.ReceiptHandle
+                });
+            }
+            return result;
         }
 
-        public void RemovePermission(string queueURL, string label) => Call(() => client.RemovePermission(queueURL, label));
+        public void RemovePermission(string queueURL, string label)
+        {
+            Call(() => client.RemovePermission(queueURL, label));
+        }
 
         public SQSMessagConstruct SendMessage(string queueURL, string messageBody)
         {
@@ -87,15 +127,47 @@ namespace BelveNex.Plugins.Amazon.Client
             return new SQSMessagConstruct { Body = messageBody, MD5OfBody = response.MD5OfMessageBody, MessageId = response.MessageId };
         }
 
-        public void SetQueueAttributes(string queueURL, List<Constructs.Attribute> attributes) =>
-            Call(() => client.SetQueueAttributes(queueURL, attributes.ToDictionary(a => a.Name, a => a.Value)));
+        public void SetQueueAttributes(string queueURL, List<Constructs.Attribute> attributes)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (Constructs.Attribute a in attributes)
+            {
+                values.Add(a.Name, a.Value);
+            }
+            Call(() => client.SetQueueAttributes(queueURL, values));
+        }
 
-        private static List<string> Names(string names) =>
-            names.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0 && n != "None").ToList();
+        private static List<string> SplitNames(string names)
+        {
+            List<string> result = new List<string>();
+            foreach (string name in names.Split(','))
+            {
+                string n = name.Trim();
+                if (n.Length > 0 && n != "None")
+                {
+                    result.Add(n);
+                }
+            }
+            return result;
+        }
 
-        private static string Join(Dictionary<string, string> attributes) =>
-            attributes == null ? string.Empty : string.Join("; ", attributes.Select(a => a.Key + "=" + a.Value));
+        private static string JoinAttributes(Dictionary<string, string> attributes)
+        {
+            if (attributes == null)
+            {
+                return string.Empty;
+            }
+            List<string> pairs = new List<string>();
+            foreach (KeyValuePair<string, string> a in attributes)
+            {
+                pairs.Add(a.Key + "=" + a.Value);
+            }
+            return string.Join("; ", pairs);
+        }
 
-        private static T Call<T>(Func<T> call) => AmazonConnection.Call(call, ErrorCodes);
+        private static T Call<T>(Func<T> call)
+        {
+            return AmazonConnection.Call(call, ErrorCodes);
+        }
     }
 }

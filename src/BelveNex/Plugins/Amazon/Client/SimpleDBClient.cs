@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 using Amazon.SimpleDB;
 using BelveNex.Plugins.Amazon.Actions;
@@ -31,49 +30,106 @@ namespace BelveNex.Plugins.Amazon.Client
                 AmazonConnection.ConfigureQuery(new AmazonSimpleDBConfig(), config));
         }
 
-        public void CreateDomain(string domainName) => Call("CreateDomain", Domain(domainName));
+        public void CreateDomain(string domainName)
+        {
+            Call("CreateDomain", CreateDomainParameters(domainName));
+        }
 
-        public void DeleteDomain(string domainName) => Call("DeleteDomain", Domain(domainName));
+        public void DeleteDomain(string domainName)
+        {
+            Call("DeleteDomain", CreateDomainParameters(domainName));
+        }
 
-        /// <summary>Lists domain names; a zero maximum leaves the service's own. The next page's token, or "", goes to returnNextToken.</summary>
+        /// <summary>
+        /// Lists domain names; a zero maximum leaves the service's own. The next page's token, or "", goes
+        /// to returnNextToken.
+        /// </summary>
         public List<string> ListDomains(decimal maxDomains, string nextToken, ref string returnNextToken)
         {
             var parameters = new Dictionary<string, string>();
-            if (maxDomains > 0) parameters["MaxNumberOfDomains"] = maxDomains.ToString();
-            if (!string.IsNullOrEmpty(nextToken)) parameters["NextToken"] = nextToken;
+            if (maxDomains > 0)
+            {
+                parameters["MaxNumberOfDomains"] = maxDomains.ToString();
+            }
+            if (!string.IsNullOrEmpty(nextToken))
+            {
+                parameters["NextToken"] = nextToken;
+            }
             XElement reply = Call("ListDomains", parameters);
-            returnNextToken = (string)reply.Descendants("NextToken").FirstOrDefault() ?? string.Empty;
-            return reply.Descendants("DomainName").Select(d => d.Value).ToList();
+            string token = null;
+            foreach (XElement element in reply.Descendants("NextToken"))
+            {
+                token = (string)element;
+                break;
+            }
+            returnNextToken = token != null ? token : string.Empty;
+            List<string> domainNames = new List<string>();
+            foreach (XElement d in reply.Descendants("DomainName"))
+            {
+                domainNames.Add(d.Value);
+            }
+            return domainNames;
         }
 
-        /// <summary>Writes the attributes; each one's Replace flag replaces the attribute's old values.</summary>
+        /// <summary>
+        /// Writes the attributes; each one's Replace flag replaces the attribute's old values.
+        /// </summary>
         public void PutAttributes(string domainName, string itemName, List<Attribute> attributes, Attribute condition)
         {
-            var parameters = Item(domainName, itemName, attributes, condition);
+            var parameters = CreateItemParameters(domainName, itemName, attributes, condition);
             for (int i = 0; i < attributes.Count; i++)
-                if (attributes[i].Replace) parameters[$"Attribute.{i + 1}.Replace"] = "true";
+            {
+                if (attributes[i].Replace)
+                {
+                    parameters[string.Format("Attribute.{0}.Replace", i + 1)] = "true";
+                }
+            }
             Call("PutAttributes", parameters);
         }
 
-        /// <summary>Deletes the attributes (one without a value loses all its values; no attributes deletes the item).</summary>
-        public void DeleteAttributes(string domainName, string itemName, List<Attribute> attributes, Attribute condition) =>
-            Call("DeleteAttributes", Item(domainName, itemName, attributes, condition));
+        /// <summary>
+        /// Deletes the attributes (one without a value loses all its values; no attributes deletes the
+        /// item).
+        /// </summary>
+        public void DeleteAttributes(string domainName, string itemName, List<Attribute> attributes, Attribute condition)
+        {
+            Call("DeleteAttributes", CreateItemParameters(domainName, itemName, attributes, condition));
+        }
 
-        /// <summary>Reads the attributes named in the comma-separated list, or all when it is empty.</summary>
+        /// <summary>
+        /// Reads the attributes named in the comma-separated list, or all when it is empty.
+        /// </summary>
         public List<Attribute> GetAttributes(string domainName, string itemName, string attributeNames, bool consistentRead)
         {
-            var parameters = Item(domainName, itemName, new List<Attribute>(), null);
+            var parameters = CreateItemParameters(domainName, itemName, new List<Attribute>(), null);
             int n = 0;
-            foreach (string name in (attributeNames ?? string.Empty).Split(',').Select(a => a.Trim()).Where(a => a.Length > 0))
-                parameters["AttributeName." + ++n] = name;
-            if (consistentRead) parameters["ConsistentRead"] = "true";
-            return Attributes(Call("GetAttributes", parameters)).ToList();
+            string names = attributeNames != null ? attributeNames : string.Empty;
+            foreach (string a in names.Split(','))
+            {
+                string name = a.Trim();
+                if (name.Length > 0)
+                {
+                    parameters["AttributeName." + ++n] = name;
+                }
+            }
+            if (consistentRead)
+            {
+                parameters["ConsistentRead"] = "true";
+            }
+            return new List<Attribute>(ReadAttributes(Call("GetAttributes", parameters)));
         }
 
         public SimpleDBMetadataConstruct DomainMetadata(string domainName)
         {
-            XElement reply = Call("DomainMetadata", Domain(domainName));
-            Func<METADATAENUM, string> value = field => (string)reply.Descendants(field.ToString()).FirstOrDefault();
+            XElement reply = Call("DomainMetadata", CreateDomainParameters(domainName));
+            Func<METADATAENUM, string> value = field =>
+            {
+                foreach (XElement element in reply.Descendants(field.ToString()))
+                {
+                    return (string)element;
+                }
+                return null;
+            };
             return new SimpleDBMetadataConstruct
             {
                 AttributeNameCount = value(METADATAENUM.AttributeNameCount),
@@ -86,48 +142,94 @@ namespace BelveNex.Plugins.Amazon.Client
             };
         }
 
-        /// <summary>Runs a select expression. The next page's token, or "", goes to returnNextToken.</summary>
+        /// <summary>
+        /// Runs a select expression. The next page's token, or "", goes to returnNextToken.
+        /// </summary>
         public List<SimpleDBItemConstruct> QueryData(string query, string nextToken, bool consistentRead, ref string returnNextToken)
         {
             var parameters = new Dictionary<string, string> { { "SelectExpression", query } };
-            if (!string.IsNullOrEmpty(nextToken)) parameters["NextToken"] = nextToken;
-            if (consistentRead) parameters["ConsistentRead"] = "true";
-            XElement reply = Call("Select", parameters);
-            returnNextToken = (string)reply.Descendants("NextToken").FirstOrDefault() ?? string.Empty;
-            return reply.Descendants("Item").Select(item => new SimpleDBItemConstruct
+            if (!string.IsNullOrEmpty(nextToken))
             {
-                ItemName = (string)item.Element("Name"),
-                Attributes = string.Join("; ", Attributes(item).Select(a => a.Name + "=" + a.Value))
-            }).ToList();
+                parameters["NextToken"] = nextToken;
+            }
+            if (consistentRead)
+            {
+                parameters["ConsistentRead"] = "true";
+            }
+            XElement reply = Call("Select", parameters);
+            string token = null;
+            foreach (XElement element in reply.Descendants("NextToken"))
+            {
+                token = (string)element;
+                break;
+            }
+            returnNextToken = token != null ? token : string.Empty;
+            List<SimpleDBItemConstruct> items = new List<SimpleDBItemConstruct>();
+            foreach (XElement item in reply.Descendants("Item"))
+            {
+                List<string> pairs = new List<string>();
+                foreach (Attribute a in ReadAttributes(item))
+                {
+                    pairs.Add(a.Name + "=" + a.Value);
+                }
+                items.Add(new SimpleDBItemConstruct
+                {
+                    ItemName = (string)item.Element("Name"),
+                    Attributes = string.Join("; ", pairs)
+                });
+            }
+            return items;
         }
 
-        private static IEnumerable<Attribute> Attributes(XElement parent) =>
-            parent.Descendants("Attribute").Select(a => new Attribute { Name = (string)a.Element("Name"), Value = (string)a.Element("Value") });
-
-        private static Dictionary<string, string> Domain(string domainName) =>
-            new Dictionary<string, string> { { "DomainName", domainName } };
-
-        /// <summary>The item's parameters, its attributes, and the condition: Replace true means the
-        /// attribute must have the value, false that it must not exist.</summary>
-        private static Dictionary<string, string> Item(string domainName, string itemName, List<Attribute> attributes, Attribute condition)
+        private static IEnumerable<Attribute> ReadAttributes(XElement parent)
         {
-            var parameters = Domain(domainName);
+            List<Attribute> attributes = new List<Attribute>();
+            foreach (XElement a in parent.Descendants("Attribute"))
+            {
+                attributes.Add(new Attribute { Name = (string)a.Element("Name"), Value = (string)a.Element("Value") });
+            }
+            return attributes;
+        }
+
+        private static Dictionary<string, string> CreateDomainParameters(string domainName)
+        {
+            return new Dictionary<string, string> { { "DomainName", domainName } };
+        }
+
+        /// <summary>
+        /// The item's parameters, its attributes, and the condition: Replace true means the
+        /// attribute must have the value, false that it must not exist.
+        /// </summary>
+        private static Dictionary<string, string> CreateItemParameters(string domainName, string itemName, List<Attribute> attributes, Attribute condition)
+        {
+            var parameters = CreateDomainParameters(domainName);
             parameters["ItemName"] = itemName;
             for (int i = 0; i < attributes.Count; i++)
             {
-                parameters[$"Attribute.{i + 1}.Name"] = attributes[i].Name;
-                if (attributes[i].Value != null) parameters[$"Attribute.{i + 1}.Value"] = attributes[i].Value;
+                parameters[string.Format("Attribute.{0}.Name", i + 1)] = attributes[i].Name;
+                if (attributes[i].Value != null)
+                {
+                    parameters[string.Format("Attribute.{0}.Value", i + 1)] = attributes[i].Value;
+                }
             }
             if (condition != null)
             {
                 parameters["Expected.1.Name"] = condition.Name;
-                if (condition.Replace) parameters["Expected.1.Value"] = condition.Value;
-                else parameters["Expected.1.Exists"] = "false";
+                if (condition.Replace)
+                {
+                    parameters["Expected.1.Value"] = condition.Value;
+                }
+                else
+                {
+                    parameters["Expected.1.Exists"] = "false";
+                }
             }
             return parameters;
         }
 
-        private XElement Call(string action, Dictionary<string, string> parameters) =>
-            AmazonConnection.Call(() => client.Invoke(action, parameters), ErrorCodes);
+        private XElement Call(string action, Dictionary<string, string> parameters)
+        {
+            return AmazonConnection.Call(() => client.Invoke(action, parameters), ErrorCodes);
+        }
     }
 }

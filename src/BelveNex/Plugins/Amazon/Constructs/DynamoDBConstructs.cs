@@ -5,7 +5,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.DynamoDB
 {
     public class DynamoDBConfigConstruct : ConfigConstruct { }
 
-    /// <summary>A new table: key names with their type codes ("S" or "N"), and its capacity.</summary>
+    /// <summary>
+    /// A new table: key names with their type codes ("S" or "N"), and its capacity.
+    /// </summary>
     public class CreateTableConstruct
     {
         public string Name { get; set; }
@@ -35,7 +37,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.DynamoDB
 
 namespace BelveNex.Plugins.Amazon.Data
 {
-    /// <summary>An item's attribute, by name and value.</summary>
+    /// <summary>
+    /// An item's attribute, by name and value.
+    /// </summary>
     public class Attribute
     {
         public string Name { get; set; }

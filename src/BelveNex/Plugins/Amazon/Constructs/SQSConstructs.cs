@@ -2,7 +2,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.SQS
 {
     public class SQSConfigConstruct : ConfigConstruct { }
 
-    /// <summary>A message as the queue returned it.</summary>
+    /// <summary>
+    /// A message as the queue returned it.
+    /// </summary>
     public class SQSMessagConstruct
     {
         public string Attribute { get; set; }

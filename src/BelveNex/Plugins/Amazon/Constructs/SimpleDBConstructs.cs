@@ -2,14 +2,18 @@ namespace BelveNex.Plugins.Amazon.Constructs.SimpleDB
 {
     public class SimpleDBConfigConstruct : ConfigConstruct { }
 
-    /// <summary>An item a query returned; Attributes reads "Name=Value; ...".</summary>
+    /// <summary>
+    /// An item a query returned; Attributes reads "Name=Value; ...".
+    /// </summary>
     public class SimpleDBItemConstruct
     {
         public string ItemName { get; set; }
         public string Attributes { get; set; }
     }
 
-    /// <summary>The columns of a domain's metadata.</summary>
+    /// <summary>
+    /// The columns of a domain's metadata.
+    /// </summary>
     public enum METADATAENUM
     {
         AttributeNameCount,
@@ -21,7 +25,9 @@ namespace BelveNex.Plugins.Amazon.Constructs.SimpleDB
         Timestamp
     }
 
-    /// <summary>A domain's counts and sizes as the service reported them.</summary>
+    /// <summary>
+    /// A domain's counts and sizes as the service reported them.
+    /// </summary>
     public class SimpleDBMetadataConstruct
     {
         public string AttributeNameCount { get; set; }
