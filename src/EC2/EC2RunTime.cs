@@ -117,7 +117,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                         throw new ActivityException(AmazonError.AmazonEC2InvalidPermissionDuplicate, R.ErrorInvalidPermissionDuplicate_f, arg.cidrIP);
 
                     if (error.ErrorCode.Equals(AmazonError.AmazonEC2InvalidVolumeNotFound.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                        throw new ActivityException(AmazonError.AmazonEC2InvalidVolumeNotFound, R.ErrorEC2InvalidVolumeNotFound_f, arg.EC2VolumneID ?? arg.VolumeIds);
+                        throw new ActivityException(AmazonError.AmazonEC2InvalidVolumeNotFound, R.ErrorEC2InvalidVolumeNotFound_f, arg.EC2VolumneID != null ? arg.EC2VolumneID : arg.VolumeIds);
 
                     if (error.ErrorCode.Equals(AmazonError.AmazonEC2InvalidSnapShotNotFound.ToString(), StringComparison.InvariantCultureIgnoreCase))
                         throw new ActivityException(AmazonError.AmazonEC2InvalidSnapShotNotFound, R.ErrorInvalidSnapshotNotFound_f, arg.EC2SnapShotID);

@@ -104,11 +104,11 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                     }
                     else if (asx.ErrorCode.Equals(AmazonError.SQSInvalidAddress.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        throw new ActivityException(AmazonError.SQSInvalidAddress, R.ErrorSQSInvalidAddress_f, arg.QueueName ?? arg.QueueURL);
+                        throw new ActivityException(AmazonError.SQSInvalidAddress, R.ErrorSQSInvalidAddress_f, arg.QueueName != null ? arg.QueueName : arg.QueueURL);
                     }
                     else if (asx.ErrorCode.Equals(AmazonError.SQSNonExistentQueue.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        throw new ActivityException(AmazonError.SQSNonExistentQueue, R.ErrorSQSNonExistentQueue_f, arg.QueueName ?? arg.QueueURL);
+                        throw new ActivityException(AmazonError.SQSNonExistentQueue, R.ErrorSQSNonExistentQueue_f, arg.QueueName != null ? arg.QueueName : arg.QueueURL);
                     }
                     else if (asx.ErrorCode.Equals(AmazonError.SQSInvalidReceiptHandle.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {

@@ -22,16 +22,16 @@ namespace BelveNex.Libraries.AWS.S3.Filter
         public bool IsMatch(string key, DateTime lastModified)
         {
             RegexOptions options = MatchCase ? RegexOptions.None : RegexOptions.IgnoreCase;
-            return Like(key, string.IsNullOrEmpty(KeyNameMask) ? "*" : KeyNameMask, options)
-                && !(!string.IsNullOrEmpty(ExcludeMask) && Like(key, ExcludeMask, options))
+            return MatchesMask(key, string.IsNullOrEmpty(KeyNameMask) ? "*" : KeyNameMask, options)
+                && !(!string.IsNullOrEmpty(ExcludeMask) && MatchesMask(key, ExcludeMask, options))
                 && !(!string.IsNullOrEmpty(RegularExpression) && Regex.IsMatch(key, RegularExpression, options))
                 && !(IsOlder && lastModified >= OlderDateTime)
                 && !(IsNewer && lastModified <= NewerDateTime);
         }
 
-        private static bool Like(string key, string mask, RegexOptions options)
+        private static bool MatchesMask(string key, string mask, RegexOptions options)
         {
-            return Regex.IsMatch(key, "^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", options | RegexOptions.Singleline);
+            return Regex.IsMatch(key, "^" + Regex.Escape(mask).Replace(@"\*", ".*").Replace(@"\?", ".") + '$', options | RegexOptions.Singleline);
         }
     }
 }
