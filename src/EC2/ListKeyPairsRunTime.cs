@@ -46,9 +46,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(exc, error);
             }
 
-            // An empty or failed listing creates no dataset at all, so any dataset left from an
-            // earlier run keeps its rows.
-            if (list != null && list.Count > 0)
+            // A failed listing creates no dataset; an empty one creates it with no rows.
+            if (list != null)
             {
                 // One column, KeyPairName; the list order is kept.
                 var ds = new Types.DataSet(new[] { "KeyPairName" });

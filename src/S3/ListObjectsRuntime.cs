@@ -107,7 +107,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 
             // Create result variable - next marker value
-            if (!string.IsNullOrEmpty(nextMarkerValue) && !string.IsNullOrEmpty(resultVariable))
+            if (!string.IsNullOrEmpty(resultVariable))
             {
                 UpdateVariable(resultVariable, nextMarkerValue);
             }

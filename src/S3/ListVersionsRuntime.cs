@@ -113,11 +113,11 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 
             // Create result variable - next marker value
-            if (!string.IsNullOrEmpty(nextMarkerValue) && !string.IsNullOrEmpty(resultVariable1))
+            if (!string.IsNullOrEmpty(resultVariable1))
             {
                 UpdateVariable(resultVariable1, nextMarkerValue);
             }
-            if (!string.IsNullOrEmpty(resultVariable2) && !string.IsNullOrEmpty(nextVersionMarkerValue))
+            if (!string.IsNullOrEmpty(resultVariable2))
             {
                 UpdateVariable(resultVariable2, nextVersionMarkerValue);
             }

@@ -603,7 +603,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 					// result.
 					if (resultCount == 0)
 					{
-						throw new ActivityException(ACU.AmazonError.EmptyHeader, R.ErrorNoFilesToGet);
+						throw new ActivityException(ACU.AmazonError.PW149, R.ErrorNoFilesToGet);
 					}
 
 					bool bCheckError = true;

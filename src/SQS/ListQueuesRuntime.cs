@@ -55,9 +55,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 GetSQSError(ex, e);
             }
 
-            // When nothing matches, no dataset is created at all, so a dataset left over from
-            // earlier is not replaced.
-            if (queues != null && queues.Count > 0)
+            // When nothing matches, the dataset is created with no rows.
+            if (queues != null)
             {
                 DataSet PTable = new DataSet(new string[] { "QueueURL" });
                 foreach (var id in queues)

@@ -59,9 +59,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 GetSDBError(ex, er);
             }
 
-            // The token variable is left unchanged on the last page or when no result variable is
-            // set.
-            if (retunNextToken != String.Empty && !String.IsNullOrEmpty(result))
+            // The last page stores an empty token; nothing is stored when no result variable is set.
+            if (!String.IsNullOrEmpty(result))
             {
                 UpdateVariable(result, retunNextToken);
             }

@@ -44,8 +44,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                         {
                             awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref retunNextToken);
                             // The token is stored inside the delegate, right after the call, so it
-                            // is saved only when the query succeeds.
-                            if (!String.IsNullOrEmpty(retunNextToken) && !String.IsNullOrEmpty(resultVariable))
+                            // is saved only when the query succeeds; the last page stores "".
+                            if (!String.IsNullOrEmpty(resultVariable))
                             {
                                     UpdateVariable(resultVariable, retunNextToken);
                             }
@@ -64,9 +64,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 er.DomainName = Regex.Match(query, @"\bfrom\s+`?([^`\s]+)", RegexOptions.IgnoreCase).Groups[1].Value;
                 GetSDBError(ex, er);
             }
-            // No dataset is created when nothing matches, so a dataset from an earlier run keeps
-            // its rows.
-            if (awsAttrs != null && awsAttrs.Count > 0)
+            // The dataset is created even when nothing matches; it then has no rows.
+            if (awsAttrs != null)
             {
                 String dataset = b.RDataset;
                 DataSet ds = new DataSet("ItemName", "Attributes");

@@ -174,8 +174,10 @@ namespace BelveNex.Plugins.Amazon.Tests
         public void DeleteKeyPairRemovesIt()
         {
             string file = KeyFile("deleted");
-            var result = Run(CreateKey("deleted", file) + Step("delete_key_pair", "KEYPAIRNAME='deleted'") + Step("list_key_pairs", "DATASET='keys'")).Succeeded();
-            Assert.DoesNotContain("deleted", result.Runner.Datasets.ContainsKey("keys") ? Column(result, "keys", "KeyPairName") : new string[0]);
+            var listed = Run(Step("list_key_pairs", "DATASET='keys'")).Succeeded();
+            string others = string.Concat(listed.Runner.Datasets["keys"].Rows.Select(r => Step("delete_key_pair", $"KEYPAIRNAME='{r[0]}'")));
+            var result = Run(others + CreateKey("deleted", file) + Step("delete_key_pair", "KEYPAIRNAME='deleted'") + Step("list_key_pairs", "DATASET='keys'")).Succeeded();
+            Assert.Empty(result.Runner.Datasets["keys"].Rows);
         }
 
         private static string Group(string name) => Step("create_security_group", $"GROUPNAME='{name}' GROUPDESCRIPTION='about {name}'");

@@ -101,7 +101,7 @@ namespace BelveNex.Plugins.Amazon.Tests
         {
             string folder = Folder();
             var result = Run(Bucket("get-bucket") + Put("get-bucket", "logs/a.txt", "first") + Put("get-bucket", "logs/b.txt", "second") + Put("get-bucket", "other.txt", "x")
-                + $"<AMS3 ACTIVITY='get_object' SESSION='s' BUCKETNAME='get-bucket' KEYNAME='logs/*' ISSTOREFILE='true' STOREFILE='{folder}/*.dat' VALIDATECHECKSUM='true' DATASET='got'/>").Succeeded();
+                + $"<AMS3 ACTIVITY='get_object' SESSION='s' BUCKETNAME='get-bucket' KEYNAME='logs/*' ISSTOREFILE='true' STOREFILE='{folder}/*.dat' VALIDATECHECKSUM='true' DATASET='got'><IFNEWERTHAN DATETIMEEXPRESSION='2000-01-01'/></AMS3>").Succeeded();
             Assert.Equal(new[] { "a.dat", "b.dat" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Equal("second", File.ReadAllText(Path.Combine(folder, "b.dat")));
             Assert.Equal(new[] { "logs/a.txt", "logs/b.txt" }, Column(result, "got", 1));
@@ -119,11 +119,12 @@ namespace BelveNex.Plugins.Amazon.Tests
         {
             var result = Run(Bucket("page-bucket") + Put("page-bucket", "a", "1") + Put("page-bucket", "b", "22") + Put("page-bucket", "c", "333")
                 + "<AMS3 ACTIVITY='list_objects' SESSION='s' BUCKETNAME='page-bucket' DATASET='page' MAXKEY='2' RESULATVARIABLE='next'/>"
-                + "<AMS3 ACTIVITY='list_objects' SESSION='s' BUCKETNAME='page-bucket' DATASET='rest' MARKER='b'/>").Succeeded();
+                + "<AMS3 ACTIVITY='list_objects' SESSION='s' BUCKETNAME='page-bucket' DATASET='rest' MARKER='b' RESULATVARIABLE='next'/>").Succeeded();
             Assert.Equal(new[] { "a", "b" }, Column(result, "page"));
             Assert.Equal("2", Column(result, "page", 3)[1]);
             Assert.Equal(new[] { "c" }, Column(result, "rest"));
-            Assert.NotEmpty(result.Runner.Variables["next"]);
+            Assert.Matches("Variable next = \\S", result.Output);
+            Assert.Equal("", result.Runner.Variables["next"]);
         }
 
         [Fact]
@@ -131,7 +132,10 @@ namespace BelveNex.Plugins.Amazon.Tests
         {
             var result = Run(Bucket("version-bucket") + "<AMS3 ACTIVITY='set_bucket_versioning' SESSION='s' BUCKETNAME='version-bucket' VERSIONS='Enabled'/>"
                 + Put("version-bucket", "v.txt", "one") + Put("version-bucket", "v.txt", "two")
-                + "<AMS3 ACTIVITY='list_versions' SESSION='s' BUCKETNAME='version-bucket' DATASET='versions'/>").Succeeded();
+                + "<AMS3 ACTIVITY='list_versions' SESSION='s' BUCKETNAME='version-bucket' MAXKEY='1' DATASET='first' RESULATVARIABLENEXTMARKER='key' RESULATVARIABLEVERSIONID='id'/>"
+                + "<AMS3 ACTIVITY='list_versions' SESSION='s' BUCKETNAME='version-bucket' DATASET='versions' RESULATVARIABLENEXTMARKER='key' RESULATVARIABLEVERSIONID='id'/>").Succeeded();
+            Assert.Matches("Variable id = \\S", result.Output);
+            Assert.Equal("", result.Runner.Variables["key"] + result.Runner.Variables["id"]);
             var rows = result.Runner.Datasets["versions"].Rows;
             Assert.Equal(2, rows.Count);
             Assert.Single(rows, r => (bool?)r[7] == true);
@@ -142,7 +146,7 @@ namespace BelveNex.Plugins.Amazon.Tests
         public void CopyObjectRenamesKeysThroughTheDestinationMask()
         {
             var result = Run(Bucket("copy-from") + Bucket("copy-to") + Put("copy-from", "a.txt", "A") + Put("copy-from", "b.txt", "B") + Put("copy-from", "c.log", "C")
-                + "<AMS3 ACTIVITY='copy_object' SESSION='s' BUCKETNAME='copy-from' KEYNAME='*.txt' DESTINATIONBUCKET='copy-to' DESTINATIONKEY='*.bak' DATASET='copied'/>"
+                + "<AMS3 ACTIVITY='copy_object' SESSION='s' BUCKETNAME='copy-from' KEYNAME='*.txt' DESTINATIONBUCKET='copy-to' DESTINATIONKEY='*.bak' DATASET='copied'><IFNEWERTHAN DATETIMEEXPRESSION='2000-01-01'/></AMS3>"
                 + Keys("copy-to")).Succeeded();
             Assert.Equal(new[] { "a.bak", "b.bak" }, Column(result, "keys"));
             Assert.Equal("copy-to", Column(result, "copied", 2).Single());

@@ -80,7 +80,7 @@ namespace BelveNex.Plugins.Amazon.Tests
         [Fact]
         public void SendEmailStatisticsGivesTheQuotaAlone()
         {
-            var result = Run("<AMSES ACTIVITY='send_email_statistics' SESSION='s' RESULTDATASET='quota'/>").Succeeded();
+            var result = Run("<AMVARIABLE NAME='q' VALUE='quota'/><AMSES ACTIVITY='send_email_statistics' SESSION='s' RESULTDATASET='%q%'/>").Succeeded();
             Assert.Equal("200.0", result.Runner.Datasets["quota"].Rows.Single()[0]);
             Assert.Equal(new[] { "quota" }, result.Runner.Datasets.Keys);
         }

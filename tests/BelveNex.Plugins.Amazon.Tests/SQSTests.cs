@@ -51,9 +51,11 @@ namespace BelveNex.Plugins.Amazon.Tests
         public void ListQueuesKeepsThePrefix()
         {
             var result = Run(CreateQueue("listed-one") + CreateQueue("other-queue")
-                + "<AMSQS ACTIVITY='list_queues' SESSION='s' PREFIX='listed' DATASET='queues'/>").Succeeded();
+                + "<AMSQS ACTIVITY='list_queues' SESSION='s' PREFIX='listed' DATASET='queues'/>"
+                + "<AMSQS ACTIVITY='list_queues' SESSION='s' PREFIX='unmatched' DATASET='none'/>").Succeeded();
             Assert.Equal(new[] { "QueueURL" }, result.Runner.Datasets["queues"].Columns);
             Assert.EndsWith("/listed-one", (string)result.Runner.Datasets["queues"].Rows.Single()[0]);
+            Assert.Empty(result.Runner.Datasets["none"].Rows);
         }
 
         [Fact]

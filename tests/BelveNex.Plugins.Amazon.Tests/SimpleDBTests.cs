@@ -99,11 +99,15 @@ namespace BelveNex.Plugins.Amazon.Tests
         {
             var result = Run(People("query-domain") + Query("select * from `query-domain` where city = 'Rome'")).Succeeded();
             Assert.Equal(new[] { "bob=city=Rome" }, Rows(result, "rows"));
-            Assert.False(result.Runner.Variables.ContainsKey("next"));
+            Assert.Equal("", result.Runner.Variables["next"]);
 
             var paged = Run(Query("select city from `query-domain` limit 1")).Succeeded();
             Assert.Equal(new[] { "ann=city=Oslo" }, Rows(paged, "rows"));
             Assert.False(string.IsNullOrEmpty(paged.Runner.Variables["next"]));
+
+            var last = Run(Query("select city from `query-domain` limit 1") + Query("select * from `query-domain` where city = 'Paris'")).Succeeded();
+            Assert.Empty(Rows(last, "rows"));
+            Assert.Equal("", last.Runner.Variables["next"]);
         }
 
         [Fact]
@@ -134,8 +138,8 @@ namespace BelveNex.Plugins.Amazon.Tests
                 var page = Run($"<AMSIMPLEDB ACTIVITY='list_domains' SESSION='s' MAXNO='2' NEXTTOKEN='{token}' DATASET='domains' RESULTVARIABLE='next'/>").Succeeded();
                 Assert.InRange(Rows(page, "domains").Length, 1, 2);
                 paged.AddRange(Rows(page, "domains"));
-                page.Runner.Variables.TryGetValue("next", out token);
-            } while (token != null);
+                token = page.Runner.Variables["next"];
+            } while (token != "");
             Assert.Equal(Rows(all, "domains"), paged);
             Assert.Contains("page-three", paged);
         }
