@@ -18,8 +18,8 @@ using Attribute = BelveNex.Plugins.Amazon.Constructs.Attribute;
 namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
 {
     /// <summary>
-    /// Lists domains into a one-column dataset and, when more pages remain, stores the next-page
-    /// token in the result variable.
+    /// Lists domains into a one-column dataset and stores the next-page token, empty on the last
+    /// page, in the result variable.
     /// </summary>
     [ActivityRuntime(Executes = typeof(ListDomainsActivity))]
     public class ListDomainsRuntime : SimpleDBRunTime
