@@ -98,7 +98,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 ErrorArgs para = new ErrorArgs();
                 para.SecurityGroupName = groupName;
                 // The CIDR is reported alongside the group so the message shows which rule failed.
-                para.cidrIP = cidrIP;
+                para.CidrIP = cidrIP;
                 GetEC2Error(error, para);
             }
             Progress = 90;

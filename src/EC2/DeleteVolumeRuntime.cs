@@ -47,7 +47,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 ErrorArgs para = new ErrorArgs();
                 // The volume ID is attached to the error so the message identifies which delete
                 // failed.
-                para.EC2VolumneID = volumeId;
+                para.EC2VolumeID = volumeId;
                 GetEC2Error(error, para);
             }
             Progress = 90;

@@ -114,10 +114,10 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                         throw new ActivityException(AmazonError.AmazonEC2InvalidGroupDuplicate, R.ErrorEC2InvalidGroupDuplicate_f, arg.SecurityGroupName);
 
                     if (error.ErrorCode.Equals(AmazonError.AmazonEC2InvalidPermissionDuplicate.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                        throw new ActivityException(AmazonError.AmazonEC2InvalidPermissionDuplicate, R.ErrorInvalidPermissionDuplicate_f, arg.cidrIP);
+                        throw new ActivityException(AmazonError.AmazonEC2InvalidPermissionDuplicate, R.ErrorInvalidPermissionDuplicate_f, arg.CidrIP);
 
                     if (error.ErrorCode.Equals(AmazonError.AmazonEC2InvalidVolumeNotFound.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                        throw new ActivityException(AmazonError.AmazonEC2InvalidVolumeNotFound, R.ErrorEC2InvalidVolumeNotFound_f, arg.EC2VolumneID != null ? arg.EC2VolumneID : arg.VolumeIds);
+                        throw new ActivityException(AmazonError.AmazonEC2InvalidVolumeNotFound, R.ErrorEC2InvalidVolumeNotFound_f, arg.EC2VolumeID != null ? arg.EC2VolumeID : arg.VolumeIds);
 
                     if (error.ErrorCode.Equals(AmazonError.AmazonEC2InvalidSnapShotNotFound.ToString(), StringComparison.InvariantCultureIgnoreCase))
                         throw new ActivityException(AmazonError.AmazonEC2InvalidSnapShotNotFound, R.ErrorInvalidSnapshotNotFound_f, arg.EC2SnapShotID);

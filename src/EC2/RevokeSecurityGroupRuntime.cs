@@ -95,7 +95,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 ErrorArgs para = new ErrorArgs();
                 para.SecurityGroupName = groupName;
                 // The CIDR is included so the error shows which rule could not be revoked.
-                para.cidrIP = cidrIP;
+                para.CidrIP = cidrIP;
                 GetEC2Error(error, para);
             }
             Progress = 90;

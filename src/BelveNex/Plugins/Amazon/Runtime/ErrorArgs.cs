@@ -20,11 +20,11 @@ namespace BelveNex.Plugins.Amazon.Runtime
         public string Receipt { get; set; }
 
         public string EC2InstanceId { get; set; }
-        public string EC2VolumneID { get; set; }
+        public string EC2VolumeID { get; set; }
         public string EC2SnapShotID { get; set; }
         public string VolumeIds { get; set; }
         public string PublicIP { get; set; }
-        public string cidrIP { get; set; }
+        public string CidrIP { get; set; }
         public string KeyPairName { get; set; }
 
         public string BucketName { get; set; }
