@@ -36,7 +36,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             // The config is stored as a DynamoDBConfigConstruct, which GetDynamoDBClient casts
             // back to when a step uses this session.
             AddSession(sessionName, ddbClient, false);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

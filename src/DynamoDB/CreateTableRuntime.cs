@@ -65,7 +65,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
                 GetSESError(exc, error);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

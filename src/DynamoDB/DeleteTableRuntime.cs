@@ -38,7 +38,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
                 // This call always throws, so Progress only reaches 90 after a successful delete.
                 GetSESError(ex, errorArgs);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -64,7 +64,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             if (resultDataset != null)
                 CreateDataset(binder.ResultDataset, resultDataset);
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
           GetSESError(ex, errorArgs);
       }
       CreateDataset(tableReportName, resultDataset);
-      Progress = 90;
+      Progress = ProgressValue.RESULTCREATED;
     }
  }
 }

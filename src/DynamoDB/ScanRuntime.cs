@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             // Unlike query and get item, this runs even when resultDataset is still null.
             CreateDataset(binder.ResultDataset, resultDataset);
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

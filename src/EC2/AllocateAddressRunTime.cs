@@ -54,7 +54,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             {
                 UpdateVariable(resultVariable, publicIp);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

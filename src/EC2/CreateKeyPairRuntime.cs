@@ -59,7 +59,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 para.KeyPairName = keyPairName;
                 GetEC2Error(error, para);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

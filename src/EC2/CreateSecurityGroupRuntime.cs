@@ -51,7 +51,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 para.SecurityGroupName = groupName;
                 GetEC2Error(error, para);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

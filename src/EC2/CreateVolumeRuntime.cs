@@ -68,7 +68,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 }
                 CreateDataset(datasetName, dataset);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

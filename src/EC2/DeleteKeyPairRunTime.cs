@@ -59,7 +59,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(exc, error);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

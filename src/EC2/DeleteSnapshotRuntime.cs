@@ -48,7 +48,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 para.EC2SnapShotID = snapshotId;
                 GetEC2Error(error, para);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -50,7 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 para.EC2VolumeID = volumeId;
                 GetEC2Error(error, para);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             // No network call happens here; credentials are only checked when a later step
             // connects.
             AddSession(name, config, false);
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 

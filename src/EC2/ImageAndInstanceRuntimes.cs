@@ -87,7 +87,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
                 CreateDataset(dataSet, DataSet);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 
@@ -206,7 +206,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
                 CreateDataset(dataSet, DataSet);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 
@@ -263,7 +263,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
                 CreateDataset(dataSet, DataSet);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 
@@ -320,7 +320,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
                 CreateDataset(dataSet, DataSet);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 
@@ -375,7 +375,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
                 CreateDataset(dataSet, DataSet);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 
@@ -413,7 +413,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 arg.EC2InstanceId = instanceID;
                 GetEC2Error(ex, arg);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 CreateDataset(dataset, ds);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

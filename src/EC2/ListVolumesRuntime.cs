@@ -68,7 +68,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             }
             // This runs even when the lookup failed and volumes is null, giving an empty table.
             CreateDataset(datasetName, dataset);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

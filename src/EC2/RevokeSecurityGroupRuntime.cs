@@ -98,7 +98,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 para.CidrIP = cidrIP;
                 GetEC2Error(error, para);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -84,7 +84,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				CreateDataset(resultList, ds);
 			}
 			
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 	}
 }

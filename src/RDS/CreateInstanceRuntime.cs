@@ -114,7 +114,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
                 }
                 this.CreateDataset(dataset, data);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

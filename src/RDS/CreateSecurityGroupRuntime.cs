@@ -70,7 +70,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				CreateDataset(resultList, ds);
 			}
 			
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 	}
 }

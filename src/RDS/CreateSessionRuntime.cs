@@ -40,7 +40,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
             // through GetSession.
             this.AddSession(sessionName, cfg, false);
 
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -83,7 +83,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
                 }
                 CreateDataset(dataset, data);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

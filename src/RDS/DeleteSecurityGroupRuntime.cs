@@ -48,7 +48,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				// When GetRDSError returns, the step continues and sets the final progress value.
 				GetRDSError(ex, error);
 			}
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 	}
 }

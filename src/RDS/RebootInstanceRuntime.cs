@@ -80,7 +80,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				CreateDataset(resultList, ds);
 			}
 			
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 	}
 }

@@ -84,7 +84,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				CreateDataset(dataset, ds);
 			}
 			#endregion
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 		#endregion Private Methods
 	}
@@ -137,7 +137,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				GetS3Error(ex, error);
 			}
 			#endregion
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 		#endregion Private Methods
 	}
@@ -188,7 +188,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				GetS3Error(ex, error);
 			}
 			#endregion
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 		#endregion Private Methods
 	}
@@ -358,7 +358,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				CreateDataset(dataset, ds);
 			}
 			#endregion
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 
 		/// <summary>
@@ -710,7 +710,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			{
 				CreateDataset(dataset, ds);
 			}
-			Progress = 90;
+			Progress = ProgressValue.RESULTCREATED;
 		}
 		#endregion
 

@@ -149,7 +149,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 CreateDataset(resutVariableName, datasetResult);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion  Methods..
 

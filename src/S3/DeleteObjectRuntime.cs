@@ -101,7 +101,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 args1.S3KeyName = keyName;
                 GetS3Error(ex, args1);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion Methods..
     }

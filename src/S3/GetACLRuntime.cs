@@ -85,7 +85,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 CreateDataset(resultDataset, datasetResult);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion  Methods..
     }

@@ -71,7 +71,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 this.UpdateVariable(result, location);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

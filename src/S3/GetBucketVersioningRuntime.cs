@@ -72,7 +72,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 UpdateVariable(resultVariable, bucketLocation);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
 
         #endregion Methods..

@@ -86,7 +86,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 UpdateVariable(resultVariable, url);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion Methods..
     }

@@ -111,7 +111,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 UpdateVariable(resultVariable, nextMarkerValue);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
 
         #endregion Methods..

@@ -121,7 +121,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 UpdateVariable(resultVariable2, nextVersionMarkerValue);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
 
         #endregion Methods..

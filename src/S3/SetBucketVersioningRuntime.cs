@@ -68,7 +68,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 // GetS3Error receives the bucket name through ErrorArgs for its error details.
                 this.GetS3Error(ex, errArg);
             }
-            this.Progress = 90;
+            this.Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 GetSQSError(ex, e);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -53,7 +53,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 errorArg.Receipt = receipt;
                 GetSQSError(ex, errorArg);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

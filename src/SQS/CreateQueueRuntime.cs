@@ -72,7 +72,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 UpdateVariable(resultVar, queueURL);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

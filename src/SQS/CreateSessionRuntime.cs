@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             // The session is stored under the name from the step, and later steps look it up by
             // that same name.
             AddSession(sesName, client, false);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             {
                 UpdateVariable(resultVar, queueAttr);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion
     }

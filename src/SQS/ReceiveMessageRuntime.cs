@@ -86,7 +86,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                     PTable.Rows.Add(PTable.CreateRow(message.Attribute, message.Body, message.MD5OfBody, message.MessageId, message.ReceiptHandle));
             }
             CreateDataset(dataset, PTable);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion
     }

@@ -54,7 +54,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 GetSQSError(ex, e);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

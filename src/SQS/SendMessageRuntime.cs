@@ -73,7 +73,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 CreateDataset(dataset, PTable);
             }
 
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
         #endregion
     }

@@ -63,7 +63,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                 errorArg.QueueURL = queueURL;
                 GetSQSError(ex, errorArg);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -50,7 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 GetSDBError(ex, er);
             }
            
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

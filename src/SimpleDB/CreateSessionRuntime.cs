@@ -45,7 +45,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             // The settings are only stored here; no service call is made, so bad keys surface at
             // the first step that uses the session.
             this.AddSession(sessionName, conn, false);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

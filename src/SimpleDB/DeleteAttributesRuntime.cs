@@ -66,7 +66,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 er.DomainName = domainName;
                 GetSDBError(ex, er);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

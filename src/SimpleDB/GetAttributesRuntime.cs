@@ -56,7 +56,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             foreach (Attribute attribute in itemAttributes)
                 ds.Rows.Add(ds.CreateRow(attribute.Name, attribute.Value));
             CreateDataset(dataset, ds);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 ds.Rows.Add(ds.CreateRow(domain));
 
             CreateDataset(dataset, ds);
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }

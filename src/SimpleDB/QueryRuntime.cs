@@ -74,7 +74,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
 
                 CreateDataset(dataset, ds);
             }
-            Progress = 90;
+            Progress = ProgressValue.RESULTCREATED;
         }
     }
 }
