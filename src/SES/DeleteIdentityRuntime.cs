@@ -21,8 +21,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         {
             DeleteIdentityBinder binder = (DeleteIdentityBinder)args.Binder;
 
-            SESClient sqsClient = new SESClient();
-            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            SESClient sesClient = new SESClient();
+            sesClient.ConnectToAmazon(GetSESClient(binder));
             Progress = 30;
 
             Log(R.ActivityRunningSESDeleteIdentity, binder.RIdentity);
@@ -32,7 +32,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    sqsClient.DeleteIdentity(binder.RIdentity);
+                    sesClient.DeleteIdentity(binder.RIdentity);
                 }, this);
             }
             catch (AmAbortException)

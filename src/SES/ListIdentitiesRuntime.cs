@@ -21,8 +21,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         {
             ListIdentitiesBinder binder = (ListIdentitiesBinder)args.Binder;
 
-            SESClient sqsClient = new SESClient();
-            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            SESClient sesClient = new SESClient();
+            sesClient.ConnectToAmazon(GetSESClient(binder));
 
             Progress = 30;
 
@@ -35,7 +35,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    resultDataset = sqsClient.ListIdentities();
+                    resultDataset = sesClient.ListIdentities();
                 }, this);
             }
             catch (AmAbortException)

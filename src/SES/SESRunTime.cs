@@ -40,14 +40,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         /// </summary>
         protected void GetSESError(Exception ex, ErrorArgs arg)
         {
-            AmazonSimpleEmailServiceException s3Ex = ex as AmazonSimpleEmailServiceException;
-            if (s3Ex != null)
+            AmazonSimpleEmailServiceException sesEx = ex as AmazonSimpleEmailServiceException;
+            if (sesEx != null)
             {
-                if (!string.IsNullOrEmpty(s3Ex.ErrorCode))
+                if (!string.IsNullOrEmpty(sesEx.ErrorCode))
                 {
                     // The service error code is only logged; the thrown error carries just the
                     // exception message.
-                    Log(s3Ex.ErrorCode);
+                    Log(sesEx.ErrorCode);
                 }
             }
             throw new ActivityException(AmazonError.PW121, R.ErrorSESFailed_f, ex.Message);

@@ -22,8 +22,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         {
             SendEmailBinder binder = (SendEmailBinder)args.Binder;
 
-            SESClient sqsClient = new SESClient();
-            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            SESClient sesClient = new SESClient();
+            sesClient.ConnectToAmazon(GetSESClient(binder));
             Progress = 30;
 
             Log(R.ActivityRunningSESSendEmail, binder.Subject, binder.RTo, binder.RFrom);
@@ -34,7 +34,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    messageId = sqsClient.SendEmail(binder);
+                    messageId = sesClient.SendEmail(binder);
                 }, this);
             }
             catch (AmAbortException)

@@ -18,8 +18,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         {
             SendEmailStatisticsBinder binder = (SendEmailStatisticsBinder)args.Binder;
 
-            SESClient sqsClient = new SESClient();
-            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            SESClient sesClient = new SESClient();
+            sesClient.ConnectToAmazon(GetSESClient(binder));
             Progress = 30;
 
             Log(R.ActivityRunningSESSendEmailStatistics, binder.RResultDataset);
@@ -33,12 +33,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 ThreadExecution.Execute(
                 () =>
                 {
-                    resultDataset = sqsClient.GetSendQuota();
+                    resultDataset = sesClient.GetSendQuota();
                     // Statistics are fetched only when a statistics dataset name is given, saving
                     // a service call otherwise.
                     if (!string.IsNullOrEmpty(binder.StatisticsDataset))
                     {
-                        statisticsDataset = sqsClient.GetSendStatistics();
+                        statisticsDataset = sesClient.GetSendStatistics();
                     }
                 }, this);
             }

@@ -19,8 +19,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
         {
             VerifyIdentityBinder binder = (VerifyIdentityBinder)args.Binder;
 
-            SESClient sqsClient = new SESClient();
-            sqsClient.ConnectToAmazon(GetSESClient(binder));
+            SESClient sesClient = new SESClient();
+            sesClient.ConnectToAmazon(GetSESClient(binder));
             Progress = 30;
             
             Log(R.ActivityRunningSESVerifyIdentity, binder.RIdentity, binder.IdentityType);
@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SES
                 {
                     // Only a domain's verification returns a token; it is stored for domains, and
                     // e-mail identities leave the variable untouched.
-                    token = sqsClient.VerifyIdentity(binder.RIdentity, binder.IdentityType);
+                    token = sesClient.VerifyIdentity(binder.RIdentity, binder.IdentityType);
                 }, this);
             }
             catch (AmAbortException)
