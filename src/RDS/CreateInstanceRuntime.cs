@@ -48,7 +48,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
                 engine = "MySQL";
 
             RDSDBInstanceConstruct instanceConstruct = new RDSDBInstanceConstruct();
-            List<RDSDBInstanceConstruct> reult = null;
+            List<RDSDBInstanceConstruct> result = null;
 
             instanceConstruct.DBInstanceIdentifier = instanceIdentifier;
             instanceConstruct.DBInstanceClass = instanceType;
@@ -79,7 +79,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
                     {
                         // The master password is passed separately rather than stored in the
                         // construct.
-                        reult = client.CreateDBInstance(instanceConstruct, masterPassword);
+                        result = client.CreateDBInstance(instanceConstruct, masterPassword);
                     }), this);
             }
             catch (AmAbortException)
@@ -104,9 +104,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
                     "LatestRestorableTime", "MasterUsername", "PreferredBackupWindow", "PreferredMaintenanceWindow" });
 
                 // A null or empty result still creates the dataset, with columns and no rows.
-                if (reult != null && reult.Count > 0)
+                if (result != null && result.Count > 0)
                 {
-                    foreach (RDSDBInstanceConstruct item in reult)
+                    foreach (RDSDBInstanceConstruct item in result)
                         data.Rows.Add(data.CreateRow(new object[] { item.AllocatedStorage, item.AvailabilityZone, item.BackupRetentionPeriod,
                     item.DBInstanceClass, item.DBInstanceIdentifier, item.DBInstanceStatus, item.DBName, item.DBParameterGroup, item.DBSecurityGroup,
                     item.EndPointAddress, item.EndPointPort, item.Engine, item.InstanceCreateTime, item.LatestRestorableTime, item.MasterUsername,

@@ -20,10 +20,10 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
     public abstract class RDSRunTime : ActivityRuntime
     {
         /// <summary>
-        /// Create a new instance of RDSConstruct based on the parameter.
+        /// Create a new instance of RDSConfigConstruct based on the parameter.
         /// </summary>
         /// <param name="p">The AmlParam.</param>
-        /// <returns>RDSConstruct object.</returns>
+        /// <returns>RDSConfigConstruct object.</returns>
         protected RDSConfigConstruct CreateRDSClient(BelveNex.Plugins.AmlParam p)
         {
             // A missing ACCESSKEY or SECRETKEY leaves that value empty rather than failing.
@@ -88,9 +88,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
         }
 
         /// <summary>
-        /// Find the error detail of the catach exception.
+        /// Find the error detail of the caught exception.
         /// </summary>
-        /// <param name="ex">The catch exception.</param>
+        /// <param name="ex">The caught exception.</param>
         /// <param name="arg">The details of the failed request.</param>
         protected void GetRDSError(Exception ex, ErrorArgs arg)
         {
