@@ -32,8 +32,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
             string instanceID = binder.RInstanceIdentifier;
             this.Log(R.ActivityRunningRDSDeleteInstance, instanceID);
 
-            bool skip = false;
-            skip = binder.IsSkipFinalSnapshot;
+            bool skip = binder.IsSkipFinalSnapshot;
 
             // The final snapshot ID is passed on even when skip is true.
             string finalSnapshotID = binder.FinalSnapshot;

@@ -52,9 +52,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
             string backupWindow = binder.BackupWindow;
             string maintenanceWindow = binder.MaintananceWindow;
 
-            bool apply = false;
             // apply is passed to ModifyDBInstance with the change.
-            apply = binder.IsApply;
+            bool apply = binder.IsApply;
             string dataset = binder.Dataset;
 
             RDSDBInstanceConstruct instanceConstruct = new RDSDBInstanceConstruct();
