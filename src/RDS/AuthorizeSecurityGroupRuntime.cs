@@ -66,8 +66,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				GetRDSError(ex, error);
 			}
 			
-			// When a dataset name is set, the table is stored even if the call failed, and is then
-			// empty.
+			// When a dataset name is set, the table is stored, and is empty if the call returned no
+			// groups.
 			if (!string.IsNullOrEmpty(resultList))
 			{
 				DataSet ds = new DataSet(new string[] { "DBSecurityGroupDescription", "DBSecurityGroupName", "EC2SecurityGroup", "OwnerId"});

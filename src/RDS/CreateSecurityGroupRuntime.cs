@@ -53,7 +53,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				GetRDSError(ex, error);
 			}
 			// When a dataset name is set, a table with four columns is stored, with no rows if the
-			// call failed.
+			// call returned none.
 			if (!string.IsNullOrEmpty(resultList))
 			{
 				DataSet ds = new DataSet(new string[] { "DBSecurityGroupDescription", "DBSecurityGroupName", "EC2SecurityGroup", "OwnerId"});

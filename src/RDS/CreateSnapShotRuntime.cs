@@ -57,7 +57,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				GetRDSError(ex, error);
 			}
 			
-			// The dataset is written only when a name is given, and is empty if the call failed.
+			// The dataset is written only when a name is given, and is empty if the call returned none.
 			if (!string.IsNullOrEmpty(resultList))
 			{
 				DataSet ds = new DataSet(new string[] { "AllocatedStorage", "AvailabilityZone", "DBInstanceIdentifier", 

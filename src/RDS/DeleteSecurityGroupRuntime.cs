@@ -45,7 +45,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 			{
 				ErrorArgs error = new ErrorArgs();
 				error.DBSecurityGroup = groupName;
-				// When GetRDSError returns, the step continues and sets the final progress value.
+				// GetRDSError always throws, so the final progress value is set only after the delete succeeds.
 				GetRDSError(ex, error);
 			}
 			Progress = ProgressValue.RESULTCREATED;

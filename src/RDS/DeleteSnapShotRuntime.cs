@@ -53,7 +53,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				GetRDSError(ex, error);
 			}
 			
-			// With a dataset name and a failed call, an empty table is still stored.
+			// With a dataset name and no snapshot returned, an empty table is still stored.
 			if (!string.IsNullOrEmpty(resultList))
 			{
 				DataSet ds = new DataSet(new string[] { "AllocatedStorage", "AvailabilityZone", "DBInstanceIdentifier", 

@@ -57,8 +57,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 			{
 				ErrorArgs error = new ErrorArgs();
 				error.DBInstanceID = instanceID;			
-				// When the call fails, rdsList stays null and the dataset below is stored without
-				// rows.
+				// GetRDSError always throws, so the dataset below is stored only after the call
+				// succeeds.
 				GetRDSError(ex, error);
 			}
 			// RDataset names the output dataset; when it is empty, nothing is stored.

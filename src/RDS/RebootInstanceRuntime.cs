@@ -51,7 +51,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 			{
 				ErrorArgs error = new ErrorArgs();
 				error.DBInstanceID = instanceID;			
-				// After GetRDSError returns, execution continues with rdsList still null.
+				// GetRDSError always throws, so execution never goes on with rdsList still null.
 				GetRDSError(ex, error);
 			}
 			
@@ -62,7 +62,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				DataSet ds = new DataSet(new string[] { "AllocatedStorage", "AvailabilityZone", "BackupRetentionPeriod", "DBInstanceClass", "DBInstanceIdentifier", "DBInstanceStatus", "DBName", "DBParameterGroup", "DBSecurityGroup",
 														"EndPointAddress", "EndPointPort", "Engine", "InstanceCreateTime", "LatestRestorableTime", "MasterUsername", "PreferredBackupWindow", "PreferredMaintenanceWindow"});
 			
-				// When the call failed or returned nothing, the dataset is still created, with its
+				// When the call returned nothing, the dataset is still created, with its
 				// columns but no rows.
 				if (rdsList != null && rdsList.Count > 0)
 				{

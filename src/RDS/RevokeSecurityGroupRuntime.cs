@@ -65,7 +65,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
 				GetRDSError(ex, error);
 			}
 			
-			// When a call fails and a dataset name is set, the stored table has no rows.
+			// When the call returns no groups and a dataset name is set, the stored table has no rows.
 			if (!string.IsNullOrEmpty(resultList))
 			{
 				DataSet ds = new DataSet(new string[] { "DBSecurityGroupDescription", "DBSecurityGroupName", "EC2SecurityGroup", "OwnerId"});
