@@ -161,7 +161,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.RDS
         }
 
         /// <summary>
-        /// Gets the binder.
+        /// Gets the config for the binder's connection.
         /// </summary>
         /// <param name="binder">The binder.</param>
         /// <returns>RDSConfigConstruct</returns>
