@@ -28,12 +28,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client conn = new EC2Client();
             conn.ConnectToAmazon(config);
 
-            string dataSet = _binder.RDataset;
+            string datasetName = _binder.RDataset;
             string imageIDs = _binder.ImageID;
             string executedBy = _binder.ExecutableBy;
             string owner = _binder.Owner;
 
-            Log(R.ActivityRunningEC2ListImages, dataSet);
+            Log(R.ActivityRunningEC2ListImages, datasetName);
 
             List<EC2ImageConstruct> images = null;
             try
@@ -58,15 +58,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             }
 
             // Dataset output is optional; with no name given the results are dropped.
-            if (!string.IsNullOrEmpty(dataSet))
+            if (!string.IsNullOrEmpty(datasetName))
             {
                 // Column order must match the CreateRow argument order below. When no images come
                 // back, the dataset is still created with headers and no rows.
-                DataSet DataSet = new DataSet("Architecture", "Description", "ImageLocation", "ImageOwnerAlias", "ImageState", "ImageType", "KernelId", "Name", "OwnerId", "Platform", "ProductCode", "RamdiskId", "RootDeviceName", "RootDeviceType", "StateReason", "Visibility");
+                DataSet dataset = new DataSet("Architecture", "Description", "ImageLocation", "ImageOwnerAlias", "ImageState", "ImageType", "KernelId", "Name", "OwnerId", "Platform", "ProductCode", "RamdiskId", "RootDeviceName", "RootDeviceType", "StateReason", "Visibility");
                 if (images != null && images.Count > 0)
                 {
                     foreach (EC2ImageConstruct imageConstruct in images)
-                        DataSet.Rows.Add(DataSet.CreateRow(imageConstruct.Architecture
+                        dataset.Rows.Add(dataset.CreateRow(imageConstruct.Architecture
                        , imageConstruct.Description
                        , imageConstruct.ImageLocation
                        , imageConstruct.ImageOwnerAlias
@@ -85,7 +85,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                         ));
                 }
 
-                CreateDataset(dataSet, DataSet);
+                CreateDataset(datasetName, dataset);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
@@ -107,7 +107,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client conn = new EC2Client();
             conn.ConnectToAmazon(config);
             
-            string dataSet = _binder.Dataset;
+            string datasetName = _binder.Dataset;
             string imageID = _binder.RImageIDParameter;
             // Default count is one; RNumberInstance is read only when the raw setting is not the
             // literal "1".
@@ -121,7 +121,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             string userData = _binder.UserData;
             bool enableMonitoring = _binder.IsEnable;
 
-            Log(R.ActivityRunningEC2Launch, dataSet);
+            Log(R.ActivityRunningEC2Launch, datasetName);
             
             EC2RunInstancesRequestConstruct request = new EC2RunInstancesRequestConstruct();
             request.ImageId = imageID;
@@ -162,17 +162,17 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(ex, arg);
             }
 
-            if (!string.IsNullOrEmpty(dataSet))
+            if (!string.IsNullOrEmpty(datasetName))
             {
                 // Twenty-nine columns; they must stay in step with the CreateRow arguments, one
                 // row per launched instance.
-                DataSet DataSet = new DataSet("AmiLaunchIndex", "Architecture", "GroupName", "ImageID", "InstanceID", "InstanceLifecycle", "InstanceState"
+                DataSet dataset = new DataSet("AmiLaunchIndex", "Architecture", "GroupName", "ImageID", "InstanceID", "InstanceLifecycle", "InstanceState"
                     , "InstanceType", "IPAddress",  "KernelID", "KeyName", "LaunchTime", "OwnerID", "Placement", "Platform", "PrivateDnsName", "PrivateIPAddress", "ProductCode"
                     , "PublicDnsName", "RamdiskID", "RequesterID", "ReservationID", "RootDeviceName", "RootDeviceType", "SpotInstanceRequestID", "StateReason", "StateTransitionReason", "SubnetID", "VpcID");
                 if (runInstances != null && runInstances.Count > 0)
                 {
                     foreach (EC2RunningInstanceConstruct runningInstanceConstruct in runInstances)
-                        DataSet.Rows.Add(DataSet.CreateRow(runningInstanceConstruct.AmiLaunchIndex
+                        dataset.Rows.Add(dataset.CreateRow(runningInstanceConstruct.AmiLaunchIndex
                        , runningInstanceConstruct.Architecture
                        , runningInstanceConstruct.GroupName
                        , runningInstanceConstruct.ImageId
@@ -204,7 +204,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                         ));
                 }
 
-                CreateDataset(dataSet, DataSet);
+                CreateDataset(datasetName, dataset);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
@@ -225,7 +225,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client conn = new EC2Client();
             conn.ConnectToAmazon(config);
             string instanceID = _binder.RInstanceID;
-            string dataSet = _binder.Dataset;
+            string datasetName = _binder.Dataset;
             Log(R.ActivityRunningEC2StartInstance, instanceID);
 
             List<EC2InstanceStateChangeConstruct> insState = null;
@@ -246,22 +246,22 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(ex, arg);
             }
 
-            if (!string.IsNullOrEmpty(dataSet))
+            if (!string.IsNullOrEmpty(datasetName))
             {
                 // Columns follow CreateRow order: instance ID, then current state, then previous
                 // state.
-                DataSet DataSet = new DataSet("InstanceID", "CurrentState", "PreviousState");
+                DataSet dataset = new DataSet("InstanceID", "CurrentState", "PreviousState");
                 if (insState != null && insState.Count > 0)
                 {
                     foreach (EC2InstanceStateChangeConstruct instanceStateChangeConstruct in insState)
-                        DataSet.Rows.Add(DataSet.CreateRow(
+                        dataset.Rows.Add(dataset.CreateRow(
                         instanceStateChangeConstruct.InstanceId
                        , instanceStateChangeConstruct.CurrentState
                        , instanceStateChangeConstruct.PreviousState
                         ));
                 }
 
-                CreateDataset(dataSet, DataSet);
+                CreateDataset(datasetName, dataset);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
@@ -282,7 +282,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client conn = new EC2Client();
             conn.ConnectToAmazon(config);
             string instanceID = _binder.RInstanceID;
-            string dataSet = _binder.Dataset;
+            string datasetName = _binder.Dataset;
             bool force = _binder.IsForce;
             Log(R.ActivityRunningEC2StopInstance, instanceID);
 
@@ -305,20 +305,20 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(ex, arg);
             }
 
-            if (!string.IsNullOrEmpty(dataSet))
+            if (!string.IsNullOrEmpty(datasetName))
             {
-                DataSet DataSet = new DataSet("InstanceID", "CurrentState", "PreviousState");
+                DataSet dataset = new DataSet("InstanceID", "CurrentState", "PreviousState");
                 if (insState != null && insState.Count > 0)
                 {
                     foreach (EC2InstanceStateChangeConstruct instanceStateChangeConstruct in insState)
-                        DataSet.Rows.Add(DataSet.CreateRow(
+                        dataset.Rows.Add(dataset.CreateRow(
                         instanceStateChangeConstruct.InstanceId
                        , instanceStateChangeConstruct.CurrentState
                        , instanceStateChangeConstruct.PreviousState
                         ));
                 }
 
-                CreateDataset(dataSet, DataSet);
+                CreateDataset(datasetName, dataset);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
@@ -339,7 +339,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client conn = new EC2Client();
             conn.ConnectToAmazon(config);
             string instanceID = _binder.RInstanceID;
-            string dataSet = _binder.Dataset;
+            string datasetName = _binder.Dataset;
             Log(R.ActivityRunningEC2TerminateInstance, instanceID);
 
             List<EC2InstanceStateChangeConstruct> insState = null;
@@ -360,20 +360,20 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 GetEC2Error(ex, arg);
             }
 
-            if (!string.IsNullOrEmpty(dataSet))
+            if (!string.IsNullOrEmpty(datasetName))
             {
-                DataSet DataSet = new DataSet("InstanceID", "CurrentState", "PreviousState");
+                DataSet dataset = new DataSet("InstanceID", "CurrentState", "PreviousState");
                 if (insState != null && insState.Count > 0)
                 {
                     foreach (EC2InstanceStateChangeConstruct instanceStateChangeConstruct in insState)
-                        DataSet.Rows.Add(DataSet.CreateRow(
+                        dataset.Rows.Add(dataset.CreateRow(
                         instanceStateChangeConstruct.InstanceId
                        , instanceStateChangeConstruct.CurrentState
                        , instanceStateChangeConstruct.PreviousState
                         ));
                 }
 
-                CreateDataset(dataSet, DataSet);
+                CreateDataset(datasetName, dataset);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
