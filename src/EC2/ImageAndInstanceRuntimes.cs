@@ -30,7 +30,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
             string datasetName = _binder.RDataset;
             string imageIDs = _binder.ImageID;
-            string executedBy = _binder.ExecutableBy;
+            string executableBy = _binder.ExecutableBy;
             string owner = _binder.Owner;
 
             Log(R.ActivityRunningEC2ListImages, datasetName);
@@ -42,7 +42,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
                 // service call is pending.
                 ThreadExecution.Execute(delegate
                 {
-                    images = conn.ListImages(imageIDs, executedBy, owner);
+                    images = conn.ListImages(imageIDs, executableBy, owner);
                 }, this);
             }
 			catch (AmAbortException)
@@ -116,7 +116,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             string securityGroup = _binder.RSecurityGroup;
             string keyPairName = _binder.RKeyPairName;
             string availabilityZone = _binder.RAvailabilityZone;
-            string kernalID = _binder.KernalID;
+            string kernelID = _binder.KernalID;
             string ramDiskID = _binder.RAMDiskID;
             string userData = _binder.UserData;
             bool enableMonitoring = _binder.IsEnable;
@@ -138,7 +138,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             // zone. A null zone would throw here.
             if(!availabilityZone.ToLower().Equals("no preference"))
                 request.Placement = availabilityZone;
-            request.KernelId = kernalID;
+            request.KernelId = kernelID;
             request.RamdiskId = ramDiskID;
             request.UserData = userData;
             request.Monitoring = enableMonitoring;
