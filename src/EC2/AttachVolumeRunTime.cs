@@ -22,18 +22,18 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             EC2Client ec2client = new EC2Client();
             ec2client.ConnectToAmazon(sessionEC2);
             // The volume, instance and device are read once and captured by the delegate.
-            string volumeIds = binder.RVolumeID;
+            string volumeId = binder.RVolumeID;
             string instanceId = binder.RInstanceID;
             string device = binder.RDevice;
             // The device is not part of the log line.
-            Log(R.ActivityRunningEC2AttacheVolume, volumeIds, instanceId);
+            Log(R.ActivityRunningEC2AttacheVolume, volumeId, instanceId);
 
             try
             {
                 ThreadExecution.Execute(delegate
                 {
                     //  Attach Amazon EC2 volume to instance
-                    ec2client.AttachVolume(volumeIds, instanceId, device);
+                    ec2client.AttachVolume(volumeId, instanceId, device);
 
                 }, this);
             }
@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             {
                 ErrorArgs error = new ErrorArgs();
                 // The volume and instance are put into the error so a failure names both.
-                error.VolumeIds = volumeIds;
+                error.VolumeIds = volumeId;
                 error.EC2InstanceId = instanceId;
 
                 GetEC2Error(exc, error);

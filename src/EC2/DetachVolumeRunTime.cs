@@ -22,19 +22,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             Progress = 30;
             EC2Client ec2client = new EC2Client();
             ec2client.ConnectToAmazon(sessionEC2);
-            string volumeIds = binder.RVolumeID;
+            string volumeId = binder.RVolumeID;
             string instanceId = binder.InstanceID;
             string device = binder.Device;
             // When set, force is handed to the client as the detach request's force flag.
             bool force = binder.IsForce;
-            Log(R.ActivityRunningEC2DetachVolume, volumeIds);
+            Log(R.ActivityRunningEC2DetachVolume, volumeId);
 
             try
             {
                 ThreadExecution.Execute(delegate
                 {
                     // Dettach Amazon EC2 volume from instance
-                    ec2client.DettachVolume(volumeIds, instanceId, device, force);
+                    ec2client.DettachVolume(volumeId, instanceId, device, force);
 
                 }, this);
             }
@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
-                error.VolumeIds = volumeIds;
+                error.VolumeIds = volumeId;
                 error.EC2InstanceId = instanceId;
 
                 GetEC2Error(exc, error);
