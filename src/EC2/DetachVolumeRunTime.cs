@@ -33,8 +33,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             {
                 ThreadExecution.Execute(delegate
                 {
-                    // Dettach Amazon EC2 volume from instance
-                    ec2client.DettachVolume(volumeId, instanceId, device, force);
+                    // Detach Amazon EC2 volume from instance
+                    ec2client.DetachVolume(volumeId, instanceId, device, force);
 
                 }, this);
             }

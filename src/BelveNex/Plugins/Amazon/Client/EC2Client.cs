@@ -195,7 +195,7 @@ namespace BelveNex.Plugins.Amazon.Client
             Call(() => client.AttachVolume(new AttachVolumeRequest { VolumeId = volumeId, InstanceId = instanceId, Device = device }));
         }
 
-        public void DettachVolume(string volumeId, string instanceId, string device, bool force)
+        public void DetachVolume(string volumeId, string instanceId, string device, bool force)
         {
             Call(() => client.DetachVolume(new DetachVolumeRequest { VolumeId = volumeId, InstanceId = ConvertEmptyToNull(instanceId), Device = ConvertEmptyToNull(device), Force = force }));
         }
