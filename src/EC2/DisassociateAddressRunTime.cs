@@ -15,7 +15,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            DiassociateAddressBinder binder = (DiassociateAddressBinder)args.Binder;
+            DisassociateAddressBinder binder = (DisassociateAddressBinder)args.Binder;
             var sessionEC2 = GetEC2Client(binder);
             Progress = 30;
             EC2Client ec2client = new EC2Client();

@@ -31,7 +31,7 @@ namespace BelveNex.Plugins.Amazon.Activities.EC2
     public class DeleteSnapshotActivity : Activity<DeleteSnapShotBinder> { }
     public class AllocateAddressActivity : Activity<AllocateAddressBinder> { }
     public class AssociateAddressActivity : Activity<AssociateAddressBinder> { }
-    public class DisassociateAddressActivity : Activity<DiassociateAddressBinder> { }
+    public class DisassociateAddressActivity : Activity<DisassociateAddressBinder> { }
     public class ListAddressesActivity : Activity<ListAddressBinder> { }
     public class ReleaseAddressActivity : Activity<ReleaseAddressBinder> { }
 }

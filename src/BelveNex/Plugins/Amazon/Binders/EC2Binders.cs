@@ -222,7 +222,7 @@ namespace BelveNex.Plugins.Amazon.Binders.EC2
         public string RInstanceID { get { return Expand(InstanceID); } }
     }
 
-    public class DiassociateAddressBinder : EC2AddressBinder { }
+    public class DisassociateAddressBinder : EC2AddressBinder { }
 
     public class ListAddressBinder : EC2ListBinder
     {
