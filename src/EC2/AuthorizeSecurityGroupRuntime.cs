@@ -41,15 +41,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             if (binder.CIDRIPPermission)
             {
                 cidrIP = binder.RCIDRIP;
-                // The raw FromPort text is checked before the parsed RFromPort is cast, so an
-                // empty entry never reaches the cast.
+                // The raw FromPort text is checked before the parsed RFromPort is read, so an
+                // empty entry is never parsed.
                 if (!string.IsNullOrEmpty(binder.FromPort))
                 {
-                    fromPort = (decimal)binder.RFromPort;
+                    fromPort = binder.RFromPort;
                 }
                 if (!string.IsNullOrEmpty(binder.ToPort))
                 {
-                    toPort = (decimal)binder.RToPort;
+                    toPort = binder.RToPort;
                 }
                 ipProtocol = binder.IPProtocolType.ToString();
             }

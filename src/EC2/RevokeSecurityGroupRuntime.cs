@@ -40,14 +40,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             if (binder.CIDRIPPermission)
             {
                 cidrIP = binder.RCIDRIP;
-                // The text is checked before the parsed value is cast, so a blank port leaves 0.
+                // The text is checked before the parsed value is read, so a blank port leaves 0.
                 if (!string.IsNullOrEmpty(binder.FromPort))
                 {
-                    fromPort = (decimal)binder.RFromPort;
+                    fromPort = binder.RFromPort;
                 }
                 if (!string.IsNullOrEmpty(binder.ToPort))
                 {
-                    toPort = (decimal)binder.RToPort;
+                    toPort = binder.RToPort;
                 }
                 ipProtocol = binder.IPProtocolType.ToString();
             }
