@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             string instanceId = binder.RInstanceID;
             string device = binder.RDevice;
             // The device is not part of the log line.
-            Log(R.ActivityRunningEC2AttacheVolume, volumeId, instanceId);
+            Log(R.ActivityRunningEC2AttachVolume, volumeId, instanceId);
 
             try
             {

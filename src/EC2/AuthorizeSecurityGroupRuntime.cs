@@ -68,7 +68,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             var groupName = binder.RSecurityGroup;
             var userId = binder.RUserID;
 
-            Log(R.AcitivityRunningEC2AuthorizeSecurityGroup, groupName, ruleType);
+            Log(R.ActivityRunningEC2AuthorizeSecurityGroup, groupName, ruleType);
 
             // Fields for the rule type that was not chosen stay empty strings or 0. Which fields
             // are used is left to the client.

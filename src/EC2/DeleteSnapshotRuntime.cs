@@ -27,7 +27,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
 
             var snapshotId = binder.RSnapShotID;
 
-            Log(R.AcitivityRunningEC2DeleteSnapShot, snapshotId);
+            Log(R.ActivityRunningEC2DeleteSnapShot, snapshotId);
 
             try
             {

@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             // PublicIP is passed straight to ListAddresses and may narrow the listing.
             string publicIP = binder.PublicIP;
             string dataset = binder.RDataset;
-            Log(R.ActivityEunningEC2ListAddresses, dataset);
+            Log(R.ActivityRunningEC2ListAddresses, dataset);
             // Stays null if the call throws.
             List<EC2AddressConstruct> list = null;
 

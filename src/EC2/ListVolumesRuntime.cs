@@ -32,7 +32,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.EC2
             var volumeIds = binder.VolumeID;
             var datasetName = binder.RDataset;
 
-            Log(R.ActivityRunningEC2ListVolumne, datasetName);
+            Log(R.ActivityRunningEC2ListVolumes, datasetName);
 
             List<EC2VolumeConstruct> volumes = null;
             try

@@ -3,11 +3,11 @@ namespace BelveNex.Resources.Plugins.Amazon
     public static class R
     {
         // Log and error texts of the Amazon plug-in; {0}, {1}... are filled in by the callers.
-        public const string AcitivityRunningEC2AuthorizeSecurityGroup = "Adding a {1} rule to security group '{0}'.";
-        public const string AcitivityRunningEC2DeleteSnapShot = "Deleting snapshot '{0}'.";
+        public const string ActivityRunningEC2AuthorizeSecurityGroup = "Adding a {1} rule to security group '{0}'.";
+        public const string ActivityRunningEC2DeleteSnapShot = "Deleting snapshot '{0}'.";
         public const string ActionTitleDynamoDB = "DynamoDB";
         public const string ActionTitleSES = "SES";
-        public const string ActivityEunningEC2ListAddresses = "Listing Elastic IP addresses into dataset '{0}'.";
+        public const string ActivityRunningEC2ListAddresses = "Listing Elastic IP addresses into dataset '{0}'.";
         public const string ActivityRunningAmazonCreateSession = "Creating session '{1}' ({0}).";
         public const string ActivityRunningChangeTimeout = "Setting the visibility timeout to {0} second(s) for the message with receipt handle '{1}'.";
         public const string ActivityRunningCreateSecurityGroup = "Creating DB security group '{0}'.";
@@ -24,7 +24,7 @@ namespace BelveNex.Resources.Plugins.Amazon
         public const string ActivityRunningDynamoDBUpdateTable = "Updating table '{0}'.";
         public const string ActivityRunningEC2AllocateAddress = "Allocating an Elastic IP address into variable '{0}'.";
         public const string ActivityRunningEC2AssociateAddresses = "Associating address '{0}' with instance '{1}'.";
-        public const string ActivityRunningEC2AttacheVolume = "Attaching volume '{0}' to instance '{1}'.";
+        public const string ActivityRunningEC2AttachVolume = "Attaching volume '{0}' to instance '{1}'.";
         public const string ActivityRunningEC2CreateKeyPair = "Creating key pair '{0}' and saving it to '{1}'.";
         public const string ActivityRunningEC2CreateSecurityGroup = "Creating security group '{0}'.";
         public const string ActivityRunningEC2CreateSnapShot = "Creating a snapshot of volume '{0}'.";
@@ -41,7 +41,7 @@ namespace BelveNex.Resources.Plugins.Amazon
         public const string ActivityRunningEC2ListRunningInstances = "Listing running instances into dataset '{0}'.";
         public const string ActivityRunningEC2ListSecurityGroup = "Listing security groups into dataset '{0}'.";
         public const string ActivityRunningEC2ListSnapshots = "Listing snapshots into dataset '{0}'.";
-        public const string ActivityRunningEC2ListVolumne = "Listing volumes into dataset '{0}'.";
+        public const string ActivityRunningEC2ListVolumes = "Listing volumes into dataset '{0}'.";
         public const string ActivityRunningEC2RebootInstance = "Rebooting instance '{0}'.";
         public const string ActivityRunningEC2ReleaseAddresses = "Releasing address '{0}'.";
         public const string ActivityRunningEC2RevokeSecurityGroup = "Removing a {1} rule from security group '{0}'.";
