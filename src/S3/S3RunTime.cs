@@ -37,7 +37,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string proxyHost = p.GetString("PROXYHOST", string.Empty);
             string proxyPort = p.GetString("PROXYPORT", string.Empty);
             string proxyUserName = p.GetString("PROXYUSER", string.Empty);
-            string procyPassword = p.GetString("PROXYPWD", string.Empty);
+            string proxyPassword = p.GetString("PROXYPWD", string.Empty);
             string signatureMethod = p.GetString("SIGNMETHOD", string.Empty);
             string signatureVersion = p.GetString("SIGNVERSION", string.Empty);
 
@@ -52,7 +52,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             creds.ProxyHost = proxyHost;
             creds.ProxyPort = proxyPort;
             creds.ProxyUsername = proxyUserName;
-            creds.ProxyPassword = procyPassword;
+            creds.ProxyPassword = proxyPassword;
             return creds;
         }
         protected S3ConfigConstruct CreateS3Client(SessionBinder binder)
