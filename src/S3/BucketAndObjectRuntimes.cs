@@ -30,7 +30,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// </summary>
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
-			#region Varible Binding
+			#region Variable Binding
 			ListBucketsBinder fileOptionsClass = (ListBucketsBinder)args.Binder;
 			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
 			#endregion
@@ -99,7 +99,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// </summary>
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
-			#region Varible Binding
+			#region Variable Binding
 			CreateBucketBinder fileOptionsClass = (CreateBucketBinder)args.Binder;
 			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
 			#endregion
@@ -152,7 +152,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// </summary>
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
-			#region Varible Binding
+			#region Variable Binding
 			DeleteBucketBinder fileOptionsClass = (DeleteBucketBinder)args.Binder;
 			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
 			#endregion
@@ -203,7 +203,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// </summary>
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
-			#region Varible Binding
+			#region Variable Binding
 			PutObjectBinder fileOptionsClass = (PutObjectBinder)args.Binder;
 			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
 			#endregion
@@ -532,7 +532,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// </summary>
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
-			#region Varible Binding
+			#region Variable Binding
 			GetObjectBinder fileOptionsClass = (GetObjectBinder)args.Binder;
 			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
 			#endregion
