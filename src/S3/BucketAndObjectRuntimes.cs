@@ -31,8 +31,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
 			#region Variable Binding
-			ListBucketsBinder fileOptionsClass = (ListBucketsBinder)args.Binder;
-			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
+			ListBucketsBinder binder = (ListBucketsBinder)args.Binder;
+			S3ConfigConstruct s3Config = GetS3Client(binder);
 			#endregion
 			Progress = 30;
 
@@ -40,7 +40,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			S3Client client = new S3Client();
 			client.Headers = new NameValueCollection();
             client.Metadata = new NameValueCollection();
-            foreach (Header head in fileOptionsClass.ItemAttribute)
+            foreach (Header head in binder.ItemAttribute)
 			{
 				client.Headers.Add(ExpandBelveNexString(head.Name), ExpandBelveNexString(head.Value));
 			}
@@ -49,7 +49,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 			#region ListBucket
 
-			string dataset = fileOptionsClass.RDataset;
+			string dataset = binder.RDataset;
 			Log(R.ActivityRunningS3GetBuckets, dataset);
 			List<BucketConstruct> buckets = null;
 
@@ -100,15 +100,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
 			#region Variable Binding
-			CreateBucketBinder fileOptionsClass = (CreateBucketBinder)args.Binder;
-			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
+			CreateBucketBinder binder = (CreateBucketBinder)args.Binder;
+			S3ConfigConstruct s3Config = GetS3Client(binder);
 			#endregion
 			Progress = 30;
 
 			#region Variables
 			S3Client client = new S3Client();
 			client.Headers = new NameValueCollection();
-			foreach (Header head in fileOptionsClass.ItemAttribute)
+			foreach (Header head in binder.ItemAttribute)
 			{
 				client.Headers.Add(ExpandBelveNexString(head.Name), ExpandBelveNexString(head.Value));
 			}
@@ -117,8 +117,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 			#region Create Bucket
 
-			string bucketName = fileOptionsClass.RBucketName;
-			S3Regions region = fileOptionsClass.Regions;
+			string bucketName = binder.RBucketName;
+			S3Regions region = binder.Regions;
 			Log(R.ActivityRunningS3CreateBucket, bucketName, region.ToString());
 
 			try
@@ -153,15 +153,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
 			#region Variable Binding
-			DeleteBucketBinder fileOptionsClass = (DeleteBucketBinder)args.Binder;
-			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
+			DeleteBucketBinder binder = (DeleteBucketBinder)args.Binder;
+			S3ConfigConstruct s3Config = GetS3Client(binder);
 			#endregion
 			Progress = 30;
 
 			#region Variables
 			S3Client client = new S3Client();
 			client.Headers = new NameValueCollection();
-			foreach (Header head in fileOptionsClass.ItemAttribute)
+			foreach (Header head in binder.ItemAttribute)
 			{
 				client.Headers.Add(ExpandBelveNexString(head.Name), ExpandBelveNexString(head.Value));
 			}
@@ -170,7 +170,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 			#region Delete Bucket
 
-			string bucketName = fileOptionsClass.RBucketName;
+			string bucketName = binder.RBucketName;
 			Log(R.ActivityRunningS3DeleteBucket, bucketName);
 
 			try
@@ -204,8 +204,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
 			#region Variable Binding
-			PutObjectBinder fileOptionsClass = (PutObjectBinder)args.Binder;
-			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
+			PutObjectBinder binder = (PutObjectBinder)args.Binder;
+			S3ConfigConstruct s3Config = GetS3Client(binder);
 			#endregion
 			Progress = 30;
 
@@ -213,12 +213,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			NameValueCollection headerCollection = new NameValueCollection();
 			NameValueCollection metaCollection = new NameValueCollection();
 			S3Client client = new S3Client();
-			foreach (Header head in fileOptionsClass.ItemAttribute)
+			foreach (Header head in binder.ItemAttribute)
 			{
 				headerCollection.Add(ExpandBelveNexString(head.Name), ExpandBelveNexString(head.Value));
 			}
 
-			foreach (MetaData md in fileOptionsClass.MetaDataAttribute)
+			foreach (MetaData md in binder.MetaDataAttribute)
 			{
 				metaCollection.Add(ExpandBelveNexString(md.Name), ExpandBelveNexString(md.Value));
 			}
@@ -230,36 +230,36 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 			client.ConnectToAmazon(s3Config);
 
-			string bucketName = fileOptionsClass.RBucketName;
-			string keyName = fileOptionsClass.RKeyName;
+			string bucketName = binder.RBucketName;
+			string keyName = binder.RKeyName;
 			string filePath = string.Empty;
 			string contentBody = string.Empty;
-			string contentType = fileOptionsClass.ContentType;
-			string mD5Digest = fileOptionsClass.MD5Digest;
-			bool isGenerateMD5 = fileOptionsClass.IsGenerateMD5;
+			string contentType = binder.ContentType;
+			string mD5Digest = binder.MD5Digest;
+			bool isGenerateMD5 = binder.IsGenerateMD5;
 			int timeout = 20;
-			if (!string.IsNullOrEmpty(fileOptionsClass.Timeout))
+			if (!string.IsNullOrEmpty(binder.Timeout))
 			{
-				timeout = fileOptionsClass.RTimeout;
+				timeout = binder.RTimeout;
 			}
 			// The timeout is entered in minutes and sent in milliseconds. The default of 20
 			// minutes becomes 1,200,000 ms.
 			timeout = timeout * 60000;
-			string cannedACL = fileOptionsClass.ACLOptions.ToString();
-			string awsStorageClass = fileOptionsClass.AWSStorageClass.ToString();
-			string serverSideEncryption = fileOptionsClass.AWSServerSideEncryption.ToString();
-			string dataset = fileOptionsClass.Dataset;
+			string cannedACL = binder.ACLOptions.ToString();
+			string awsStorageClass = binder.AWSStorageClass.ToString();
+			string serverSideEncryption = binder.AWSServerSideEncryption.ToString();
+			string dataset = binder.Dataset;
 			#endregion
 
 			S3ObjectItemConstruct objItem = null;
 			S3ObjectRequestConstruct request = new S3ObjectRequestConstruct();
 
-			if (fileOptionsClass.IsFile)
+			if (binder.IsFile)
 			{
-				filePath = fileOptionsClass.RFiles;
+				filePath = binder.RFiles;
 				#region Get Filelist
 				int count = 0;
-				List<string> fileList = GetFileList(filePath, fileOptionsClass);
+				List<string> fileList = GetFileList(filePath, binder);
 
 				count = fileList.Count;
 				// An upload from files with nothing matched fails the step instead of finishing
@@ -312,7 +312,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			}
 			else
 			{
-				contentBody = fileOptionsClass.RData;
+				contentBody = binder.RData;
 				Log(R.ActivityRunningS3PutObject, "data", contentBody, bucketName, keyName);
 				request.BucketName = bucketName;
 				request.Key = keyName;
@@ -466,9 +466,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		/// Retuns the file list given a list of mask
 		/// </summary>
 		/// <param name="inputPath"></param>
-		/// <param name="fileOptionsClass"></param>
+		/// <param name="binder"></param>
 		/// <returns></returns>
-		public List<string> GetFileList(string inputPath, PutObjectBinder fileOptionsClass)
+		public List<string> GetFileList(string inputPath, PutObjectBinder binder)
 		{
 			// Filter settings come straight from the binder; the date options are parsed with
 			// Convert.ToDateTime, so an unparsable expression throws here.
@@ -479,34 +479,34 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 				//create filter
 				filterConstruct.Source = inputPath;
-				filterConstruct.MatchCase = fileOptionsClass.MatchCase;
-				filterConstruct.SubFolder = fileOptionsClass.IncludeSubFolders;
+				filterConstruct.MatchCase = binder.MatchCase;
+				filterConstruct.SubFolder = binder.IncludeSubFolders;
 
-				filterConstruct.ExcludeMask = fileOptionsClass.ExcludeMask;
-				filterConstruct.RegularExpression = fileOptionsClass.ExcludeRegularExpression;
+				filterConstruct.ExcludeMask = binder.ExcludeMask;
+				filterConstruct.RegularExpression = binder.ExcludeRegularExpression;
 
-				filterConstruct.IsOlder = fileOptionsClass.HasIfOlderThan;
+				filterConstruct.IsOlder = binder.HasIfOlderThan;
 				if (filterConstruct.IsOlder)
 				{
-					filterConstruct.OlderDateTime = Convert.ToDateTime(fileOptionsClass.IfOlderThan.DateTimeExpression);
+					filterConstruct.OlderDateTime = Convert.ToDateTime(binder.IfOlderThan.DateTimeExpression);
 				}
 
-				filterConstruct.IsNewer = fileOptionsClass.HasIfNewerThan;
+				filterConstruct.IsNewer = binder.HasIfNewerThan;
 				if (filterConstruct.IsNewer)
 				{
-					filterConstruct.NewerDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
+					filterConstruct.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
 				}
 
 				// Attribute flags are passed to the filter only when an attribute filter string is
 				// set; otherwise the filter keeps its own defaults.
-				if (!string.IsNullOrEmpty(fileOptionsClass.AttributesBinder.AttributeFilter))
+				if (!string.IsNullOrEmpty(binder.AttributesBinder.AttributeFilter))
 				{
-					filterConstruct.Readonly = (int)fileOptionsClass.AttributesBinder.ReadOnly;
-					filterConstruct.Archive = (int)fileOptionsClass.AttributesBinder.Archive;
-					filterConstruct.System = (int)fileOptionsClass.AttributesBinder.System;
-					filterConstruct.Hidden = (int)fileOptionsClass.AttributesBinder.Hidden;
-					filterConstruct.Compressed = (int)fileOptionsClass.AttributesBinder.Compression;
-					filterConstruct.Encrypted = (int)fileOptionsClass.AttributesBinder.Encryption;
+					filterConstruct.Readonly = (int)binder.AttributesBinder.ReadOnly;
+					filterConstruct.Archive = (int)binder.AttributesBinder.Archive;
+					filterConstruct.System = (int)binder.AttributesBinder.System;
+					filterConstruct.Hidden = (int)binder.AttributesBinder.Hidden;
+					filterConstruct.Compressed = (int)binder.AttributesBinder.Compression;
+					filterConstruct.Encrypted = (int)binder.AttributesBinder.Encryption;
 				}
 
 				//get the filelist
@@ -533,15 +533,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 		protected override void ExecuteStep(ExecuteArgs args)
 		{
 			#region Variable Binding
-			GetObjectBinder fileOptionsClass = (GetObjectBinder)args.Binder;
-			S3ConfigConstruct s3Config = GetS3Client(fileOptionsClass);
+			GetObjectBinder binder = (GetObjectBinder)args.Binder;
+			S3ConfigConstruct s3Config = GetS3Client(binder);
 			#endregion
 			Progress = 30;
 
 			#region Variables
 			S3Client client = new S3Client();
 			client.Headers = new NameValueCollection();
-			foreach (Header head in fileOptionsClass.ItemAttribute)
+			foreach (Header head in binder.ItemAttribute)
 			{
 				// An empty header name fails the step before any connection is made.
 				if (string.IsNullOrEmpty(head.Name))
@@ -552,36 +552,36 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			}
 			client.ConnectToAmazon(s3Config);
 
-			string bucketName = fileOptionsClass.RBucketName;
-			string keyName = fileOptionsClass.RKeyName;
+			string bucketName = binder.RBucketName;
+			string keyName = binder.RKeyName;
 
 			Log(R.ActivityRunningS3GetObject, keyName, bucketName);
 
-			string versionID = fileOptionsClass.VersionID;
-			string dataset = fileOptionsClass.Dataset;
+			string versionID = binder.VersionID;
+			string dataset = binder.Dataset;
 			string outputFileName = string.Empty;
 			string objectVariable = string.Empty;
 
 			// Output goes either to local files or to a variable, never both; an empty output file
 			// name selects the variable path below.
-			if (fileOptionsClass.IsStoreFile) outputFileName = fileOptionsClass.StoreFile;
-			else objectVariable = fileOptionsClass.ResultVariable;
+			if (binder.IsStoreFile) outputFileName = binder.StoreFile;
+			else objectVariable = binder.ResultVariable;
 
 			S3Filter filter = new S3Filter();
 			filter.BucketName = bucketName;
 			filter.KeyNameMask = keyName;
-			filter.MatchCase = fileOptionsClass.MatchCase;
-			filter.ExcludeMask = fileOptionsClass.ExcludeMask;
-			filter.RegularExpression = fileOptionsClass.ExcludeRegularExpression;
-			if (fileOptionsClass.HasIfOlderThan)
+			filter.MatchCase = binder.MatchCase;
+			filter.ExcludeMask = binder.ExcludeMask;
+			filter.RegularExpression = binder.ExcludeRegularExpression;
+			if (binder.HasIfOlderThan)
 			{
 				filter.IsOlder = true;
-				filter.OlderDateTime = Convert.ToDateTime(fileOptionsClass.IfOlderThan.DateTimeExpression);
+				filter.OlderDateTime = Convert.ToDateTime(binder.IfOlderThan.DateTimeExpression);
 			}
-			if (fileOptionsClass.HasIfNewerThan)
+			if (binder.HasIfNewerThan)
 			{
 				filter.IsNewer = true;
-				filter.NewerDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
+				filter.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
 
 			}
 			// The key name acts as a mask; only the matching keys are fetched when writing to
@@ -592,7 +592,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 			string etag = string.Empty;
 			DataSet ds = new DataSet(new string[] { "BucketName", "KeyName", "ETag", "Size", "ContentType", "VersionID", "AmazonID2", "Headers", "Metadata" });
-			bool bValidateChecksum = fileOptionsClass.ValidateChecksum;
+			bool bValidateChecksum = binder.ValidateChecksum;
 			#endregion
 
 			try
@@ -617,7 +617,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 						// With overwrite off, an existing local file stops the whole step. With
 						// overwrite on and the destination-only option set, the local file must
 						// already exist.
-						if (!fileOptionsClass.OverwriteIfExist)
+						if (!binder.OverwriteIfExist)
 						{
 							if (System.IO.File.Exists(newOutputFileName))
 							{
@@ -628,7 +628,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 						{
 							if (!System.IO.File.Exists(newOutputFileName))
 							{
-								if (fileOptionsClass.OverwriteIfAtDestination)
+								if (binder.OverwriteIfAtDestination)
 								{
 									throw new ActivityException(ACU.AmazonError.FileNotExistAtDestination, R.ErrorFileNotExistAtDestination, newOutputFileName);
 								}
