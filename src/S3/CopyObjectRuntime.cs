@@ -44,19 +44,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             Binders.S3.CopyObjectBinder binder = (Binders.S3.CopyObjectBinder)args.Binder;
 
             // Creates the s3 client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new NameValueCollection();
-            s3Config.Metadata = new NameValueCollection();
+            S3ConfigConstruct s3Config = GetS3Client(binder);
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new NameValueCollection();
+            s3Client.Metadata = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
             foreach (MetaData metadata in binder.MetaDataAttribute)
             {
-                s3Config.Metadata.Add(ExpandBelveNexString(metadata.Name), ExpandBelveNexString(metadata.Value));
+                s3Client.Metadata.Add(ExpandBelveNexString(metadata.Name), ExpandBelveNexString(metadata.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
 
             string bucketName = binder.RBucketName;
             string keyName = binder.RKeyName;
@@ -98,7 +98,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
 
             Log(AmazonResources.ActivityRunningS3GetObject, keyName, bucketName);
-            List<string> listKeyNames = s3Config.GetObjectsFilter(s3Filter);
+            List<string> listKeyNames = s3Client.GetObjectsFilter(s3Filter);
             int totalKeyNameItems = listKeyNames.Count;
             Log(AmazonResources.ActivityRunningS3TotalObjectsToCopy, totalKeyNameItems.ToString());
             S3ObjectItemConstruct s3ObjectItem = null;
@@ -123,7 +123,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                     request.Timeout = timeout;
                     // s3ObjectItem is overwritten on each pass. After the loop it holds only the
                     // result of the last copy.
-                    ThreadExecution.Execute(() => { s3ObjectItem = s3Config.CopyObject(request); }, this);
+                    ThreadExecution.Execute(() => { s3ObjectItem = s3Client.CopyObject(request); }, this);
                 }
             }
             catch (AmAbortException)

@@ -38,18 +38,18 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             DeleteObjectBinder binder = (DeleteObjectBinder)args.Binder;
 
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new System.Collections.Specialized.NameValueCollection();
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new System.Collections.Specialized.NameValueCollection();
 
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
 
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
             string bucketName = binder.RBucketName;
             string keyName = binder.RKeyName;
             string versionID = binder.VersionID;
@@ -77,7 +77,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             //Loop through all the keys
             try
             {
-                keyNames = s3Config.GetObjectsFilter(s3Filter);
+                keyNames = s3Client.GetObjectsFilter(s3Filter);
                 int totalKeys = keyNames.Count;
                 // No matching keys is not an error here. The step simply deletes nothing.
                 if (totalKeys > 0)
@@ -86,7 +86,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                     {
                         // Each delete runs through ThreadExecution. If one delete fails, the loop
                         // stops and the keys after it are left in place.
-                        ThreadExecution.Execute(() => { s3Config.DeleteObject(bucketName, key, versionID, mfaCodes); }, this);
+                        ThreadExecution.Execute(() => { s3Client.DeleteObject(bucketName, key, versionID, mfaCodes); }, this);
                     }
                 }
             }

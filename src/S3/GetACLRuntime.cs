@@ -37,17 +37,17 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // dataset with one row per grant.
             GetACLBinder binder = (GetACLBinder)args.Binder;
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
             //s3 Client
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new System.Collections.Specialized.NameValueCollection();
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new System.Collections.Specialized.NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
 
             string bucketName = binder.RBucketName;
             string resultDataset = binder.RDataset;
@@ -59,7 +59,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             List<S3ACLConstruct> acls = null;
             try
             {
-                ThreadExecution.Execute(() => { acls = s3Config.GetACL(bucketName, keyName, versionID); }, this);
+                ThreadExecution.Execute(() => { acls = s3Client.GetACL(bucketName, keyName, versionID); }, this);
             }
             catch (AmAbortException)
             {

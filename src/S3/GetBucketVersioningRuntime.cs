@@ -36,16 +36,16 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // Reads the bucket's versioning state into a variable.
             GetBucketVersioningBinder binder = (GetBucketVersioningBinder)args.Binder;
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new System.Collections.Specialized.NameValueCollection();
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new System.Collections.Specialized.NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
 
             string bucketName = binder.RBucketName;
             string resultVariable = binder.RResulatVariable;
@@ -55,7 +55,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string bucketLocation = string.Empty;
             try
             {
-                ThreadExecution.Execute(() => { bucketLocation = s3Config.GetBucketVersioning(bucketName); }, this);
+                ThreadExecution.Execute(() => { bucketLocation = s3Client.GetBucketVersioning(bucketName); }, this);
             }
             catch (AmAbortException)
             {

@@ -38,14 +38,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             GetPresignedURLBinder binder = (GetPresignedURLBinder)args.Binder;
 
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new NameValueCollection();
+            S3ConfigConstruct s3Config = GetS3Client(binder);
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
 
             string bucketName = binder.RBucketName;
             string keyName = binder.RKeyName;
@@ -67,7 +67,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             try
             {
                 // url keeps its empty value if the call throws and GetS3Error does not rethrow.
-                ThreadExecution.Execute(() => { url = s3Config.GetPreSignedUrl(bucketName, keyName, protocol, httpVerb, expires); }, this);
+                ThreadExecution.Execute(() => { url = s3Client.GetPreSignedUrl(bucketName, keyName, protocol, httpVerb, expires); }, this);
             }
             catch (AmAbortException)
             {

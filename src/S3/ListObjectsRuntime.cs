@@ -37,19 +37,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // a later run can fetch the next page.
             ListObjectsBinder binder = (ListObjectsBinder)args.Binder;
 
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
+            Client.S3Client s3Client = new Client.S3Client();
             
             
-            s3Config.Headers = new NameValueCollection();
+            s3Client.Headers = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
 
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
             string bucketName = binder.RBucketName;
             string resultDatasetName = binder.RDataset;
             string prefix = binder.Prefix;
@@ -78,7 +78,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             List<S3ObjectItemConstruct> s3Objects = null;
             try
             {
-                ThreadExecution.Execute(() => { s3Objects = s3Config.ListObjects(request, ref nextMarkerValue); }, this);
+                ThreadExecution.Execute(() => { s3Objects = s3Client.ListObjects(request, ref nextMarkerValue); }, this);
             }
             catch (AmAbortException)
             {

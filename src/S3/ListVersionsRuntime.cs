@@ -37,19 +37,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // version, are needed to resume from the next page.
             ListVersionsBinder binder = (ListVersionsBinder)args.Binder;
 
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
+            Client.S3Client s3Client = new Client.S3Client();
 
 
-            s3Config.Headers = new NameValueCollection();
+            s3Client.Headers = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
 
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
             string bucketName = binder.RBucketName;
             string resultDatasetName = binder.RDataset;
             string prefix = binder.Prefix;
@@ -84,7 +84,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 // Both markers are filled through ref parameters and stay empty when the listing
                 // is complete.
-                ThreadExecution.Execute(() => { s3Objects = s3Config.ListVersions(request, ref nextMarkerValue, ref nextVersionMarkerValue); }, this);
+                ThreadExecution.Execute(() => { s3Objects = s3Client.ListVersions(request, ref nextMarkerValue, ref nextVersionMarkerValue); }, this);
             }
             catch (AmAbortException)
             {

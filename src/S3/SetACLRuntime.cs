@@ -37,16 +37,16 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             SetACLBinder binder = (SetACLBinder)args.Binder;
 
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new System.Collections.Specialized.NameValueCollection();
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new System.Collections.Specialized.NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
             string bucketName = binder.RBucketName;
             string keyName = binder.KeyName;
             string versionID = binder.VersionID;
@@ -92,7 +92,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                     request1.OwnerID = ownerID;
                     request1.DisplayName = displayName;
                     request1.ACL = listS3ACLs;
-                    s3Config.SetACL(request1);
+                    s3Client.SetACL(request1);
                 }, this);
             }
             catch (AmAbortException)
