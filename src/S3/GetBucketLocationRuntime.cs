@@ -27,15 +27,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             S3ConfigConstruct config = this.GetS3Client(binder);
             this.Progress = 30;
 
-            S3Client clinet = new S3Client();
-            clinet.Headers = new NameValueCollection();
+            S3Client client = new S3Client();
+            client.Headers = new NameValueCollection();
             // Header names and values are expanded before use, so workflow variables in them
             // resolve at run time.
             foreach (Header header in binder.ItemAttribute)
             {
-                clinet.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
+                client.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
             }
-            clinet.ConnectToAmazon(config);
+            client.ConnectToAmazon(config);
             string bucketName = binder.RBucketName;
             string result = binder.RResulatVariable;
 
@@ -49,7 +49,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 ThreadExecution.Execute(new ThreadExecution.Function(
                     () =>
                     {
-                        location = clinet.GetBucketLocation(bucketName);
+                        location = client.GetBucketLocation(bucketName);
                     }), this);
             }
             catch (AmAbortException)

@@ -26,13 +26,13 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             S3ConfigConstruct config = GetS3Client(binder);
             this.Progress = 30;
 
-            S3Client clinet = new S3Client();
-            clinet.Headers = new NameValueCollection();
+            S3Client client = new S3Client();
+            client.Headers = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                clinet.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
+                client.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
             }
-            clinet.ConnectToAmazon(config);
+            client.ConnectToAmazon(config);
             string bucketName = binder.RBucketName;
             // The versioning status sent is the enum's name as text.
             string versioningStatus = binder.Versions.ToString();
@@ -53,7 +53,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 ThreadExecution.Execute(new ThreadExecution.Function(
                     () =>
                     {
-                        clinet.SetBucketVersioning(bucketName, versioningStatus, mfaCodes, enableMFAdelete);
+                        client.SetBucketVersioning(bucketName, versioningStatus, mfaCodes, enableMFAdelete);
                     }), this);
             }
             catch (AmAbortException)
