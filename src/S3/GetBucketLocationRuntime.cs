@@ -37,9 +37,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             client.ConnectToAmazon(config);
             string bucketName = binder.RBucketName;
-            string result = binder.RResulatVariable;
+            string resultVariable = binder.RResulatVariable;
 
-            this.Log(R.ActivityRunningS3GetBucketLocation, bucketName, result);
+            this.Log(R.ActivityRunningS3GetBucketLocation, bucketName, resultVariable);
 
             string location = string.Empty;
             try
@@ -67,9 +67,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             this.Progress = 60;
             // An empty location or an empty variable name skips the update, leaving the variable
             // as it was.
-            if (location != string.Empty && !string.IsNullOrEmpty(result))
+            if (location != string.Empty && !string.IsNullOrEmpty(resultVariable))
             {
-                this.UpdateVariable(result, location);
+                this.UpdateVariable(resultVariable, location);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }
