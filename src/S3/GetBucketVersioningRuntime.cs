@@ -51,11 +51,10 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string resultVariable = binder.RResulatVariable;
 
             Log(AmazonResources.ActivityRunningS3GetBucketVersioning, bucketName, resultVariable);
-            // Despite the name, this holds the versioning status returned by GetBucketVersioning.
-            string bucketLocation = string.Empty;
+            string versioningStatus = string.Empty;
             try
             {
-                ThreadExecution.Execute(() => { bucketLocation = s3Client.GetBucketVersioning(bucketName); }, this);
+                ThreadExecution.Execute(() => { versioningStatus = s3Client.GetBucketVersioning(bucketName); }, this);
             }
             catch (AmAbortException)
             {
@@ -68,9 +67,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 GetS3Error(ex, args1);
             }
             Progress = 60;
-            if (!string.IsNullOrEmpty(bucketLocation) && !string.IsNullOrEmpty(resultVariable))
+            if (!string.IsNullOrEmpty(versioningStatus) && !string.IsNullOrEmpty(resultVariable))
             {
-                UpdateVariable(resultVariable, bucketLocation);
+                UpdateVariable(resultVariable, versioningStatus);
             }
             Progress = ProgressValue.RESULTCREATED;
         }
