@@ -64,7 +64,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string destBucket = binder.RDestinationBucket;
             string aclOption = binder.ACLOptions.ToString();
             string sourceVersionID = binder.SourceVersionID;
-            string resutVariableName = binder.Dataset;
+            string resultDatasetName = binder.Dataset;
 
             // The timeout is entered in minutes and defaults to 20. It is multiplied by 60000 so
             // the request gets milliseconds, so 20 becomes 1200000.
@@ -139,14 +139,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
 
             // Handle Dataset result (if result dataset is specified)
-            if (!String.IsNullOrEmpty(resutVariableName))
+            if (!String.IsNullOrEmpty(resultDatasetName))
             {
                 DataSet datasetResult = new DataSet("BucketName", "KeyName", "DestinationBucketName", "DestinationKeytName", "LastModified", "ETag", "SourceVersionID", "VersionID", "AmazonId2", "Headers", "Metadata");
                 // The dataset gets at most one row. It pairs the original key mask and destination
                 // mask with the last copied item, not with each key that was copied.
                 if (s3ObjectItem!= null)
                     datasetResult.Rows.Add(datasetResult.CreateRow(bucketName, keyName, destBucket, destKey, s3ObjectItem.LastModified, s3ObjectItem.ETag, s3ObjectItem.SourceVersionId, s3ObjectItem.VersionId, s3ObjectItem.AmazonId2, s3ObjectItem.Headers, s3ObjectItem.Metadata));
-                CreateDataset(resutVariableName, datasetResult);
+                CreateDataset(resultDatasetName, datasetResult);
             }
 
             Progress = ProgressValue.RESULTCREATED;
