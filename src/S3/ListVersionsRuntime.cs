@@ -56,8 +56,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             string delimiter = binder.Delimiter;
             string marker = binder.Marker;
             string versionId = binder.VersionID;
-            string resultVariable1 = binder.ResulatVariableNextMarker;
-            string resultVariable2 = binder.ResulatVariableVersionID;
+            string nextMarkerVariable = binder.ResulatVariableNextMarker;
+            string nextVersionMarkerVariable = binder.ResulatVariableVersionID;
 
             // MaxKeys stays 0 when no value is entered.
             int maxKey = 0;
@@ -113,13 +113,13 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 
             // Create result variable - next marker value
-            if (!string.IsNullOrEmpty(resultVariable1))
+            if (!string.IsNullOrEmpty(nextMarkerVariable))
             {
-                UpdateVariable(resultVariable1, nextMarkerValue);
+                UpdateVariable(nextMarkerVariable, nextMarkerValue);
             }
-            if (!string.IsNullOrEmpty(resultVariable2))
+            if (!string.IsNullOrEmpty(nextVersionMarkerVariable))
             {
-                UpdateVariable(resultVariable2, nextVersionMarkerValue);
+                UpdateVariable(nextVersionMarkerVariable, nextVersionMarkerValue);
             }
             Progress = ProgressValue.RESULTCREATED;
         }
