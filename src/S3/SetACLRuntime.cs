@@ -67,15 +67,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             }
             List<S3ACLConstruct> listS3ACLs = new List<S3ACLConstruct>();
             //Loop through the acl properties
-            foreach (S3ACLConstruct acl1 in binder.ACLListAttribute)
+            foreach (S3ACLConstruct grant in binder.ACLListAttribute)
             {
                 S3ACLConstruct s3ACLConstruct = new S3ACLConstruct();
-                s3ACLConstruct.User = ExpandBelveNexString(acl1.User);
-                s3ACLConstruct.FullControl = acl1.FullControl;
-                s3ACLConstruct.Read = acl1.Read;
-                s3ACLConstruct.Write = acl1.Write;
-                s3ACLConstruct.Read_ACP = acl1.Read_ACP;
-                s3ACLConstruct.Write_ACP = acl1.Write_ACP;
+                s3ACLConstruct.User = ExpandBelveNexString(grant.User);
+                s3ACLConstruct.FullControl = grant.FullControl;
+                s3ACLConstruct.Read = grant.Read;
+                s3ACLConstruct.Write = grant.Write;
+                s3ACLConstruct.Read_ACP = grant.Read_ACP;
+                s3ACLConstruct.Write_ACP = grant.Write_ACP;
                 listS3ACLs.Add(s3ACLConstruct);
             }
             try
@@ -84,15 +84,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 // step actually runs.
                 ThreadExecution.Execute(() =>
                 {
-                    S3SetACLRequestConstruct request1 = new S3SetACLRequestConstruct();
-                    request1.BucketName = bucketName;
-                    request1.Key = keyName;
-                    request1.VersionId = versionID;
-                    request1.CannedACL = acl;
-                    request1.OwnerID = ownerID;
-                    request1.DisplayName = displayName;
-                    request1.ACL = listS3ACLs;
-                    s3Client.SetACL(request1);
+                    S3SetACLRequestConstruct request = new S3SetACLRequestConstruct();
+                    request.BucketName = bucketName;
+                    request.Key = keyName;
+                    request.VersionId = versionID;
+                    request.CannedACL = acl;
+                    request.OwnerID = ownerID;
+                    request.DisplayName = displayName;
+                    request.ACL = listS3ACLs;
+                    s3Client.SetACL(request);
                 }, this);
             }
             catch (AmAbortException)
