@@ -510,9 +510,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				}
 
 				//get the filelist
-				FileFilter ffileFilter = new FileFilter();
-				ffileFilter.StopExecution = false;
-				fileList = ffileFilter.GetFileList(filterConstruct);
+				FileFilter fileFilter = new FileFilter();
+				fileFilter.StopExecution = false;
+				fileList = fileFilter.GetFileList(filterConstruct);
 			}
 			catch
 			{
