@@ -321,7 +321,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 				request.ContentType = contentType;
 				request.GenerateMD5Digest = isGenerateMD5;
 				request.MD5Digest = mD5Digest;
-				request.Timeout = Convert.ToInt32(timeout);
+				request.Timeout = timeout;
 				request.CannedACL = cannedACL;
 				request.AWSStorageClass = awsStorageClass;
 				request.AWSServerSideEncryption = serverSideEncryption;
