@@ -458,8 +458,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			}
 			else
 			{
-				string FileName = System.IO.Path.GetFileName(fileName);
-				return FileName;
+				return System.IO.Path.GetFileName(fileName);
 			}
 		}
 		/// <summary>
