@@ -258,13 +258,11 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 			{
 				filePath = binder.RFiles;
 				#region Get Filelist
-				int count = 0;
 				List<string> fileList = GetFileList(filePath, binder);
 
-				count = fileList.Count;
 				// An upload from files with nothing matched fails the step instead of finishing
 				// without output.
-				if (count == 0)
+				if (fileList.Count == 0)
 				{
 					throw new ActivityException(ACU.AmazonError.ErrorNoFilesToPut, R.ErrorNoFilesToPut);
 				}

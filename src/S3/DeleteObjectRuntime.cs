@@ -78,9 +78,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             try
             {
                 keyNames = s3Client.GetObjectsFilter(s3Filter);
-                int totalKeys = keyNames.Count;
                 // No matching keys is not an error here. The step simply deletes nothing.
-                if (totalKeys > 0)
+                if (keyNames.Count > 0)
                 {
                     foreach (string key in keyNames)
                     {
