@@ -27,19 +27,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             S3ConfigConstruct config = this.GetS3Client(binder);
             this.Progress = 30;
 
-            S3Client clinet = new S3Client();
-            clinet.Headers = new NameValueCollection();
+            S3Client client = new S3Client();
+            client.Headers = new NameValueCollection();
             // Header names and values are expanded before use, so workflow variables in them
             // resolve at run time.
             foreach (Header header in binder.ItemAttribute)
             {
-                clinet.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
+                client.Headers.Add(this.ExpandBelveNexString(header.Name), this.ExpandBelveNexString(header.Value));
             }
-            clinet.ConnectToAmazon(config);
+            client.ConnectToAmazon(config);
             string bucketName = binder.RBucketName;
-            string result = binder.RResulatVariable;
+            string resultVariable = binder.RResulatVariable;
 
-            this.Log(R.ActivityRunningS3GetBucketLocation, bucketName, result);
+            this.Log(R.ActivityRunningS3GetBucketLocation, bucketName, resultVariable);
 
             string location = string.Empty;
             try
@@ -49,7 +49,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 ThreadExecution.Execute(new ThreadExecution.Function(
                     () =>
                     {
-                        location = clinet.GetBucketLocation(bucketName);
+                        location = client.GetBucketLocation(bucketName);
                     }), this);
             }
             catch (AmAbortException)
@@ -67,9 +67,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             this.Progress = 60;
             // An empty location or an empty variable name skips the update, leaving the variable
             // as it was.
-            if (location != string.Empty && !string.IsNullOrEmpty(result))
+            if (location != string.Empty && !string.IsNullOrEmpty(resultVariable))
             {
-                this.UpdateVariable(result, location);
+                this.UpdateVariable(resultVariable, location);
             }
             this.Progress = ProgressValue.RESULTCREATED;
         }

@@ -36,26 +36,25 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // Reads the bucket's versioning state into a variable.
             GetBucketVersioningBinder binder = (GetBucketVersioningBinder)args.Binder;
             //CreateS3 Client
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
-            s3Config.Headers = new System.Collections.Specialized.NameValueCollection();
+            Client.S3Client s3Client = new Client.S3Client();
+            s3Client.Headers = new System.Collections.Specialized.NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
 
             string bucketName = binder.RBucketName;
             string resultVariable = binder.RResulatVariable;
 
             Log(AmazonResources.ActivityRunningS3GetBucketVersioning, bucketName, resultVariable);
-            // Despite the name, this holds the versioning status returned by GetBucketVersioning.
-            string bucketLocation = string.Empty;
+            string versioningStatus = string.Empty;
             try
             {
-                ThreadExecution.Execute(() => { bucketLocation = s3Config.GetBucketVersioning(bucketName); }, this);
+                ThreadExecution.Execute(() => { versioningStatus = s3Client.GetBucketVersioning(bucketName); }, this);
             }
             catch (AmAbortException)
             {
@@ -68,9 +67,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
                 GetS3Error(ex, args1);
             }
             Progress = 60;
-            if (!string.IsNullOrEmpty(bucketLocation) && !string.IsNullOrEmpty(resultVariable))
+            if (!string.IsNullOrEmpty(versioningStatus) && !string.IsNullOrEmpty(resultVariable))
             {
-                UpdateVariable(resultVariable, bucketLocation);
+                UpdateVariable(resultVariable, versioningStatus);
             }
             Progress = ProgressValue.RESULTCREATED;
         }

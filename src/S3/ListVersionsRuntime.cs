@@ -37,27 +37,27 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             // version, are needed to resume from the next page.
             ListVersionsBinder binder = (ListVersionsBinder)args.Binder;
 
-            S3ConfigConstruct s3Client = GetS3Client(binder);
+            S3ConfigConstruct s3Config = GetS3Client(binder);
             Progress = 30;
 
-            Client.S3Client s3Config = new Client.S3Client();
+            Client.S3Client s3Client = new Client.S3Client();
 
 
-            s3Config.Headers = new NameValueCollection();
+            s3Client.Headers = new NameValueCollection();
             foreach (Header header in binder.ItemAttribute)
             {
-                s3Config.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
+                s3Client.Headers.Add(ExpandBelveNexString(header.Name), ExpandBelveNexString(header.Value));
             }
 
-            s3Config.ConnectToAmazon(s3Client);
+            s3Client.ConnectToAmazon(s3Config);
             string bucketName = binder.RBucketName;
             string resultDatasetName = binder.RDataset;
             string prefix = binder.Prefix;
             string delimiter = binder.Delimiter;
             string marker = binder.Marker;
             string versionId = binder.VersionID;
-            string resultVariable1 = binder.ResulatVariableNextMarker;
-            string resultVariable2 = binder.ResulatVariableVersionID;
+            string nextMarkerVariable = binder.ResulatVariableNextMarker;
+            string nextVersionMarkerVariable = binder.ResulatVariableVersionID;
 
             // MaxKeys stays 0 when no value is entered.
             int maxKey = 0;
@@ -84,7 +84,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
             {
                 // Both markers are filled through ref parameters and stay empty when the listing
                 // is complete.
-                ThreadExecution.Execute(() => { s3Objects = s3Config.ListVersions(request, ref nextMarkerValue, ref nextVersionMarkerValue); }, this);
+                ThreadExecution.Execute(() => { s3Objects = s3Client.ListVersions(request, ref nextMarkerValue, ref nextVersionMarkerValue); }, this);
             }
             catch (AmAbortException)
             {
@@ -113,13 +113,13 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.S3
 
 
             // Create result variable - next marker value
-            if (!string.IsNullOrEmpty(resultVariable1))
+            if (!string.IsNullOrEmpty(nextMarkerVariable))
             {
-                UpdateVariable(resultVariable1, nextMarkerValue);
+                UpdateVariable(nextMarkerVariable, nextMarkerValue);
             }
-            if (!string.IsNullOrEmpty(resultVariable2))
+            if (!string.IsNullOrEmpty(nextVersionMarkerVariable))
             {
-                UpdateVariable(resultVariable2, nextVersionMarkerValue);
+                UpdateVariable(nextVersionMarkerVariable, nextVersionMarkerValue);
             }
             Progress = ProgressValue.RESULTCREATED;
         }
