@@ -55,7 +55,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ErrorArgs error = new ErrorArgs();
 
-                GetSESError(exc, error);
+                GetDynamoDBError(exc, error);
             }
 
             Progress = ProgressValue.RESULTCREATED;

@@ -50,14 +50,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             }
             catch (AmAbortException)
             {
-                // An abort is rethrown; other failures go through GetSESError without any details.
+                // An abort is rethrown; other failures go through GetDynamoDBError without any details.
                 throw;
             }
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
 
-                GetSESError(exc, error);
+                GetDynamoDBError(exc, error);
             }
 
             Progress = ProgressValue.RESULTCREATED;

@@ -36,7 +36,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ErrorArgs errorArgs = new ErrorArgs();
                 // This call always throws, so Progress only reaches 90 after a successful delete.
-                GetSESError(ex, errorArgs);
+                GetDynamoDBError(ex, errorArgs);
             }
             Progress = ProgressValue.RESULTCREATED;
         }

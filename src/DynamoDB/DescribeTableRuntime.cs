@@ -38,9 +38,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             catch (Exception ex) 
             {
                 ErrorArgs errorArgs = new ErrorArgs();
-                // GetSESError always throws, so a failed call never reaches CreateDataset below
+                // GetDynamoDBError always throws, so a failed call never reaches CreateDataset below
                 // with a null dataset.
-                GetSESError(ex, errorArgs);
+                GetDynamoDBError(ex, errorArgs);
             }
             CreateDataset(binder.ResultDataset, resultDataset);
             Progress = ProgressValue.RESULTCREATED;

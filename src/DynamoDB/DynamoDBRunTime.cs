@@ -39,7 +39,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
     /// carrying the original message, so callers may treat a call to it as the end of their catch
     /// block.
     /// </summary>
-    protected void GetSESError(Exception ex, ErrorArgs arg)
+    protected void GetDynamoDBError(Exception ex, ErrorArgs arg)
     {
       if (ex is AmazonDynamoDBException)
       {

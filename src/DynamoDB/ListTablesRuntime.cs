@@ -39,8 +39,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
       catch (Exception ex)
       {
           ErrorArgs errorArgs = new ErrorArgs();
-          // GetSESError always throws, so CreateDataset is never given the null starting value.
-          GetSESError(ex, errorArgs);
+          // GetDynamoDBError always throws, so CreateDataset is never given the null starting value.
+          GetDynamoDBError(ex, errorArgs);
       }
       CreateDataset(tableReportName, resultDataset);
       Progress = ProgressValue.RESULTCREATED;

@@ -55,14 +55,14 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             }
             catch (AmAbortException)
             {
-                // An abort is rethrown; other failures go through GetSESError.
+                // An abort is rethrown; other failures go through GetDynamoDBError.
                 throw;
             }
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
 
-                GetSESError(exc, error);
+                GetDynamoDBError(exc, error);
             }
 
             if (resultDataset != null)
