@@ -35,15 +35,15 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
 
             // The client connects only after the item is built, so a failure while building
             // happens before any connection is made.
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             try
             {
                 ThreadExecution.Execute(delegate
                 {
-                    sqsClient.CreateItem(data);
+                    client.CreateItem(data);
                 }, this);
             }
             catch (AmAbortException)

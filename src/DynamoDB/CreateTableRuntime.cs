@@ -39,8 +39,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             data.ReadCapacity = binder.Read;
             data.WriteCapacity = binder.Write;
 
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
             // Logging happens after the connection, so a failed connection is not logged as a
             // create attempt.
@@ -50,7 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    sqsClient.CreateTable(data);
+                    client.CreateTable(data);
                 }, this);
             }
             catch (AmAbortException)

@@ -21,8 +21,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             DeleteItemBinder binder = (DeleteItemBinder)args.Binder;
             string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBDeleteItem, table);
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             ItemConstruct data = new ItemConstruct();
@@ -45,7 +45,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    sqsClient.DeleteItem(data);
+                    client.DeleteItem(data);
                 }, this);
             }
             catch (AmAbortException)

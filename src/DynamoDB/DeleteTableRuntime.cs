@@ -16,16 +16,16 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             DeleteTableBinder binder = (DeleteTableBinder)args.Binder;
-            var reportName = binder.RName;
+            var tableName = binder.RName;
             var client = new DynamoDBClient();
             client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
-            Log(Resources.Plugins.Amazon.R.ActivityRunningDynamoDBDeleteTable, reportName);
+            Log(Resources.Plugins.Amazon.R.ActivityRunningDynamoDBDeleteTable, tableName);
             try
             {
                 ThreadExecution.Execute(() =>
                 {
-                	          client.DeleteTable(reportName);
+                	          client.DeleteTable(tableName);
                 }, this);
             }
             catch (AmAbortException)

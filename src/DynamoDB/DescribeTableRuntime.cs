@@ -16,11 +16,11 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             DescribeTableBinder binder = (DescribeTableBinder)args.Binder;
-            var reportName = binder.RName;
+            var tableName = binder.RName;
             var client = new DynamoDBClient();
             client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
-            Log(Resources.Plugins.Amazon.R.ActivityRunningDynamoDBDescribeTable, reportName);
+            Log(Resources.Plugins.Amazon.R.ActivityRunningDynamoDBDescribeTable, tableName);
             DataSet resultDataset = null;
             try
             {
@@ -28,7 +28,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
                 // result into the captured local.
                 ThreadExecution.Execute(() =>
                 {
-                	          resultDataset = client.DescribeTable(reportName);
+                	          resultDataset = client.DescribeTable(tableName);
                 }, this);
             }
             catch (AmAbortException)

@@ -20,8 +20,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             GetItemBinder binder = (GetItemBinder)args.Binder;
             string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBGetItem, binder.RTable);
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             // The key is given by its values and type codes: "S" for String, otherwise "N".
@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    resultDataset = sqsClient.GetItem(data);
+                    resultDataset = client.GetItem(data);
                 }, this);
             }
             catch (AmAbortException)

@@ -20,8 +20,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             QueryBinder binder = (QueryBinder)args.Binder;
             string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBQuery, binder.RTable);
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             // Only key values, key types and the operator are set here; the client works out the
@@ -50,7 +50,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    resultDataset = sqsClient.Query(data);
+                    resultDataset = client.Query(data);
                 }, this);
             }
             catch (AmAbortException)

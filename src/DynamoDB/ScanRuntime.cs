@@ -17,8 +17,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         {
             ScanBinder binder = (ScanBinder)args.Binder;
             string table = binder.RTable;
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
             Log(R.ActivityRunningDynamoDBScan, table);
 
@@ -28,7 +28,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    resultDataset = sqsClient.Scan(table);
+                    resultDataset = client.Scan(table);
                 }, this);
             }
             catch (AmAbortException)

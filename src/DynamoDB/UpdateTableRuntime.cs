@@ -18,8 +18,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             UpdateTableBinder binder = (UpdateTableBinder)args.Binder;
             // The resolved name is logged and sent.
             string name = binder.RName;
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
             Log(R.ActivityRunningDynamoDBUpdateTable, name);
 
@@ -28,7 +28,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
                 ThreadExecution.Execute(delegate
                 {
                     // The delegate reads binder values while it runs.
-                    sqsClient.UpdateTable(name, binder.Read, binder.Write);
+                    client.UpdateTable(name, binder.Read, binder.Write);
                 }, this);
             }
             catch (AmAbortException)
