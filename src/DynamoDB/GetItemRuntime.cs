@@ -18,7 +18,6 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             GetItemBinder binder = (GetItemBinder)args.Binder;
-            string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBGetItem, binder.RTable);
             DynamoDBClient client = new DynamoDBClient();
             client.ConnectToAmazon(GetDynamoDBClient(binder));
