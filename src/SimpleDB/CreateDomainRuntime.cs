@@ -25,7 +25,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         {
             CreateDomainsBinder b = (CreateDomainsBinder)((RuntimeEventArgs)args).Binder;
             String domainName = b.RDomainName;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Log(R.ActivityRunningSimpleDBCreateDomain, domainName);
             Progress = 30;
 

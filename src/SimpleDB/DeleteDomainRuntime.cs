@@ -23,7 +23,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         {
             DeleteDomainBinder b = (DeleteDomainBinder)((RuntimeEventArgs)args).Binder;
             String domainName = b.RDomainName;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Log(R.ActivityRunningSimpleDBDeleteDomain, domainName);
             Progress = 30;
             try

@@ -23,7 +23,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             GetAttributesBinder b = (GetAttributesBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

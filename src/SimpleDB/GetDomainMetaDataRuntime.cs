@@ -23,7 +23,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         {
             GetDomainMetadataBinder binder = (GetDomainMetadataBinder)args.Binder;
 
-            SimpleDBConfigConstruct sdbSession = GetSQSClient(binder);
+            SimpleDBConfigConstruct sdbSession = GetSimpleDBClient(binder);
             Progress = 30;
 
             SimpleDBClient sdbClient = new SimpleDBClient();

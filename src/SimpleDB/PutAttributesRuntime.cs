@@ -22,7 +22,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             PutAttributesBinder b = (PutAttributesBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

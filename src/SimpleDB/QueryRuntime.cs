@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             QueryBinder b = (QueryBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

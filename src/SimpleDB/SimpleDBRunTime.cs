@@ -61,7 +61,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         /// Copies the binder's connection fields into a new settings object, so a step can run
         /// without an open session.
         /// </summary>
-        protected SimpleDBConfigConstruct CreateSQSClient(SessionBinder binder)
+        protected SimpleDBConfigConstruct CreateSimpleDBClient(SessionBinder binder)
         {
             SimpleDBConfigConstruct sessNew = new SimpleDBConfigConstruct();
             sessNew.AccessKeyID = binder.RAccessKey;
@@ -116,12 +116,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         /// Session mode reuses the settings stored by the create-session step; any other mode
         /// builds them from the binder.
         /// </summary>
-        protected SimpleDBConfigConstruct GetSQSClient(SessionBinder binder)
+        protected SimpleDBConfigConstruct GetSimpleDBClient(SessionBinder binder)
         {
             if (binder.Mode == Provider.Session)
                 return (SimpleDBConfigConstruct)GetSession(binder.SessionName);
             else
-                return CreateSQSClient(binder);
+                return CreateSimpleDBClient(binder);
         }
 
         protected SimpleDBConfigConstruct GetSimpleDBClient(AmlParam p)
