@@ -30,9 +30,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             sdbClient.ConnectToAmazon(sdbSession);
 
             string domainName = binder.RDomainName;
-            string resultVariable = binder.RDataset;
+            string dataset = binder.RDataset;
 
-            Log(R.ActivityRunningSimpleDBGetDomainMetaData, domainName, resultVariable);
+            Log(R.ActivityRunningSimpleDBGetDomainMetaData, domainName, dataset);
 
             SimpleDBMetadataConstruct metaData = new SimpleDBMetadataConstruct();
             try
@@ -75,7 +75,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                                                 metaData.ItemCount,
                                                 metaData.ItemNamesSizeBytes,
                                                 metaData.Timestamp}));
-            CreateDataset(resultVariable, result);
+            CreateDataset(dataset, result);
             Progress = ProgressValue.RESULTCREATED;
         }
         #endregion
