@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             sdbClient.ConnectToAmazon(conn);
             Log(R.ActivityRunningListDomains, b.RDataset);
             decimal maxDomainsValue = Decimal.Zero;
-            String retunNextToken = String.Empty;
+            String returnNextToken = String.Empty;
             // The maximum count is converted to decimal here, so a value that is not numeric fails
             // before any service call.
             maxDomainsValue = Convert.ToDecimal(b.MaxNo);
@@ -45,7 +45,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 ThreadExecution.Execute(
                     delegate
                         {
-                            domains = sdbClient.ListDomains(maxDomainsValue, nextToken, ref retunNextToken);
+                            domains = sdbClient.ListDomains(maxDomainsValue, nextToken, ref returnNextToken);
                         },
                     this);
             }
@@ -62,7 +62,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             // The last page stores an empty token; nothing is stored when no result variable is set.
             if (!String.IsNullOrEmpty(result))
             {
-                UpdateVariable(result, retunNextToken);
+                UpdateVariable(result, returnNextToken);
             }
 
             String dataset = b.RDataset;

@@ -31,7 +31,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);
             String query = b.RQuery;
-            String retunNextToken = String.Empty;
+            String returnNextToken = String.Empty;
             String nextToken = b.NextToken;
             String resultVariable = b.ResultVariable;
             Log(R.ActivityRunningSimpleDBQuery, query);
@@ -42,12 +42,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 ThreadExecution.Execute(
                     delegate
                         {
-                            awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref retunNextToken);
+                            awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref returnNextToken);
                             // The token is stored inside the delegate, right after the call, so it
                             // is saved only when the query succeeds; the last page stores "".
                             if (!String.IsNullOrEmpty(resultVariable))
                             {
-                                    UpdateVariable(resultVariable, retunNextToken);
+                                    UpdateVariable(resultVariable, returnNextToken);
                             }
                         },
                     this);
