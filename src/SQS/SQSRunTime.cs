@@ -32,8 +32,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
         {
             string accessKey = string.Empty;
             if (p.Has("ACCESSKEY")) accessKey = p.GetString("ACCESSKEY");
-            string seceretAccessKey = string.Empty;
-            if (p.Has("SECRETKEY")) seceretAccessKey = p.GetString("SECRETKEY");
+            string secretAccessKey = string.Empty;
+            if (p.Has("SECRETKEY")) secretAccessKey = p.GetString("SECRETKEY");
             string endpoint = p.GetString("SERVICEURL", string.Empty);
             string useragent = p.GetString("USERAGENT", string.Empty);
             string maxerror = p.GetString("MAXERRORRETRY", string.Empty);
@@ -48,7 +48,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             SQSConfigConstruct c = new SQSConfigConstruct();
 
             c.AccessKeyID = accessKey;
-            c.SecretAccessKeyID = seceretAccessKey;
+            c.SecretAccessKeyID = secretAccessKey;
             c.ServiceURL = endpoint;
             c.UserAgent = useragent;
             c.MaxErrorRetry = maxerror;
