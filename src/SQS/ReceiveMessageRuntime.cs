@@ -57,7 +57,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             Log(R.ActivityRunningSQSReceiveMessage, queueURL, dataset);
 
             // receive message
-            List<SQSMessagConstruct> messages = null;
+            List<SQSMessageConstruct> messages = null;
             try
             {
                 ThreadExecution.Execute(() =>

@@ -37,7 +37,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             string messagedata = binder.RMessageData;
             Log(R.ActivityRunningSQSSendMessage, messagedata, queueURL);
 
-            SQSMessagConstruct resMessage = null;
+            SQSMessageConstruct resMessage = null;
             // send message
             try
             {

@@ -85,7 +85,7 @@ namespace BelveNex.Plugins.Amazon.Client
         /// <summary>
         /// Receives messages; a zero count or timeout leaves the queue's own default.
         /// </summary>
-        public List<SQSMessagConstruct> ReceiveMessage(string queueURL, int maxNumMessages, int timeout, string attribute)
+        public List<SQSMessageConstruct> ReceiveMessage(string queueURL, int maxNumMessages, int timeout, string attribute)
         {
             var request = new ReceiveMessageRequest { QueueUrl = queueURL, MessageSystemAttributeNames = SplitNames(attribute) };
             if (maxNumMessages > 0)
@@ -101,10 +101,10 @@ namespace BelveNex.Plugins.Amazon.Client
             {
                 messages = new List<Message>();
             }
-            List<SQSMessagConstruct> result = new List<SQSMessagConstruct>();
+            List<SQSMessageConstruct> result = new List<SQSMessageConstruct>();
             foreach (Message m in messages)
             {
-                result.Add(new SQSMessagConstruct
+                result.Add(new SQSMessageConstruct
                 {
                     Attribute = JoinAttributes(m.Attributes),
                     Body = m.Body,
@@ -121,10 +121,10 @@ namespace BelveNex.Plugins.Amazon.Client
             Call(() => client.RemovePermission(queueURL, label));
         }
 
-        public SQSMessagConstruct SendMessage(string queueURL, string messageBody)
+        public SQSMessageConstruct SendMessage(string queueURL, string messageBody)
         {
             var response = Call(() => client.SendMessage(queueURL, messageBody));
-            return new SQSMessagConstruct { Body = messageBody, MD5OfBody = response.MD5OfMessageBody, MessageId = response.MessageId };
+            return new SQSMessageConstruct { Body = messageBody, MD5OfBody = response.MD5OfMessageBody, MessageId = response.MessageId };
         }
 
         public void SetQueueAttributes(string queueURL, List<Constructs.Attribute> attributes)

@@ -5,7 +5,7 @@ namespace BelveNex.Plugins.Amazon.Constructs.SQS
     /// <summary>
     /// A message as the queue returned it.
     /// </summary>
-    public class SQSMessagConstruct
+    public class SQSMessageConstruct
     {
         public string Attribute { get; set; }
         public string Body { get; set; }
