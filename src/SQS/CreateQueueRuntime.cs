@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
             string queueURL = string.Empty;
             string queueName = binder.RQueueName;
 
-            //get timeout paramenter
+            //get timeout parameter
             int timeout = 30;
             if (!string.IsNullOrEmpty(binder.TimeOut))
             {

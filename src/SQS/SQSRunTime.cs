@@ -118,7 +118,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
                     }
                 }
             }
-            //default if non of above
+            //default if none of above
             throw new ActivityException(AmazonError.ServicError, R.ErrorAmazonFailed_f, "SQS", ex.Message);
         }
 
