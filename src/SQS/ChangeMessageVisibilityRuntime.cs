@@ -23,8 +23,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            ChangeMessageBinder b = (ChangeMessageBinder)((RuntimeEventArgs)args).Binder;
-            SQSConfigConstruct conn = GetSQSClient((SessionBinder)b);
+            ChangeMessageBinder b = (ChangeMessageBinder)args.Binder;
+            SQSConfigConstruct conn = GetSQSClient(b);
             Progress = 30;
             SQSClient sqs = new SQSClient();
             sqs.ConnectToAmazon(conn);

@@ -24,8 +24,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SQS
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            SetQueueAttributeBinder b = (SetQueueAttributeBinder)((RuntimeEventArgs)args).Binder;
-            SQSConfigConstruct conn = GetSQSClient((SessionBinder)b);
+            SetQueueAttributeBinder b = (SetQueueAttributeBinder)args.Binder;
+            SQSConfigConstruct conn = GetSQSClient(b);
             Progress = 30;
             SQSClient sqs = new SQSClient();
             sqs.ConnectToAmazon(conn);

@@ -23,7 +23,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
 
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            CreateDomainsBinder b = (CreateDomainsBinder)((RuntimeEventArgs)args).Binder;
+            CreateDomainsBinder b = (CreateDomainsBinder)args.Binder;
             String domainName = b.RDomainName;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Log(R.ActivityRunningSimpleDBCreateDomain, domainName);

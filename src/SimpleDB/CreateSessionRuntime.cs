@@ -22,9 +22,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            String sessionName = ((RuntimeEventArgs)args).SessionName;
+            String sessionName = args.SessionName;
             Log(R.ActivityRunningAmazonCreateSession, "SimpleDB", sessionName);
-            CreateSessionBinder b = (CreateSessionBinder)((RuntimeEventArgs)args).Binder;
+            CreateSessionBinder b = (CreateSessionBinder)args.Binder;
             Progress = 30;
 
             SimpleDBConfigConstruct conn = new SimpleDBConfigConstruct();

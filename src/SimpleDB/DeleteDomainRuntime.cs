@@ -21,7 +21,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            DeleteDomainBinder b = (DeleteDomainBinder)((RuntimeEventArgs)args).Binder;
+            DeleteDomainBinder b = (DeleteDomainBinder)args.Binder;
             String domainName = b.RDomainName;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Log(R.ActivityRunningSimpleDBDeleteDomain, domainName);

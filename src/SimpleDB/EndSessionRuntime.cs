@@ -20,7 +20,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
 
-            String sessionName = ((RuntimeEventArgs)args).SessionName;
+            String sessionName = args.SessionName;
 
             Progress = 30;
             Log(R.ActivityRunningSimpleDBEndSession, sessionName);

@@ -22,7 +22,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            GetAttributesBinder b = (GetAttributesBinder)((RuntimeEventArgs)args).Binder;
+            GetAttributesBinder b = (GetAttributesBinder)args.Binder;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();

@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            ListDomainsBinder b = (ListDomainsBinder)((RuntimeEventArgs)args).Binder;
+            ListDomainsBinder b = (ListDomainsBinder)args.Binder;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();

@@ -21,7 +21,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            PutAttributesBinder b = (PutAttributesBinder)((RuntimeEventArgs)args).Binder;
+            PutAttributesBinder b = (PutAttributesBinder)args.Binder;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();

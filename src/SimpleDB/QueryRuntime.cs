@@ -25,7 +25,7 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            QueryBinder b = (QueryBinder)((RuntimeEventArgs)args).Binder;
+            QueryBinder b = (QueryBinder)args.Binder;
             SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
