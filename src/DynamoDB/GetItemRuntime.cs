@@ -18,10 +18,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             GetItemBinder binder = (GetItemBinder)args.Binder;
-            string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBGetItem, binder.RTable);
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             // The key is given by its values and type codes: "S" for String, otherwise "N".
@@ -46,19 +45,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    resultDataset = sqsClient.GetItem(data);
+                    resultDataset = client.GetItem(data);
                 }, this);
             }
             catch (AmAbortException)
             {
-                // An abort is rethrown; other failures go through GetSESError.
+                // An abort is rethrown; other failures go through GetDynamoDBError.
                 throw;
             }
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
 
-                GetSESError(exc, error);
+                GetDynamoDBError(exc, error);
             }
 
             if (resultDataset != null)

@@ -18,10 +18,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
         protected override void ExecuteStep(ExecuteArgs args)
         {
             QueryBinder binder = (QueryBinder)args.Binder;
-            string table = binder.RTable;
             Log(R.ActivityRunningDynamoDBQuery, binder.RTable);
-            DynamoDBClient sqsClient = new DynamoDBClient();
-            sqsClient.ConnectToAmazon(GetDynamoDBClient(binder));
+            DynamoDBClient client = new DynamoDBClient();
+            client.ConnectToAmazon(GetDynamoDBClient(binder));
             Progress = 30;
 
             // Only key values, key types and the operator are set here; the client works out the
@@ -50,19 +49,19 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.DynamoDB
             {
                 ThreadExecution.Execute(delegate
                 {
-                    resultDataset = sqsClient.Query(data);
+                    resultDataset = client.Query(data);
                 }, this);
             }
             catch (AmAbortException)
             {
-                // An abort is rethrown; other failures go through GetSESError.
+                // An abort is rethrown; other failures go through GetDynamoDBError.
                 throw;
             }
             catch (Exception exc)
             {
                 ErrorArgs error = new ErrorArgs();
 
-                GetSESError(exc, error);
+                GetDynamoDBError(exc, error);
             }
 
             if (resultDataset != null)

@@ -21,8 +21,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            DeleteAttributesBinder b = (DeleteAttributesBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            DeleteAttributesBinder b = (DeleteAttributesBinder)args.Binder;
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

@@ -21,9 +21,9 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            DeleteDomainBinder b = (DeleteDomainBinder)((RuntimeEventArgs)args).Binder;
+            DeleteDomainBinder b = (DeleteDomainBinder)args.Binder;
             String domainName = b.RDomainName;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Log(R.ActivityRunningSimpleDBDeleteDomain, domainName);
             Progress = 30;
             try

@@ -22,8 +22,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            GetAttributesBinder b = (GetAttributesBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            GetAttributesBinder b = (GetAttributesBinder)args.Binder;
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

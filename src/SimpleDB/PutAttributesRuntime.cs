@@ -21,8 +21,8 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            PutAttributesBinder b = (PutAttributesBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            PutAttributesBinder b = (PutAttributesBinder)args.Binder;
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);

@@ -25,13 +25,13 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            QueryBinder b = (QueryBinder)((RuntimeEventArgs)args).Binder;
-            SimpleDBConfigConstruct conn = GetSQSClient(b);
+            QueryBinder b = (QueryBinder)args.Binder;
+            SimpleDBConfigConstruct conn = GetSimpleDBClient(b);
             Progress = 30;
             SimpleDBClient sdbClient = new SimpleDBClient();
             sdbClient.ConnectToAmazon(conn);
             String query = b.RQuery;
-            String retunNextToken = String.Empty;
+            String returnNextToken = String.Empty;
             String nextToken = b.NextToken;
             String resultVariable = b.ResultVariable;
             Log(R.ActivityRunningSimpleDBQuery, query);
@@ -42,12 +42,12 @@ namespace BelveNex.Plugins.Amazon.Runtime.Activities.SimpleDB
                 ThreadExecution.Execute(
                     delegate
                         {
-                            awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref retunNextToken);
+                            awsAttrs = sdbClient.QueryData(query, nextToken, consistentRead, ref returnNextToken);
                             // The token is stored inside the delegate, right after the call, so it
                             // is saved only when the query succeeds; the last page stores "".
                             if (!String.IsNullOrEmpty(resultVariable))
                             {
-                                    UpdateVariable(resultVariable, retunNextToken);
+                                    UpdateVariable(resultVariable, returnNextToken);
                             }
                         },
                     this);
